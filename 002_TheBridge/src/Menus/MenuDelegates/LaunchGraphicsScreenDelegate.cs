@@ -1,0 +1,19 @@
+using TheBridge.GameElements;
+using TheBridge.Screens;
+using TheBridge.Audio.Enums;
+
+namespace TheBridge.Menus.MenuDelegates
+{
+    class LaunchGraphicsScreenDelegate : IMenuDelegate
+    {
+        public void Run()
+        {
+            // Fades out the top screen, if there is one, before pushing the graphics screen on
+            // top.
+            if (GameWorld.screens.Count > 0)
+                GameWorld.screens[GameWorld.screens.Count - 1].BeginFadeOut();
+            GameWorld.screens.Play(new GraphicsAdjustmentScreen());
+            GameWorld.audioManager.PlaySound(false, SoundType.MenuSelect, 0.35f);
+        }
+    }
+}

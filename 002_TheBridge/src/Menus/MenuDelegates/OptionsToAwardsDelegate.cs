@@ -1,0 +1,18 @@
+using TheBridge.GameElements;
+using TheBridge.Screens;
+using TheBridge.Audio.Enums;
+
+namespace TheBridge.Menus.MenuDelegates
+{
+    class OptionsToAwardsDelegate : IMenuDelegate
+    {
+        public void Run()
+        {
+            // Fades out the top screen, if there is one, before pushing the awards screen.
+            if (GameWorld.screens.Count > 0)
+                GameWorld.screens[GameWorld.screens.Count - 1].BeginFadeOut();
+            GameWorld.screens.Play(new AwardsScreen());
+            GameWorld.audioManager.PlaySound(false, SoundType.MenuSelect, 0.35f);
+        }
+    }
+}
