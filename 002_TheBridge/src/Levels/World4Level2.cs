@@ -24,7 +24,6 @@ using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.LevelObjects.Platforms.Transformative;
 using TheBridge.LevelObjects.Platforms.Paths;
-using UserDataFramework;
 using TheBridge.UI;
 using TheBridge.Input;
 using TheBridge.Levels.States;

@@ -464,7 +464,7 @@ namespace TheBridge.Rendering
 
                     foreach (GraphicsAdapter adapter in GraphicsAdapter.Adapters)
                     {
-                        if (adapter.DeviceName == deviceName)
+                        if (adapter.Description == deviceName)
                         {
                             graphicsAdapter = adapter;
                             break;

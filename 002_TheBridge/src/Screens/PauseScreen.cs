@@ -13,7 +13,6 @@ using TheBridge.Input.Enums;
 using TheBridge.Music;
 using TheBridge.Music.Enums;
 #if WINDOWS_PHONE
-using Microsoft.Phone.Tasks;
 #endif
 namespace TheBridge.Screens
 {

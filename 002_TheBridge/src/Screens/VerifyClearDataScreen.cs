@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using TheBridge.Audio.Enums;
 using TheBridge.Clock;
 using TheBridge.GameElements;

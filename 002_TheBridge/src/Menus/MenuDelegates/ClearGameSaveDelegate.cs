@@ -1,6 +1,5 @@
 using AudioEnums = TheBridge.Audio.Enums;
 using GameWorld = TheBridge.GameElements.GameWorld;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
 using System.Xml.Serialization;
 using TheBridge.Mathematics;

@@ -14,7 +14,6 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
 using FarseerPhysics.Controllers;
 using Microsoft.Xna.Framework.Input;
-using Windows7.Multitouch.Directives;
 using Microsoft.Xna.Framework.Storage;
 using TheBridge.LevelObjects.Characters;
 using TheBridge.LevelObjects.Characters.Enemies.Standard;
