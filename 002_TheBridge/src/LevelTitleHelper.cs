@@ -25,8 +25,7 @@ namespace TheBridge
         }
 
         /// <summary>
-        /// Covers the regular and done hallways of all four chapters plus TrialOverHallway, which
-        /// World3Hub uses as its chapter-over title.
+        /// Covers the regular and done hallways of all four chapters plus TrialOverHallway.
         /// </summary>
         public static bool IsHallway(this LevelTitle levelTitle)
         {

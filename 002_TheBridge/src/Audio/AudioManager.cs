@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Media;
 using TheBridge.Audio.Enums;
 using TheBridge.Clock;
 using TheBridge.GameElements;
-using TheBridge.GameElements.Screens.Interfaces;
 using TheBridge.Mathematics;
 
 #endregion

@@ -1,4 +1,3 @@
-using TheBridge.LevelObjects.MovingObjects.Characters.PlayableCharacters;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;

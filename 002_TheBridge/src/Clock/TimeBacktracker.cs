@@ -6,7 +6,6 @@ using TheBridge.Audio.Enums;
 using TheBridge.Cameras;
 using TheBridge.Effects;
 using TheBridge.GameElements;
-using TheBridge.Helpers;
 using TheBridge.Input.Enums;
 using TheBridge.Levels;
 using TheBridge.LevelObjects;

@@ -3,7 +3,6 @@ using System;
 using TheBridge.Cameras;
 using TheBridge.Clock;
 using TheBridge.GameElements;
-using TheBridge.LevelObjects.Stages.Basic;
 using TheBridge.Rendering;
 
 namespace TheBridge.Effects

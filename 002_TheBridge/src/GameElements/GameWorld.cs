@@ -315,7 +315,7 @@ namespace TheBridge.GameElements
 
         public static bool HasExitedGame = false;
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             OnExitShutDown();
             base.OnExiting(sender, args);

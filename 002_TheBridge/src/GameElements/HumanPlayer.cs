@@ -1,7 +1,6 @@
 #region Using Statements
 using System;
 using Microsoft.Xna.Framework;
-using TheBridge.Util;
 using TheBridge.Rendering;
 using TheBridge.Input;
 #endregion

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using TheBridge.Clock;
 using TheBridge.GameElements;
-using TheBridge.GameElements.Stories;
 using TheBridge.Rendering;
 
 #endregion
@@ -33,23 +32,23 @@ namespace TheBridge.Input
             // whatever name KeyToString gives them.
             if (keyToRender == Keys.Left)
                 Drawer.Draw(TextureStatic.Get(ImageType.LeftArrow), drawPosition,
-                            TextureStatic.GetClipRectangle(ImageType.LeftArrow, 0f), Color.White*transparency,
-                            rotation, TextureStatic.GetOrigin(ImageType.LeftArrow, 0f), scale, spriteEffects,
+                            TextureStatic.GetClipRectangle(ImageType.LeftArrow, 0), Color.White*transparency,
+                            rotation, TextureStatic.GetOrigin(ImageType.LeftArrow, 0), scale, spriteEffects,
                             baseLayerDepth);
             else if (keyToRender == Keys.Up)
                 Drawer.Draw(TextureStatic.Get(ImageType.UpArrow), drawPosition,
-                            TextureStatic.GetClipRectangle(ImageType.UpArrow, 0f), Color.White*transparency,
-                            rotation, TextureStatic.GetOrigin(ImageType.UpArrow, 0f), scale, spriteEffects,
+                            TextureStatic.GetClipRectangle(ImageType.UpArrow, 0), Color.White*transparency,
+                            rotation, TextureStatic.GetOrigin(ImageType.UpArrow, 0), scale, spriteEffects,
                             baseLayerDepth);
             else if (keyToRender == Keys.Right)
                 Drawer.Draw(TextureStatic.Get(ImageType.RightArrow), drawPosition,
-                            TextureStatic.GetClipRectangle(ImageType.RightArrow, 0f), Color.White*transparency,
-                            rotation, TextureStatic.GetOrigin(ImageType.RightArrow, 0f), scale, spriteEffects,
+                            TextureStatic.GetClipRectangle(ImageType.RightArrow, 0), Color.White*transparency,
+                            rotation, TextureStatic.GetOrigin(ImageType.RightArrow, 0), scale, spriteEffects,
                             baseLayerDepth);
             else if (keyToRender == Keys.Down)
                 Drawer.Draw(TextureStatic.Get(ImageType.DownArrow), drawPosition,
-                            TextureStatic.GetClipRectangle(ImageType.DownArrow, 0f), Color.White*transparency,
-                            rotation, TextureStatic.GetOrigin(ImageType.DownArrow, 0f), scale, spriteEffects,
+                            TextureStatic.GetClipRectangle(ImageType.DownArrow, 0), Color.White*transparency,
+                            rotation, TextureStatic.GetOrigin(ImageType.DownArrow, 0), scale, spriteEffects,
                             baseLayerDepth);
             else if (keyToRender == Keys.Space || keyToRender == Keys.Enter || keyToRender == Keys.Back ||
                      keyToRender == Keys.LeftAlt || keyToRender == Keys.RightAlt || keyToRender == Keys.LeftControl ||
@@ -60,8 +59,8 @@ namespace TheBridge.Input
                 // The blank cap sits a tiny layer depth away from the label so the text and the
                 // cap never share a depth.
                 Drawer.Draw(TextureStatic.Get(ImageType.BlankKeyLarge), drawPosition,
-                            TextureStatic.GetClipRectangle(ImageType.BlankKeyLarge, 0f), Color.White*transparency,
-                            rotation, TextureStatic.GetOrigin(ImageType.BlankKeyLarge, 0f), scale, spriteEffects,
+                            TextureStatic.GetClipRectangle(ImageType.BlankKeyLarge, 0), Color.White*transparency,
+                            rotation, TextureStatic.GetOrigin(ImageType.BlankKeyLarge, 0), scale, spriteEffects,
                             baseLayerDepth - .000002f);
                 // Names longer than three characters also land here, so a long label always gets
                 // the large cap.
@@ -76,8 +75,8 @@ namespace TheBridge.Input
             else
             {
                 Drawer.Draw(TextureStatic.Get(ImageType.BlankKeySmall), drawPosition,
-                            TextureStatic.GetClipRectangle(ImageType.BlankKeySmall, 0f), Color.White*transparency,
-                            rotation, TextureStatic.GetOrigin(ImageType.BlankKeySmall, 0f), scale, spriteEffects,
+                            TextureStatic.GetClipRectangle(ImageType.BlankKeySmall, 0), Color.White*transparency,
+                            rotation, TextureStatic.GetOrigin(ImageType.BlankKeySmall, 0), scale, spriteEffects,
                             baseLayerDepth - .000002f);
                 // Keys.None draws an empty small cap with no label.
                 if (keyToRender != Keys.None)
@@ -205,8 +204,8 @@ namespace TheBridge.Input
                 // The fingerprint and the keyboard cap are drawn at half scale; the gamepad glyph
                 // uses the full scale.
                 Drawer.Draw(TextureStatic.Get(ImageType.Fingerprint), position,
-                        TextureStatic.GetClipRectangle(ImageType.Fingerprint, 0f), Color.White*transparency,
-                        rotation, TextureStatic.GetOrigin(ImageType.Fingerprint, 0f), scale*.5f, SpriteEffects.None,
+                        TextureStatic.GetClipRectangle(ImageType.Fingerprint, 0), Color.White*transparency,
+                        rotation, TextureStatic.GetOrigin(ImageType.Fingerprint, 0), scale*.5f, SpriteEffects.None,
                         layerDepth);
             }
             else if (IsGamePadConnected())

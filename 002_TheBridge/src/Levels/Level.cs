@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TheBridge.Clock;
 using TheBridge.GameElements;
-using TheBridge.Interfaces;
 using TheBridge.LevelObjects;
 using TheBridge.LevelObjects.Gravity;
 using TheBridge.LevelObjects.Mechanics;

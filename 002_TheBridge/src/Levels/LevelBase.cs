@@ -4,7 +4,6 @@ namespace TheBridge.Levels
     using Enums;
     using GameElements;
     using LevelObjects.Mechanics;
-    using LevelObjects.Shapes;
     using Microsoft.Xna.Framework;
     using Screens;
     using System;

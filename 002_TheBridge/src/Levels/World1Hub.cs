@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using TheBridge.GameElements;
 using TheBridge.Levels.Enums;
-using TheBridge.Menusystem;
-using TheBridge.RenderState_User_Experience;
 using TheBridge.Rendering;
 using TheBridge.LevelObjects.PhysicalObjects;
 
@@ -16,7 +14,7 @@ namespace TheBridge.Levels
     {
         public World1Hub(bool chapterOverHallway) : 
             base(
-            chapterOverHallway ? TheBridge.Levels.Enums.LevelTitle.World1Level7Congrats : TheBridge.Levels.Enums.LevelTitle.World1Level0Entrance, 
+            chapterOverHallway ? TheBridge.Levels.Enums.LevelTitle.World1HubDone : TheBridge.Levels.Enums.LevelTitle.World1Hub, 
             ImageType.World2Hallway, ImageType.World2Hallway2, 
             ImageType.Portrait1,
             ImageType.Portrait1NM, 

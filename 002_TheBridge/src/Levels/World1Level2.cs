@@ -78,7 +78,7 @@ namespace TheBridge.Levels {
 		public override void AddNonStaticBlocks() {
 			base.AddNonStaticBlocks();
 
-			DynamicBodies.Add( block = new Block( this, 0.121f, new Vector2( 430.0149f, 644.9851f ), 0f, ImageType.W1L2BlockCollide, ImageType.W1L2BlockOverlay, GravityPlane.Normal, new MovementSoundData( SoundType.WallMoving, SoundType.WallStop, 500f, 80f, 500f ) ) );
+			DynamicBodies.Add( block = new Block( this, 0.121f, new Vector2( 430.0149f, 644.9851f ), 0f, ImageType.W1L2BlockCollide, ImageType.W1L2BlockOverlay, GravityPlane.Normal, new MovementSoundData( SoundType.WallMoving, SoundType.WallStop, 500f, 80f, 500f ), 0f, 0f, 0f, 1f, Vector2.Zero, 108f, new Color( 170, 170, 170 ), 0.1205f ) );
 			block.ExpectedSmashForceVector = new Vector2( 0, 1 );
 			block.UseCurrentLangaugeAsOverlayIndex = true;
 			block.SetDustParticlesFlip( true );
@@ -132,7 +132,7 @@ namespace TheBridge.Levels {
 			LevelObjects.Add( new SingleImageScenery( this, 0.9009f, ImageType.W1L2Overlay9, new Vector2( 1416.9f, 1395 ), 0, 1.25f ) );
 
 			if( GameWorld.EnableDarkWorlds ) {
-				key = new Key( this, 0.51f, goal, new Vector2( 199.9855f, 617.5239f ), MathHelper.PiOver2, GravityPlane.PlaneC ) { DrawBlue = true };
+				key = new Key( this, 0.51f, goal, new Vector2( 199.9855f, 617.5239f ), MathHelper.PiOver2, GravityPlane.PlaneC, false ) { DrawBlue = true };
 
 				LevelObjects.Add( new GravityPlaneController(
 					this,
@@ -140,9 +140,9 @@ namespace TheBridge.Levels {
 					GravityPlane.PlaneC
 				) );
 
-				LevelObjects.Add( new RaindropManager( this, 0.03f, GravityPlane.PlaneC, 1f, true ) );
+				LevelObjects.Add( new RaindropManager( this, 0.03f, GravityPlane.PlaneC, 1f, true, null ) );
 			} else {
-				key = new Key( this, 0.51f, goal, new Vector2( 133.884f, 382.4794f ), 4.712389f, GravityPlane.Normal );
+				key = new Key( this, 0.51f, goal, new Vector2( 133.884f, 382.4794f ), 4.712389f, GravityPlane.Normal, false );
 			}
 			DynamicBodies.Add( key );
 

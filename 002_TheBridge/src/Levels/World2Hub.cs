@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using TheBridge.GameElements;
 using TheBridge.Levels.Enums;
-using TheBridge.Menusystem;
-using TheBridge.RenderState_User_Experience;
 using TheBridge.Rendering;
 using TheBridge.LevelObjects.PhysicalObjects;
 
@@ -14,7 +12,7 @@ namespace TheBridge.Levels
     /// </summary>
     class World2Hub : Hallway
     {
-        public World2Hub(bool chapterOverHallway) : base(chapterOverHallway ? LevelTitle.World2Level7Congrats : LevelTitle.World2Level0Entrance, ImageType.World4Hallway, ImageType.World4Hallway2, ImageType.Portrait4, ImageType.Portrait4NM, false, chapterOverHallway, GameWorld.EnableDarkWorlds ? ImageType.World4PipesDuctsCracked : ImageType.World4WallCracked) { }
+        public World2Hub(bool chapterOverHallway) : base(chapterOverHallway ? LevelTitle.World2HubDone : LevelTitle.World2Hub, ImageType.World4Hallway, ImageType.World4Hallway2, ImageType.Portrait4, ImageType.Portrait4NM, false, chapterOverHallway, GameWorld.EnableDarkWorlds ? ImageType.World4PipesDuctsCracked : ImageType.World4WallCracked) { }
 
 
         /// <summary>

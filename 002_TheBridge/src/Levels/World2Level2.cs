@@ -18,7 +18,6 @@ using TheBridge.Clock;
 using TheBridge.WispManagement;
 using FarseerPhysics.Dynamics;
 using TheBridge.Screens;
-using TheBridge.Physics;
 using TheBridge.LevelObjects.Gravity;
 using TheBridge.LevelObjects.SceneryObjects;
 

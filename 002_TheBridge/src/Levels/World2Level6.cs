@@ -337,9 +337,9 @@ namespace TheBridge.Levels
             
             if (!GameWorld.EnableDarkWorlds)
             {
-                LevelObjects.Add(new SingleImageScenery(this, 0.10302f, ImageType.LinkBase, new Vector2(270f / 5, 1280f / 5)));
+                LevelObjects.Add(new SingleImageScenery(this, 0.10302f, ImageType.LinkBase, new Vector2(270f / 5, 1280f / 5), 0f));
                 // Key
-                DynamicBodies.Add(key = new Key(this, 0.8001f, goal, new Vector2(240f / 5, 500f / 5), MathHelper.PiOver2));
+                DynamicBodies.Add(key = new Key(this, 0.8001f, goal, new Vector2(240f / 5, 500f / 5), MathHelper.PiOver2, GravityPlane.Normal, false));
                 key.drawOffset = Vector2.Zero;
                 key.MaximumAuraLayerDepth = 0.1f;
                 var chain = new Chain(this, key, new Vector2(240f / 5, 1250f / 5), 0.15f);
@@ -349,12 +349,12 @@ namespace TheBridge.Levels
                 LevelObjects.Add(new NonPlayerSlowDownRegion(this, BoxStatic.Get(BoxType.box2by1), new Vector2(2085f / 5, 2820f / 5),
                                                              150, new Vector2(1, 0), 1.5f));
 
-                DynamicBodies.Add(ball = new DeathBall(this, 0.8f, new Vector2(3222.7457f / 5, 2031.0210f / 5), 0.8859689f));
+                DynamicBodies.Add(ball = new DeathBall(this, 0.8f, new Vector2(3222.7457f / 5, 2031.0210f / 5), 0.8859689f, GravityPlane.Normal));
                 ball.drawOffset = Vector2.Zero;               
             }
             else
             {
-                DynamicBodies.Add(key = new Key(this, 0.86f, goal, new Vector2(2520f/5, 1870f/5), 0f));
+                DynamicBodies.Add(key = new Key(this, 0.86f, goal, new Vector2(2520f/5, 1870f/5), 0f, GravityPlane.Normal, false));
                 key.drawOffset = new Vector2(0, -50f);
                 var chain = new Chain(this, key, new Vector2(3120f/5, 1870f/5), 0.075f);
                 chain.ForceDrawOffset = true;
@@ -362,7 +362,7 @@ namespace TheBridge.Levels
                 LevelObjects.Add(chain);
                 LevelObjects.Add(new SingleImageScenery(this, 0.85f, ImageType.LinkBase, new Vector2(3095f/5, 1600f/5), MathHelper.Pi));
 
-                DynamicBodies.Add(key2 = new Key(this, 0.48f, goal2, new Vector2(3110f/5, 2685f/5), 0f));
+                DynamicBodies.Add(key2 = new Key(this, 0.48f, goal2, new Vector2(3110f/5, 2685f/5), 0f, GravityPlane.Normal, false));
                 key2.drawOffset = PerspectiveFinder.GetOffsetVector() * -0.8f;
                 // The chain anchor is moved back by twice the draw offset to make up for the
                 // forced offset on the chain.

@@ -18,7 +18,7 @@ namespace TheBridge.Levels
         /// the base; the illustration follows the dark-worlds setting.
         /// </summary>
         public World3Hub(bool chapterOverHallway)
-            : base(chapterOverHallway ? LevelTitle.TrialOverHallway : LevelTitle.World3Hub, ImageType.World1Hallway, ImageType.World1Hallway2, ImageType.Portrait2, ImageType.Portrait2NM, true, chapterOverHallway, GameWorld.EnableDarkWorlds ? ImageType.IllustrationFamilyDarkWorld : ImageType.IllustrationFamily)
+            : base(chapterOverHallway ? LevelTitle.World3HubDone : LevelTitle.World3Hub, ImageType.World1Hallway, ImageType.World1Hallway2, ImageType.Portrait2, ImageType.Portrait2NM, true, chapterOverHallway, GameWorld.EnableDarkWorlds ? ImageType.IllustrationFamilyDarkWorld : ImageType.IllustrationFamily)
         { }
 
         /// <summary>

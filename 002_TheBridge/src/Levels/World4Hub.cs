@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using TheBridge.Audio.Enums;
 using TheBridge.GameElements;
-using TheBridge.GameElements.Enums;
 using TheBridge.Levels.Enums;
 using TheBridge.Rendering;
 using TheBridge.Screens;
@@ -15,7 +14,7 @@ namespace TheBridge.Levels
     class World4Hub : Hallway
     {
         public World4Hub(bool chapterOverHallway)
-            : base(chapterOverHallway ? LevelTitle.ChapterCompletedWorld4  : LevelTitle.HubWorldAfterWorld4, ImageType.World3Hallway, ImageType.World3Hallway2, ImageType.Portrait3, ImageType.Portrait3NM, true, chapterOverHallway, GameWorld.EnableDarkWorlds ? ImageType.DarkWorld4Hub : ImageType.World4Hub)
+            : base(chapterOverHallway ? LevelTitle.World4HubDone : LevelTitle.World4Hub, ImageType.World3Hallway, ImageType.World3Hallway2, ImageType.Portrait3, ImageType.Portrait3NM, true, chapterOverHallway, GameWorld.EnableDarkWorlds ? ImageType.DarkWorld4Hub : ImageType.World4Hub)
         {
         }
 

@@ -25,7 +25,6 @@ namespace TheBridge.Levels
     using TheBridge.LevelObjects.Mechanics;
     using TheBridge.LevelObjects.Mechanics.Enums;
     using TheBridge.LevelObjects.Platforms.Death;
-    using TheBridge.LevelObjects.Platforms.Other;
     using TheBridge.LevelObjects.Platforms.Standard;
     using TheBridge.LevelObjects.SceneryObjects;
     using TheBridge.LevelObjects.PhysicalObjects;
@@ -34,9 +33,6 @@ namespace TheBridge.Levels
     using TheBridge.Levels.LevelActionDelegates;
     using TheBridge.Mathematics;
     using TheBridge.Mathematics.AreaRegions;
-    using TheBridge.Levels.Regions;
-    using TheBridge.Levels.TriggerableActions;
-    using TheBridge.Levels.Triggers;
     using TheBridge.Screens;
 
     #endregion

@@ -13,33 +13,16 @@ using TheBridge.LevelObjects;
 using TheBridge.LevelObjects.PhysicalObjects;
 using TheBridge.LevelObjects.Platforms.Death;
 using TheBridge.LevelObjects.SceneryObjects;
-using TheBridge.LevelObjects.GoalDepartmentNotes;
 using TheBridge.LevelObjects.Mechanics;
-using TheBridge.Framework3D;
 using TheBridge.LevelObjects.Gravity;
 using TheBridge.Cameras;
-using TheBridge.LevelObjects.Platforms.Deadly;
 using TheBridge.Mathematics.AreaRegions;
 using TheBridge.Clock;
 using TheBridge.GameElements;
-using TheBridge.LevelObjects.Platforms.Transformative;
-using TheBridge.LevelObjects.Platforms.Paths;
 using UserDataFramework;
-using TheBridge.UI;
 using TheBridge.Input;
-using TheBridge.Levels.States;
-using TheBridge.LevelObjects.Platforms.Paths.PathTimingFunctions;
 using TheBridge.LevelObjects.Platforms.Standard;
-using TheBridge.LevelObjects.Sensory.Spotlighter;
-using TheBridge.Triggering;
-using TheBridge.LevelObjects.Triggering;
 using TheBridge.Levels.Enums;
-using TheBridge.LevelObjects.Mechanics.TriggerRegion;
-using TheBridge.Sound;
-using TheBridge.LevelObjects.SpritelyImages;
-using TheBridge.LevelObjects.Platforms.Damaging;
-using TheBridge.LevelObjects.Animations;
-using TheBridge.LevelObjects.Storyline;
 
 namespace TheBridge.Levels
 {

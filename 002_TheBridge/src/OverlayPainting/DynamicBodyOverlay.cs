@@ -8,7 +8,6 @@ using TheBridge.LevelObjects.Mechanics;
 using TheBridge.LevelObjects.Platforms.Death;
 using TheBridge.LevelObjects.SceneryObjects;
 using TheBridge.Rendering;
-using TheBridge.LevelControllers.SinglePlayer;
 
 
 

@@ -1,7 +1,6 @@
 using System;
 using TheBridge.Clock;
 using TheBridge.Rendering;
-using TheBridge.Stickers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

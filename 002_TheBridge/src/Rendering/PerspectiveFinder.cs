@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using TheBridge.Cameras;
-using TheBridge.Scripting;
 
 namespace TheBridge.Rendering
 {

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using TheBridge.Levels.Hub;
-using TheBridge.Rendering.Screens._2DElements;
 using TheBridge.GameElements;
 namespace TheBridge.Rendering
 {
@@ -1606,6 +1605,11 @@ namespace TheBridge.Rendering
             }
             return SpriteSheetImages[spriteSheetId];
         }
+        public static Rectangle? GetClipRectangle(ImageType imageType)
+        {
+            return GetClipRectangle(imageType, 0);
+        }
+
         /// <summary>
         /// Null means draw the whole texture. Non-null is the frame's area inside its sprite sheet.
         /// </summary>
@@ -1619,6 +1623,11 @@ namespace TheBridge.Rendering
                 return Sprites[(int)imageType][frame].Rectangle;
             }
             return null;
+        }
+
+        public static Vector2 GetOrigin(ImageType imageType)
+        {
+            return GetOrigin(imageType, 0);
         }
 
         /// <summary>

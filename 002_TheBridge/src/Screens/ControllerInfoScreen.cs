@@ -10,7 +10,6 @@ using TheBridge.Input;
 using TheBridge.Input.Enums;
 using TheBridge.Mathematics;
 using TheBridge.Particles;
-using TheBridge.PhysicsInterfaces;
 using TheBridge.Rendering;
 using TheBridge.Storage;
 using FarseerPhysics.Common;

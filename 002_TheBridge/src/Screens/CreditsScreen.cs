@@ -8,7 +8,6 @@ using TheBridge.Audio.Enums;
 using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.Input;
-using TheBridge.Input.Controllers;
 using TheBridge.Input.Enums;
 using TheBridge.Mathematics;
 using TheBridge.Particles;
@@ -556,7 +555,7 @@ namespace TheBridge.Screens
 
             base.Draw();
 
-            particles.Draw(transparency.Value, scrollingOffset);
+            particles.Draw(transparency.Value, scrollingOffset, 1f, 1f, false, SpriteEffects.None, Color.White);
 
             Drawer.Draw(TyCreditsPicture, new Vector2(560, 540) + scrollingOffset, null, Color.White * transparency.Value, 0, TextureStatic.GetOrigin(ImageType.TyCreditsPicture, 0), 1, SpriteEffects.None, .999979f);
             Drawer.Draw(MarioCreditsPicture, new Vector2(1360, 1440) + scrollingOffset, null, Color.White * transparency.Value, 0, TextureStatic.GetOrigin(ImageType.MarioCreditsPicture, 0), 1, SpriteEffects.None, .999979f);

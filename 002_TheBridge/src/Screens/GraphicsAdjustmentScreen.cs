@@ -4,6 +4,7 @@ using TheBridge.Input;
 using TheBridge.Input.Enums;
 using TheBridge.Mathematics;
 using TheBridge.Menus;
+using MenuDelegates = TheBridge.Menus.MenuDelegates;
 using TheBridge.Particles;
 using TheBridge.Rendering;
 using TheBridge.Storage;

@@ -5,14 +5,12 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using TheBridge.Clock;
 using TheBridge.GameElements;
-using TheBridge.Content;
 using TheBridge.Rendering;
 using TheBridge.Mathematics;
 using TheBridge.Particles;
 using TheBridge.Levels;
 using TheBridge.Input;
 using TheBridge.Input.Enums;
-using TheBridge.Entities;
 
 namespace TheBridge.Screens
 {

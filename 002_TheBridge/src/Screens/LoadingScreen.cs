@@ -13,14 +13,11 @@ using TheBridge.GameElements;
 using TheBridge.Rendering;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
-using TheBridge.Levels.Screens;
 using TheBridge.Mathematics;
 using TheBridge.Particles;
 using TheBridge.Input;
 using TheBridge.Input.Enums;
 using TheBridge.Clock;
-using TheBridge.Sound;
-using TheBridge.Levels.ProgressNotification;
 using TheBridge.Effects;
 using TheBridge.LevelObjects.Mechanics;
 

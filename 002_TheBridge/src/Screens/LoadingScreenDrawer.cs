@@ -1,11 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using TheBridge.LevelObjects.Collidable;
 using TheBridge.Rendering;
-using TheBridge.Utilities;
 using TheBridge.Levels.Enums;
 using TheBridge.GameElements;
-using TheBridge.LevelObjects.Collidable.Underlying;
 
 namespace TheBridge.Screens
 {

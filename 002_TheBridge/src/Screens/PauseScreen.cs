@@ -7,11 +7,10 @@ using TheBridge.GameElements;
 using TheBridge.Levels.Enums;
 using TheBridge.Mathematics;
 using TheBridge.Menus;
+using MenuDelegates = TheBridge.Menus.MenuDelegates;
 using TheBridge.Rendering;
 using TheBridge.Storage;
 using TheBridge.Input.Enums;
-using TheBridge.Music;
-using TheBridge.Music.Enums;
 #if WINDOWS_PHONE
 using Microsoft.Phone.Tasks;
 #endif

@@ -4,9 +4,7 @@ using TheBridge.GameElements;
 using TheBridge.Levels;
 using TheBridge.Mathematics;
 using TheBridge.Rendering;
-using TheBridge.RoomManagers;
 using Microsoft.Xna.Framework;
-using Math = TheBridge.Mathematics.Math;
 
 namespace TheBridge.Screens
 {

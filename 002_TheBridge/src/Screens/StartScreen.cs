@@ -10,7 +10,6 @@ using TheBridge.Audio;
 using TheBridge.Audio.Enums;
 using TheBridge.Clock;
 using TheBridge.Effects;
-using TheBridge.Graphics.Enums;
 using TheBridge.GameElements;
 using TheBridge.Input;
 using TheBridge.Levels;

@@ -15,11 +15,8 @@ using TheBridge.Levels.Enums;
 using TheBridge.Mathematics;
 using TheBridge.Mathematics.AreaRegions;
 using TheBridge.Menus;
-using TheBridge.Music;
-using TheBridge.Music.Enums;
 using TheBridge.Rendering;
 using TheBridge.Storage;
-using TheBridge.Utilities;
 using TheBridge.Input;
 using TheBridge.Audio.Enums;
 namespace TheBridge.Screens

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using TheBridge.Audio.Enums;
 using TheBridge.Clock;
 using TheBridge.Effects;
-using TheBridge.Exceptions;
 using TheBridge.GameElements;
 using TheBridge.Input;
 using TheBridge.Input.Enums;
@@ -17,10 +16,7 @@ using TheBridge.Levels.Enums;
 using TheBridge.Mathematics;
 using TheBridge.Particles;
 using TheBridge.Rendering;
-using TheBridge.Serialization;
 using TheBridge.Storage;
-using TheBridge.Levels.Specifics.Level;
-using TheBridge.Effects.Specifics;
 using SensorInput;
 
 namespace TheBridge.Screens

@@ -1,7 +1,6 @@
 using FarseerPhysics.Common;
 using Microsoft.Xna.Framework;
 using TheBridge.GameElements;
-using TheBridge.LevelObjects.Switcher;
 using TheBridge.Levels;
 using TheBridge.Mathematics;
 

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using TheBridge.Audio;
 using TheBridge.Audio.Enums;
 using TheBridge.Clock;
-using TheBridge.CutScenes;
 using TheBridge.Effects;
 using TheBridge.GameElements;
 using TheBridge.Input;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TheBridge.Rendering;
-using TheBridge.Rendering.Camera;
 using TheBridge.GameElements;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;

@@ -96,12 +96,12 @@ namespace TheBridge.LevelObjects.Mechanics
                     {
                         if (isOpen)
                         {
-                            goal.level.camera.PlaySpatialSound(false, goal.position, SoundType.DoorUnlock, 1.0f);
+                            goal.level.camera.PlaySpatialSound(false, goal.position, SoundType.DoorUnlock, 1.0f, 0f);
                         }
                         else
                         {           
                             // Locking plays at 0.4 volume against 1.0 for unlocking.
-                            goal.level.camera.PlaySpatialSound(false, goal.position, SoundType.DoorLock, 0.4f);
+                            goal.level.camera.PlaySpatialSound(false, goal.position, SoundType.DoorLock, 0.4f, 0f);
                         }
                     }
                 }

@@ -2,11 +2,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TheBridge.GameElements;
 using TheBridge.Levels;
-using TheBridge.Levels.Default;
 using TheBridge.Levels.Hub;
 using TheBridge.Mathematics;
 using TheBridge.Rendering;
-using TheBridge.Ai;
 
 namespace TheBridge.LevelObjects.Mechanics
 {

@@ -1,6 +1,5 @@
 using TheBridge.LevelObjects.Mechanics.Enums;
 using Microsoft.Xna.Framework;
-using TheBridge.LevelObjects.PhysicalObjects.Bodies;
 
 namespace TheBridge.LevelObjects.PhysicalObjects
 {

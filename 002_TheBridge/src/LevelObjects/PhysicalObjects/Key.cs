@@ -15,7 +15,6 @@ using TheBridge.LevelObjects.SceneryObjects;
 using TheBridge.Mathematics;
 using TheBridge.OverlayPainting;
 using TheBridge.Rendering;
-using TheBridge.Utility;
 using TheBridge.Levels;
 using TheBridge.Clock;
 using TheBridge.Audio.Enums;
@@ -325,7 +324,7 @@ namespace TheBridge.LevelObjects.PhysicalObjects
             {
                 // The overlay is fetched with the normal image type, but its origin comes from the
                 // mask for the current type.
-                overlay = OverlayPainter.GetTexture(this, ImageType.KeyNormal);
+                overlay = OverlayPainter.GetTexture(this, ImageType.KeyNormal, 0);
                 overlayCenter = TextureStatic.GetOrigin(OverlayPainter.masks[(int)type]);
             }
 

@@ -134,7 +134,7 @@ namespace TheBridge.LevelObjects.SceneryObjects
                 // The overlay textures are drawn at full scale, which is why the hanging offset is
                 // halved here to line up with the half-scale base sprite.
                 Drawer.Draw(
-                    OverlayPainter.GetTexture(this, this.imageType), 
+                    OverlayPainter.GetTexture(this, this.imageType, 0), 
                     this.body.Position, 
                     null, 
                     Color.White, 

@@ -8,7 +8,6 @@ using TheBridge.Levels;
 using TheBridge.Mathematics;
 using TheBridge.Mathematics.AreaRegions;
 using TheBridge.Clock;
-using TheBridge.Mathematics.Differentiable.ControlPoints;
 using TheBridge.Audio.Enums;
 using TheBridge.GameElements;
 

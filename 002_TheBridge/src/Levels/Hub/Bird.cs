@@ -1,11 +1,9 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using TheBridge.Ai;
 using TheBridge.Audio.Enums;
 using TheBridge.Clock;
 using TheBridge.LevelObjects;
 using TheBridge.LevelObjects.PhysicalObjects;
-using TheBridge.Persistence;
 using TheBridge.Rendering;
 using TheBridge.GameElements;
 using System;

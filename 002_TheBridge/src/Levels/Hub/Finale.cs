@@ -404,7 +404,7 @@ namespace TheBridge.Levels.Hub
                     hasClearedBacktrackStates = true;
                     for (var i = 0; i < hubWorld.DynamicBodies.Count; i++)
                     {
-                        hubWorld.DynamicBodies[i].ClearPreviousBacktrackStates();
+                        hubWorld.DynamicBodies[i].ClearPreviousBacktrackStates(true);
                     }
                 }
             }
@@ -825,7 +825,7 @@ namespace TheBridge.Levels.Hub
                     if ((((GameWorld.player.body.Position.Y > 3150f) && (GameWorld.player.body.Position.Y <= 3310f)) &&
                          (GameClock.DTNow >= nextTreeRustleNoise)))
                     {
-                        var soundInfo = GameWorld.audioManager.PlaySound(true, SoundType.TreeRustle, 0.8f, -0.25f);
+                        var soundInfo = GameWorld.audioManager.PlaySound(true, SoundType.TreeRustle, 0.8f, -0.25f, 0f);
                         if (soundInfo.HasValue && (soundInfo.Value.SoundEffect != null))
                         {
                             // The next rustle waits 90% of the sound's length, so rustles slightly
@@ -885,18 +885,18 @@ namespace TheBridge.Levels.Hub
                 if (appleFallFrame < 22)
                 {
 
-                    Vector2 appleLocation;
-                    Vector2 appleOrigin;
+                    Vector2 appleLocation = Vector2.Zero;
+                    Vector2 appleOrigin = Vector2.Zero;
                     if (hubWorld.fallingApple == null)
                     {
-                        hubWorld.GetFallingAppleLocationAndOrigin(out appleLocation, out appleOrigin, 22);
+                        hubWorld.GetFallingAppleLocationAndOrigin(ref appleLocation, ref appleOrigin, 22, false);
                         // The apple is first built at frame 22's location, then moved each frame
                         // below.
                         hubWorld.fallingApple = new Apple(hubWorld, 0.6519f, 0f, 14,
                                                           HubWorld.AppleFallPosition + appleFallOffset + appleLocation,
                                                           GravityPlane.Normal, Apple.AppleThatFallsOnHeadDrawOffset, appleOrigin);
                     }
-                    hubWorld.GetFallingAppleLocationAndOrigin(out appleLocation, out appleOrigin, appleFallFrame);
+                    hubWorld.GetFallingAppleLocationAndOrigin(ref appleLocation, ref appleOrigin, appleFallFrame, false);
                     hubWorld.fallingApple.body.Position = HubWorld.AppleFallPosition + appleFallOffset + appleLocation;
                     hubWorld.fallingApple.DrawMe = false;
                     hubWorld.fallingApple.body.Enabled = false;

@@ -24,7 +24,7 @@ namespace TheBridge.Levels.Hub
 
 		private readonly ContentManager Content;
 		private readonly List<ImageType> Names;
-		public AreaRegions.ContainingArea Area;
+		public ContainingArea Area;
 
 		public bool HasLoaded, OnlyLoadWhenMirrored, OnlyUnloadWhenEnableFakeTree, IsSpecialPlayerDrawnInverted, IsSpecialAfterWorld3, UnloadWhenPlayerNotAsleep, DontLoadWhenNotStartingAsleep, ForceLoadedWhenEndingScreenShows, IsSpecialHubUI;
 		public bool isPending;
@@ -53,7 +53,7 @@ namespace TheBridge.Levels.Hub
 		    this.usePlayerPositionAsCameraPosition = usePlayerPositionAsCameraPosition;
 
 		    OnlyLoadWhenMirrored = onlyLoadWhenMirrored;
-		    Area = new AreaRegions.ContainingArea();
+		    Area = new ContainingArea();
 		    Content = new ContentManager(GameWorld.SharedContent.ServiceProvider,
 		                                 GameWorld.SharedContent.RootDirectory);
 		    HasLoaded = false;

@@ -18,12 +18,10 @@ using TheBridge.LevelObjects.Mechanics.Enums;
 using TheBridge.LevelObjects.PhysicalObjects;
 using TheBridge.LevelObjects.Platforms.Standard;
 using TheBridge.LevelObjects.SceneryObjects;
-using TheBridge.LevelObjects.Triggers.Mechanic;
 using TheBridge.Mathematics;
 using TheBridge.Mathematics.AreaRegions;
 using TheBridge.Rendering;
 using TheBridge.Storage;
-using TheBridge.Storage.Saving;
 
 namespace TheBridge.Levels.Hub {
     class HubHouse : Platform {

@@ -1,7 +1,6 @@
 using TheBridge.Audio.Enums;
 using TheBridge.GameElements;
 using TheBridge.Levels;
-using TheBridge.Menus.MenuItems;
 using TheBridge.Screens.Hints;
 
 namespace TheBridge.Menus.MenuDelegates
@@ -28,7 +27,7 @@ namespace TheBridge.Menus.MenuDelegates
                 if (GameWorld.screens.Count > 0)
                     GameWorld.screens[GameWorld.screens.Count - 1].BeginFadeOut();
                 GameWorld.screens.Play(new HintScreen(level.Hints));
-                GameWorld.audioManager.PlaySound(SoundType.MenuSelect, 0.35f);
+                GameWorld.audioManager.PlaySound(false, SoundType.MenuSelect, 0.35f);
             }
         }
     }

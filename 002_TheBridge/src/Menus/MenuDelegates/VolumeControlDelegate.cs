@@ -31,7 +31,7 @@ namespace TheBridge.Menus.MenuDelegates
                     else
                         GameWorld.audioManager.SoundVolume += 0.1f;
                     // A higher pitch (0.3) marks a step up.
-                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, 0.3f);
+                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, 0.3f, 0f);
                 }
                 else
                 {
@@ -43,7 +43,7 @@ namespace TheBridge.Menus.MenuDelegates
                     else
                         GameWorld.audioManager.SoundVolume -= 0.1f;
                     // A lower pitch (-0.3) marks a step down.
-                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, -0.3f);
+                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, -0.3f, 0f);
                 }
             }
             else
@@ -57,7 +57,7 @@ namespace TheBridge.Menus.MenuDelegates
                         GameWorld.audioManager.MusicVolume = 0;
                     else
                         GameWorld.audioManager.MusicVolume += 0.1f;
-                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, 0.3f);
+                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, 0.3f, 0f);
                 }
                 else
                 {
@@ -68,7 +68,7 @@ namespace TheBridge.Menus.MenuDelegates
                         GameWorld.audioManager.MusicVolume = 1;
                     else
                         GameWorld.audioManager.MusicVolume -= 0.1f;
-                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, - 0.3f);
+                    GameWorld.audioManager.PlaySound(false, SoundType.MenuVolume, 1, - 0.3f, 0f);
                 }
             }
         }

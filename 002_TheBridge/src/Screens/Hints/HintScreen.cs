@@ -81,8 +81,7 @@ namespace TheBridge.Screens.Hints
                 StringManager.GetString(Phrase.Hint) + " " + hintsToDisplay + " " + StringManager.GetString(Phrase.Of) + " " + hints.Length,
                 new Vector2(960, 140),
                 TitleScale,
-                true,
-                isWrappable: true);
+                true);
             // tell the player how to close the box
             if (hintsToDisplay == hints.Length)
             {
@@ -105,7 +104,7 @@ namespace TheBridge.Screens.Hints
                         TitleScale,
                         true,
                         bottomLocation,
-                        ImageType.EscKey,
+                        Microsoft.Xna.Framework.Input.Keys.Escape,
                         TitleScale * 1.5f,
                         -10,
                         1,
@@ -160,7 +159,7 @@ namespace TheBridge.Screens.Hints
                         TitleScale,
                         true,
                         new Vector2(1920 - TitleScale * Drawer.fontBold.MeasureString(StringManager.GetString(Phrase.ReturnToGame)).X / 2 - 150, bottomLocation.Y),
-                        ImageType.EscKey,
+                        Microsoft.Xna.Framework.Input.Keys.Escape,
                         TitleScale * 1.5f,
                         -10,
                         1,
@@ -189,8 +188,7 @@ namespace TheBridge.Screens.Hints
                     StringManager.GetString(hints[i]),
                     new Vector2(960, height),
                     newScale,
-                    true,
-                    isWrappable: true);
+                    true);
                 height += Spacing;
             }
         }
@@ -231,7 +229,7 @@ namespace TheBridge.Screens.Hints
             {
                 FadingOut = true;
                 transparency.GoTo(0, 0.7f, true, TransitionType.Cubic);
-                GameWorld.audioManager.PlaySound(Audio.Enums.SoundType.MenuExit, 0.5f);
+                GameWorld.audioManager.PlaySound(false, Audio.Enums.SoundType.MenuExit, 0.5f);
             }
         }
 

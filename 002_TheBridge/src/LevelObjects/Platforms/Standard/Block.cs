@@ -17,7 +17,6 @@ using FarseerPhysics.Dynamics.Contacts;
 using TheBridge.Clock;
 using TheBridge.Audio;
 using TheBridge.GameElements;
-using TheBridge.LevelObjects.Player;
 using TheBridge.LevelObjects.Platforms.Death;
 
 

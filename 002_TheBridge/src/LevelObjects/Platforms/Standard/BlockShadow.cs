@@ -1,12 +1,9 @@
 using TheBridge.GameElements;
 using TheBridge.Levels;
-using TheBridge.Levels.Default;
 using TheBridge.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using TheBridge.Ai;
 using TheBridge.Clock;
-using TheBridge.LevelObjects.StaticObjects;
 
 namespace TheBridge.LevelObjects.Platforms.Standard
 {

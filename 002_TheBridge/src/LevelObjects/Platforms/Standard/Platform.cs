@@ -8,7 +8,6 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics;
 using TheBridge.Rendering;
-using TheBridge.CollisionCategories;
 using TheBridge.Levels;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
@@ -16,11 +15,6 @@ using FarseerPhysics.Controllers;
 using Microsoft.Xna.Framework.Input;
 using Windows7.Multitouch.Directives;
 using Microsoft.Xna.Framework.Storage;
-using TheBridge.LevelObjects.Characters;
-using TheBridge.LevelObjects.Characters.Enemies.Standard;
-using TheBridge.LevelObjects.Hazards.Weapons;
-using TheBridge.LevelObjects.GameplayElements;
-using TheBridge.Timing;
 #endregion
 
 namespace TheBridge.LevelObjects.Platforms.Standard
@@ -609,6 +603,16 @@ namespace TheBridge.LevelObjects.Platforms.Standard
             //Rotation
             body.Rotation = rotation;
             body.Enabled = true;
+        }
+
+        public Platform(Level level, float layerDepth, Vector2 position, float rotation, Vertices vertices, Vector2 imageOrigin) :
+            this(level, layerDepth, position, rotation, vertices, imageOrigin, 0.5f, true, true)
+        {
+        }
+
+        public Platform(Level level, float layerDepth, Vector2 position, float rotation, Shape shape) :
+            this(level, layerDepth, position, rotation, shape, 0.5f, true, false)
+        {
         }
 
         public Platform(Level level, float layerDepth, Vector2 position, float rotation, Shape shape, float scale, bool playerCollidable, bool ignoreShadow) :
