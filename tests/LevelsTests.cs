@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using TheBridge.Awards;
+using TheBridge.GameElements;
+using TheBridge.LevelObjects.Mechanics;
+using TheBridge.Levels;
+using TheBridge.Levels.Enums;
+using TheBridge.Rendering;
+using TheBridge.Storage;
+using Xunit;
+
+namespace TheBridge.Tests
+{
+    [Collection("GameWorld")]
+    public class LevelsTests
+    {
+        private static readonly LevelTitle[] PresentLevels =
+        {
+            LevelTitle.World1Level2, LevelTitle.World2Level2, LevelTitle.World2Level6, LevelTitle.World3Level5, LevelTitle.World4Level1,
+            LevelTitle.World4Level2, LevelTitle.World4Level3, LevelTitle.World4Level5, LevelTitle.World4Level6
+        };
+        private static readonly LevelTitle[] Hallways = { LevelTitle.World1Hub, LevelTitle.World2Hub, LevelTitle.World3Hub, LevelTitle.World4Hub };
+        private static GameWorld game;
+
+        /// <summary>
+        /// The game as the program starts it, its saves in a folder of their own.
+        /// </summary>
+        private static void StartGame()
+        {
+            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "levels-" + Guid.NewGuid().ToString("N")));
+            if (game == null)
+            {
+                game = new GameWorld();
+                game.RunOneFrame();
+            }
+            GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
+            GameWorld.gameSaver.Update();
+            LevelTimesManager.Load();
+            AwardManager.Initiallize();
+            LevelManager.Reset();
+        }
+
+        private static Vector2 Size(BoxType boxType)
+        {
+            var vertices = BoxStatic.Get(boxType);
+            return new Vector2(vertices.Max(v => v.X) - vertices.Min(v => v.X), vertices.Max(v => v.Y) - vertices.Min(v => v.Y));
+        }
+
+        [Fact]
+        public void GridPositionsAndBoxesUseTheCellOf178Units()
+        {
+            BoxStatic.Load();
+            Assert.Equal(new Vector2(801f, 534f), BoxStatic.FromGridPosition(4.5f, 3));
+            Assert.Equal(new Vector2(356f, 178f), Size(BoxType.box2by1));
+            Assert.Equal(new Vector2(178f, 89f), Size(BoxType.box1byp5));
+            Assert.Equal(new Vector2(2670f, 2670f), Size(BoxType.box15by15));
+        }
+
+        [Fact]
+        public void EachPresentLevelLeadsBackToItsWorldsHallway()
+        {
+            Assert.Equal(
+                new[] { LevelTitle.World1Hub, LevelTitle.World2Hub, LevelTitle.World2Hub, LevelTitle.World3Hub, LevelTitle.World4Hub, LevelTitle.World4Hub, LevelTitle.World4Hub, LevelTitle.World4Hub, LevelTitle.World4Hub },
+                PresentLevels.Select(LevelManager.GetNextLevel));
+            Assert.Equal(LevelTitle.Null, LevelManager.GetNextLevel(LevelTitle.World1Hub));
+        }
+
+        [Fact]
+        public void EveryHallwayDoorBuildsALevelAndAnAbsentOneGivesTheHallway()
+        {
+            StartGame();
+            foreach (LevelTitle hallway in Hallways)
+            {
+                var doors = (LevelManager.SwitchToLevelWithoutLoader(hallway) as Level).LevelObjects.OfType<Goal>().Skip(1).Select(g => g.nextLevel).ToList();
+                Assert.Equal(6, doors.Count);
+                foreach (LevelTitle door in doors)
+                {
+                    Level level = LevelManager.SwitchToLevelWithoutLoader(door) as Level;
+                    Assert.Equal(PresentLevels.Contains(door) ? door : hallway, level.levelTitle);
+                }
+            }
+        }
+
+        [Fact]
+        public void AWinIsSavedReadBackAndOpensTheNextDoor()
+        {
+            StartGame();
+            LevelManager.RecordWinLevel(LevelTitle.World4Level1);
+            Assert.True(LevelTimesManager.HasBeatenLevel(LevelTitle.World4Level1, false));
+
+            GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
+            GameWorld.gameSaver.Update();
+            LevelTimesManager.Load();
+            LevelManager.Reset();
+            LevelManager.MakeSureSaveIsFresh();
+            Assert.True(LevelTimesManager.HasBeatenLevel(LevelTitle.World4Level1, false));
+
+            var doors = (LevelManager.SwitchToLevelWithoutLoader(LevelTitle.World4Hub) as Level).LevelObjects.OfType<Goal>().ToList();
+            Assert.True(doors[2].IsOpen);
+            Assert.False(doors[3].IsOpen);
+        }
+
+        [Fact]
+        public void AnAwardWonOnceIsNotShownAgainAfterAReload()
+        {
+            StartGame();
+            AwardManager.Earn(AwardType.ChapterI);
+            AwardManager.Update();
+            Assert.True(AwardManager.IsShowingNotification);
+
+            AwardManager.Initiallize();
+            LevelTimesManager.Load();
+            GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
+            GameWorld.gameSaver.Update();
+            LevelManager.Reset();
+            LevelManager.MakeSureSaveIsFresh();
+            Assert.True(AwardManager.Awards[(int)AwardType.ChapterI - 1].hasWonAward);
+            AwardManager.Earn(AwardType.ChapterI);
+            AwardManager.Update();
+            Assert.False(AwardManager.IsShowingNotification);
+        }
+    }
+}
