@@ -13,8 +13,6 @@ namespace TheBridge.Levels
     using FarseerPhysics.Common;
     using FarseerPhysics.Dynamics;
     using FarseerPhysics.Factories;
-    using FarseerPhysics.TestBed;
-    using FarseerPhysics.TestBed.Framework;
 
     using TheBridge.Rendering;
     using TheBridge.Cameras;

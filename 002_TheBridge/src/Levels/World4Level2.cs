@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using TheBridge.Rendering;
 using Microsoft.Xna.Framework.Input;
 using TheBridge.Levels.LevelActionDelegates;
-using FarseerPhysics.DebugViews;
 using TheBridge.Levels;
 using TheBridge.LevelObjects;
 using TheBridge.LevelObjects.PhysicalObjects;

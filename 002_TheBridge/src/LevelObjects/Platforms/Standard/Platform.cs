@@ -12,7 +12,6 @@ using TheBridge.CollisionCategories;
 using TheBridge.Levels;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
-using FarseerPhysics.Controllers;
 using Microsoft.Xna.Framework.Input;
 using Windows7.Multitouch.Directives;
 using Microsoft.Xna.Framework.Storage;
