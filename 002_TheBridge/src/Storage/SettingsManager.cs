@@ -77,28 +77,28 @@ namespace TheBridge.Storage
         /// <summary>Writes the current values; a failure to write is ignored.</summary>
         public static void WriteFile()
         {
-            string[] lines =
-            {
-                "MusicVolume=" + GameWorld.audioManager.MusicVolume.ToString(CultureInfo.InvariantCulture),
-                "SoundVolume=" + GameWorld.audioManager.SoundVolume.ToString(CultureInfo.InvariantCulture),
-                "Language=" + StringManager.CurrentLanguageIndex,
-                "FullScreen=" + GameWorld.graphicsManager.IsFullScreen,
-                "Width=" + GameWorld.graphicsManager.PreferredBackBufferWidth,
-                "Height=" + GameWorld.graphicsManager.PreferredBackBufferHeight,
-                "Borders=" + Drawer.TurnOnBorders,
-                "Rumble=" + Controller.EnableRumbling,
-                "Tilt=" + Controller.EnableTilt,
-                "InvertTilt=" + Controller.InvertTilt,
-                "HasEverTilted=" + PCIntegrator.HasEverTilted,
-                "WalkLeft=" + Controller.CustomWalkLeft,
-                "WalkRight=" + Controller.CustomWalkRight,
-                "RotateCounterClockwise=" + Controller.CustomRotateCounterClockwise,
-                "RotateClockwise=" + Controller.CustomRotateClockwise,
-                "OpenDoorAndInvert=" + Controller.CustomOpenDoorAndInvert,
-                "Backtrack=" + Controller.CustomBacktrack,
-            };
             try
             {
+                string[] lines =
+                {
+                    "MusicVolume=" + GameWorld.audioManager.MusicVolume.ToString(CultureInfo.InvariantCulture),
+                    "SoundVolume=" + GameWorld.audioManager.SoundVolume.ToString(CultureInfo.InvariantCulture),
+                    "Language=" + StringManager.CurrentLanguageIndex,
+                    "FullScreen=" + GameWorld.graphicsManager.IsFullScreen,
+                    "Width=" + GameWorld.graphicsManager.PreferredBackBufferWidth,
+                    "Height=" + GameWorld.graphicsManager.PreferredBackBufferHeight,
+                    "Borders=" + Drawer.TurnOnBorders,
+                    "Rumble=" + Controller.EnableRumbling,
+                    "Tilt=" + Controller.EnableTilt,
+                    "InvertTilt=" + Controller.InvertTilt,
+                    "HasEverTilted=" + PCIntegrator.HasEverTilted,
+                    "WalkLeft=" + Controller.CustomWalkLeft,
+                    "WalkRight=" + Controller.CustomWalkRight,
+                    "RotateCounterClockwise=" + Controller.CustomRotateCounterClockwise,
+                    "RotateClockwise=" + Controller.CustomRotateClockwise,
+                    "OpenDoorAndInvert=" + Controller.CustomOpenDoorAndInvert,
+                    "Backtrack=" + Controller.CustomBacktrack,
+                };
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
                 File.WriteAllLines(FilePath, lines);
             }
