@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using TheBridge.Clock;
@@ -19,19 +20,22 @@ using Xunit;
 namespace TheBridge.Tests
 {
     /// <summary>
-    /// Input, settings, menus and particles, on one game loaded the way the program starts it.
-    /// In the sensor collection, because the tilt test gives the sensor stand-in a reading.
+    /// Input, settings, menus and particles, on a game loaded the way the program starts it. The
+    /// tilt test gives the sensor stand-in a reading, so the sensor tests share this collection.
     /// </summary>
-    [Collection("Sensor")]
+    [Collection("GameWorld")]
     public class CoreTests
     {
-        static readonly string folder = Path.Combine(Path.GetTempPath(), "thebridge-core-tests");
+        /// <summary>Every game the tests start keeps its settings in a file of its own.</summary>
+        [ModuleInitializer]
+        internal static void UseOwnSettingsFile()
+        {
+            Environment.SetEnvironmentVariable("THEBRIDGE_SETTINGS", Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N") + ".txt"));
+        }
 
         static readonly Lazy<GameWorld> game = new Lazy<GameWorld>(() =>
         {
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("THEBRIDGE_SETTINGS", Path.Combine(folder, "settings.txt"));
-            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", folder);
+            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N")));
             GameWorld world = new GameWorld();
             world.RunOneFrame();
             return world;
@@ -40,9 +44,7 @@ namespace TheBridge.Tests
         /// <summary>Holds exactly these keys on the keyboard and lets the controller read them.</summary>
         static void Hold(params Keys[] keys)
         {
-            List<Keys> held = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            held.Clear();
-            held.AddRange(keys);
+            typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(keys) });
             GameWorld.controller.Update();
         }
 
