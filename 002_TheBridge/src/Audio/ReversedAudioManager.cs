@@ -174,22 +174,24 @@ namespace TheBridge.Audio
         }
 
         /// <summary>
-        /// Reads the samples of an uncompressed compiled sound file (header, type readers, then the
-        /// wave format, the sample data and the loop and duration values) and reverses their
-        /// order. Only 16-bit PCM is read; anything else gives null.
+        /// Reads the samples of a compiled sound file (header, type readers, then the wave format,
+        /// the sample data and the loop and duration values; uncompressed or LZ4-compressed) and
+        /// reverses their order. Only 16-bit PCM is read; anything else gives null.
         /// </summary>
         static Samples ReadReversedSamples(string file)
         {
+            byte[] bytes;
             using (Stream stream = TitleContainer.OpenStream(file))
-            using (BinaryReader reader = new BinaryReader(stream, Encoding.UTF8))
+            using (MemoryStream memory = new MemoryStream())
             {
-                if (new string(reader.ReadChars(3)) != "XNB")
-                    return null;
-                reader.ReadByte();
-                reader.ReadByte();
-                if ((reader.ReadByte() & 0xC0) != 0)
-                    return null;
-                reader.ReadUInt32();
+                stream.CopyTo(memory);
+                bytes = memory.ToArray();
+            }
+            if (bytes.Length < 10 || Encoding.ASCII.GetString(bytes, 0, 3) != "XNB" || (bytes[5] & 0x80) != 0)
+                return null;
+            byte[] body = (bytes[5] & 0x40) != 0 ? DecodeLz4(bytes, 14, BitConverter.ToInt32(bytes, 10)) : new ArraySegment<byte>(bytes, 10, bytes.Length - 10).ToArray();
+            using (BinaryReader reader = new BinaryReader(new MemoryStream(body), Encoding.UTF8))
+            {
                 int readerCount = reader.Read7BitEncodedInt();
                 for (int i = 0; i < readerCount; i++)
                 {
@@ -208,6 +210,34 @@ namespace TheBridge.Audio
                     Array.Copy(data, i, reversed, reversed.Length - frame - i, frame);
                 return new Samples { Data = reversed, SampleRate = BitConverter.ToInt32(format, 4), Channels = channels };
             }
+        }
+
+        /// <summary>
+        /// Unpacks an LZ4 block: each sequence is a token (literal count, match length - 4), the
+        /// literals, then a two-byte offset back into the output and the match to copy from there.
+        /// </summary>
+        static byte[] DecodeLz4(byte[] source, int start, int size)
+        {
+            byte[] output = new byte[size];
+            int s = start, d = 0;
+            while (s < source.Length && d < size)
+            {
+                int token = source[s++], literals = token >> 4, length = token & 15, b;
+                if (literals == 15)
+                    do { b = source[s++]; literals += b; } while (b == 255);
+                Array.Copy(source, s, output, d, literals);
+                s += literals;
+                d += literals;
+                if (s >= source.Length)
+                    break;
+                int offset = source[s] | source[s + 1] << 8;
+                s += 2;
+                if (length == 15)
+                    do { b = source[s++]; length += b; } while (b == 255);
+                for (length += 4; length > 0; length--, d++)
+                    output[d] = output[d - offset];
+            }
+            return output;
         }
     }
 }
