@@ -14,6 +14,8 @@ namespace TheBridge.Input.Enums
         LeftTrigger,
         RightTrigger,
         SelectionLeft,
-        SelectionRight
+        SelectionRight,
+        SelectionUp,
+        SelectionDown
     }
 }
