@@ -411,13 +411,16 @@ namespace TheBridge.LevelObjects.Mechanics
         {
             if (state == PlayerState.Beginning && level.camera != null && !level.camera.IsCinematicCameraRunning())
                 StartDrawing();
-            else if (state == PlayerState.BeingDrawn && GetFrameIndex() >= TextureStatic.GetFrames(ImageType.PlayerDrawnWhite))
+            else if ((state == PlayerState.BeingDrawn && GetFrameIndex() >= TextureStatic.GetFrames(ImageType.PlayerDrawnWhite)) ||
+                (state == PlayerState.WakingUp && GetFrameIndex() >= TextureStatic.GetFrames(WakingImage())))
             {
                 SetState(PlayerState.Idle);
                 shadow.Transparency.GoTo(1f, 0.5f);
+
+                // Play begins: history is recorded from here on (Level.Reset stops it).
+                if (this == GameWorld.player)
+                    TimeBacktracker.Reset();
             }
-            else if (state == PlayerState.WakingUp && GetFrameIndex() >= TextureStatic.GetFrames(WakingImage()))
-                SetState(PlayerState.Idle);
         }
 
         void PlaySounds()

@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.Reflection;
+using FarseerPhysics.Dynamics;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using TheBridge.Clock;
+using TheBridge.GameElements;
+using TheBridge.LevelObjects.Mechanics;
+using TheBridge.LevelObjects.Mechanics.Enums;
+using TheBridge.LevelObjects.Platforms.Death;
+using TheBridge.Levels;
+using TheBridge.Screens;
+using Xunit;
+
+namespace TheBridge.Tests
+{
+    /// <summary>
+    /// The player in the first level of world 1 (standing on its floor at the start point), driven
+    /// through the keyboard and the game's controller, frame by frame as GameWorld.Update does.
+    /// </summary>
+    [Collection("GameWorld")]
+    public class PlayerTests
+    {
+        const long FrameTicks = 166667;
+        static GameWorld game;
+
+        static void Hold(params Keys[] keys)
+        {
+            typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(keys) });
+        }
+
+        static void Run(Level level, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                GameClock.Now += FrameTicks;
+                GameClock.BacktrackNow = System.Math.Max(0, GameClock.BacktrackNow + (TimeBacktracker.IsActive() ? -FrameTicks : FrameTicks));
+                GameWorld.controller.Update();
+                TimeBacktracker.Update();
+                level.Update();
+            }
+        }
+
+        /// <summary>
+        /// Enters the level, draws the player in and lets him settle.
+        /// </summary>
+        static Level Start(out Player player)
+        {
+            if (game == null)
+            {
+                game = new GameWorld();
+                game.RunOneFrame();
+            }
+            Hold();
+            Level level = new World1Level2();
+            GameWorld.screens.Clear();
+            GameWorld.screens.Add(level);
+            player = GameWorld.player;
+            player.StartDrawing();
+            Run(level, 240);
+            Assert.Equal(PlayerState.Idle, player.state);
+            return level;
+        }
+
+        [Fact]
+        public void WalksRightFacingRightThenComesToRestIdle()
+        {
+            Level level = Start(out Player player);
+            player.FacingRight = false;
+            float startX = player.body.Position.X;
+
+            Hold(Keys.D);
+            Run(level, 40);
+            Assert.True(player.body.Position.X > startX + 60);
+            Assert.True(player.FacingRight);
+            Assert.Equal(PlayerState.Walking, player.state);
+
+            Hold();
+            Run(level, 60);
+            Assert.Equal(PlayerState.Idle, player.state);
+            Assert.True(player.body.LinearVelocity.Length() < 5);
+        }
+
+        [Fact]
+        public void AfterAQuarterTurnOfGravityWalkingFollowsTheWallItLandsOn()
+        {
+            Level level = Start(out Player player);
+            // Gravity turns from down to left; the player falls onto the level's left wall.
+            level.physicsSimulator.RotateGravity(-MathHelper.PiOver2, GravityPlane.Normal);
+            Run(level, 120);
+            Assert.Equal(PlayerState.Idle, player.state);
+            Vector2 landed = player.body.Position;
+
+            Hold(Keys.A); // left of a player standing on the left wall is up the screen
+            Run(level, 40);
+            Assert.True(player.body.Position.Y < landed.Y - 60);
+            Assert.True(System.Math.Abs(player.body.Position.X - landed.X) < 10);
+            Assert.False(player.FacingRight);
+        }
+
+        [Fact]
+        public void ADeathBallErasesThePlayerAndTheLevelOverScreenFollows()
+        {
+            Level level = Start(out Player player);
+            DeathBall ball = new DeathBall(level, 0.5f, player.body.Position + new Vector2(60, 0), 0f, GravityPlane.Normal);
+            level.DynamicBodies.Add(ball);
+            level.LevelObjects.Add(ball);
+
+            Run(level, 1);
+            Assert.Equal(PlayerState.Dying, player.state);
+            Assert.False(player.CanMove());
+
+            Run(level, 120);
+            Assert.Contains(GameWorld.screens, screen => screen is LevelOverScreen);
+        }
+
+        [Fact]
+        public void RewindingReturnsThePlayerToAnEarlierPositionAndState()
+        {
+            Level level = Start(out Player player);
+            Hold(Keys.D);
+            Run(level, 30);
+            Vector2 earlier = player.body.Position;
+            long earlierTime = GameClock.BacktrackNow;
+            Run(level, 30);
+            Hold();
+            Run(level, 60);
+            Assert.Equal(PlayerState.Idle, player.state);
+
+            Hold(Keys.Space);
+            TimeBacktracker.Begin();
+            while (TimeBacktracker.IsActive() && GameClock.BacktrackNow > earlierTime)
+                Run(level, 1);
+
+            Assert.True(Vector2.Distance(earlier, player.body.Position) < 10);
+            Assert.Equal(PlayerState.Walking, player.state);
+            Hold();
+        }
+
+        [Fact]
+        public void ASleepingPlayerSleepsUntilWokenThenWakesToIdle()
+        {
+            Level level = Start(out Player player);
+            player.EnterSleep();
+            Run(level, 120);
+            Assert.Equal(PlayerState.Sleeping, player.state);
+            Assert.False(player.CanMove());
+
+            player.WakeUp();
+            Assert.Equal(PlayerState.WakingUp, player.state);
+            Run(level, 600);
+            Assert.Equal(PlayerState.Idle, player.state);
+        }
+    }
+}
