@@ -16,7 +16,8 @@ namespace TheBridge.Tests
 {
     /// <summary>
     /// The player in the first level of world 1 (standing on its floor at the start point), driven
-    /// through the keyboard and the game's controller, frame by frame as GameWorld.Update does.
+    /// through the keyboard and the game's controller, frame by frame in GameWorld.Update's order,
+    /// on a clock that moves one sixtieth of a second a frame.
     /// </summary>
     [Collection("GameWorld")]
     public class PlayerTests
@@ -56,6 +57,9 @@ namespace TheBridge.Tests
             GameWorld.screens.Clear();
             GameWorld.screens.Add(level);
             player = GameWorld.player;
+            // The opening camera pan runs first; the player is drawn in once it is over.
+            for (int i = 0; i < 1200 && level.camera.IsCinematicCameraRunning(); i++)
+                Run(level, 1);
             player.StartDrawing();
             Run(level, 240);
             Assert.Equal(PlayerState.Idle, player.state);
