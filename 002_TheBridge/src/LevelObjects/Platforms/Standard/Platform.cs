@@ -11,7 +11,6 @@ using TheBridge.Rendering;
 using TheBridge.Levels;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
-using FarseerPhysics.Controllers;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 #endregion
