@@ -64,7 +64,7 @@ namespace TheBridge.LevelObjects.Mechanics
         readonly List<PlayerPosition> deadBodies = new List<PlayerPosition>();
         World bodyWorld;
         Level previousLevel;
-        bool grounded, hasShownLevelOver;
+        bool grounded, hasShownLevelOver, fellOff;
         int airFrames;
         float contactAngle;
         Vector2 groundNormal;
@@ -126,7 +126,7 @@ namespace TheBridge.LevelObjects.Mechanics
 
             FacingRight = previouslyFacingRight = true;
             Transparency = 1f;
-            canBeginDrawingPlayer = hasShownLevelOver = grounded = false;
+            canBeginDrawingPlayer = hasShownLevelOver = fellOff = grounded = false;
             CanRotateGravity = true;
             IsOnGrass = ImplementDampingHack = playerPreviouslyInverted = false;
             retainingRegion = null;
@@ -209,24 +209,29 @@ namespace TheBridge.LevelObjects.Mechanics
 
         /// <summary>
         /// Erased by a ball (true) the player plays the dying animation and leaves a corpse; otherwise
-        /// he fell off the map. Either way the level-over screen follows after DyingTicks.
+        /// he fell out of the level (the region calls this every frame he is in it). Either way the
+        /// level-over screen follows after DyingTicks, from which he may rewind.
         /// </summary>
         public void Kill(bool erased)
         {
-            if (state == PlayerState.Dying || state == PlayerState.FallingOffMap)
+            if (state == PlayerState.Dying || (fellOff && !erased))
                 return;
 
-            SetState(erased ? PlayerState.Dying : PlayerState.FallingOffMap);
             ResetDeathTime();
+
+            if (erased)
+                SetState(PlayerState.Dying);
+            else
+                fellOff = true;
         }
 
         /// <summary>
-        /// Restarts the wait before the level-over screen; every rewind step calls it.
+        /// Every rewind step calls this: a fall is forgotten and the wait of a dying player restarts.
         /// </summary>
         public void ResetDeathTime()
         {
             deathTime = GameClock.Now + DyingTicks;
-            hasShownLevelOver = false;
+            hasShownLevelOver = fellOff = false;
         }
 
         public void ClearDeadBodies()
@@ -236,7 +241,7 @@ namespace TheBridge.LevelObjects.Mechanics
 
         void TryFinishDying()
         {
-            if ((state != PlayerState.Dying && state != PlayerState.FallingOffMap) || hasShownLevelOver || GameClock.Now < deathTime)
+            if ((state != PlayerState.Dying && !fellOff) || hasShownLevelOver || GameClock.Now < deathTime)
                 return;
 
             hasShownLevelOver = true;
