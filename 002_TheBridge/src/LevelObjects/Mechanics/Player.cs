@@ -320,6 +320,14 @@ namespace TheBridge.LevelObjects.Mechanics
             FindGround(down);
 
             float input = CanMove() && GameWorld.controller != null ? GameWorld.controller.Contains(ActionType.MoveHorizontal) : 0f;
+            if (input == 0 && CanMove() && GameWorld.controller != null && GameWorld.controller.TouchManager != null)
+            {
+                // Touching the world walks toward the touch (the manager answers -1.2345678e7 for none).
+                Vector2 touch = GameWorld.controller.TouchManager.GetMostRecentWorldTouchPoint();
+                float side = Vector2.Dot(touch - body.Position, new Vector2(down.Y, -down.X));
+                if (touch.X != -1.2345678e7f && Math.Abs(side) > HalfWidth)
+                    input = Math.Sign(side);
+            }
             bool steep = grounded && -Vector2.Dot(groundNormal, down) < MaxStandUp && retainingRegion == null;
 
             if (input != 0)
