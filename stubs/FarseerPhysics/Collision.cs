@@ -168,6 +168,7 @@ namespace FarseerPhysics.Collision
             public int Parent;
             public int Child1;
             public int Child2;
+            public int Height;
 
             public bool IsLeaf
             {
@@ -316,6 +317,7 @@ namespace FarseerPhysics.Collision
             _nodes[id].Parent = -1;
             _nodes[id].Child1 = -1;
             _nodes[id].Child2 = -1;
+            _nodes[id].Height = 0;
             return id;
         }
 
@@ -420,13 +422,83 @@ namespace FarseerPhysics.Collision
             _nodes[leaf].Parent = -1;
         }
 
+        /// <summary>
+        /// Recomputes the boxes and heights from index up to the root, turning a node whose children
+        /// differ in height by more than one so the tree stays balanced.
+        /// </summary>
         private void Refit(int index)
         {
             while (index != -1)
             {
-                _nodes[index].Aabb = AABB.Combine(ref _nodes[_nodes[index].Child1].Aabb, ref _nodes[_nodes[index].Child2].Aabb);
+                index = Balance(index);
+                Fit(index);
                 index = _nodes[index].Parent;
             }
+        }
+
+        private void Fit(int index)
+        {
+            int c1 = _nodes[index].Child1, c2 = _nodes[index].Child2;
+            _nodes[index].Aabb = AABB.Combine(ref _nodes[c1].Aabb, ref _nodes[c2].Aabb);
+            _nodes[index].Height = 1 + Math.Max(_nodes[c1].Height, _nodes[c2].Height);
+        }
+
+        private int Balance(int a)
+        {
+            if (_nodes[a].IsLeaf || _nodes[a].Height < 2)
+            {
+                return a;
+            }
+            int b = _nodes[a].Child1, c = _nodes[a].Child2;
+            int balance = _nodes[c].Height - _nodes[b].Height;
+            if (balance > 1)
+            {
+                return Promote(a, c, true);
+            }
+            if (balance < -1)
+            {
+                return Promote(a, b, false);
+            }
+            return a;
+        }
+
+        /// <summary>
+        /// Lifts child x into a's place; a keeps x's shorter child and x keeps its taller one.
+        /// </summary>
+        private int Promote(int a, int x, bool xIsChild2)
+        {
+            int f = _nodes[x].Child1, g = _nodes[x].Child2;
+            int parent = _nodes[a].Parent;
+            _nodes[x].Child1 = a;
+            _nodes[x].Parent = parent;
+            _nodes[a].Parent = x;
+            if (parent == -1)
+            {
+                _root = x;
+            }
+            else if (_nodes[parent].Child1 == a)
+            {
+                _nodes[parent].Child1 = x;
+            }
+            else
+            {
+                _nodes[parent].Child2 = x;
+            }
+            int taller = _nodes[f].Height > _nodes[g].Height ? f : g;
+            int shorter = taller == f ? g : f;
+            _nodes[x].Child2 = taller;
+            if (xIsChild2)
+            {
+                _nodes[a].Child2 = shorter;
+            }
+            else
+            {
+                _nodes[a].Child1 = shorter;
+            }
+            _nodes[shorter].Parent = a;
+            Fit(a);
+            Fit(x);
+            return x;
         }
     }
 }

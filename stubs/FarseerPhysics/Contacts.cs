@@ -36,6 +36,7 @@ namespace FarseerPhysics.Dynamics.Contacts
         public const float Slop = 0.5f;
         public const float Baumgarte = 0.2f;
         public const float MaxCorrection = 8f;
+        public const float MaxSpeculative = 100f;
 
         public readonly Fixture FixtureA;
         public readonly Fixture FixtureB;
@@ -57,6 +58,7 @@ namespace FarseerPhysics.Dynamics.Contacts
         private readonly float[] _tangentMass = new float[2];
         private readonly float[] _bias = new float[2];
         private float _friction;
+        private float _margin = Speculative;
 
         public Contact(Fixture fixtureA, Fixture fixtureB)
         {
@@ -103,9 +105,11 @@ namespace FarseerPhysics.Dynamics.Contacts
 
         /// <summary>
         /// Recomputes the points from the current poses, keeping the impulses of points that persist.
+        /// Gaps up to the distance the bodies close in one step dt are kept as points too.
         /// </summary>
-        internal void Update()
+        internal void Update(float dt)
         {
+            _margin = Speculative + Math.Min(dt * (FixtureA.Body.Velocity - FixtureB.Body.Velocity).Length(), MaxSpeculative);
             float n0 = _normalImpulses[0], n1 = _normalImpulses[1];
             float t0 = _tangentImpulses[0], t1 = _tangentImpulses[1];
             int k0 = PointCount > 0 ? _keys[0] : -1, k1 = PointCount > 1 ? _keys[1] : -1;
@@ -152,7 +156,7 @@ namespace FarseerPhysics.Dynamics.Contacts
             Vector2 d = cb - ca;
             float distance = d.Length();
             float separation = distance - a.Radius - b.Radius;
-            if (separation > Speculative)
+            if (separation > _margin)
             {
                 return;
             }
@@ -208,7 +212,7 @@ namespace FarseerPhysics.Dynamics.Contacts
                 }
             }
             float separation = distance - circle.Radius;
-            if (separation > Speculative)
+            if (separation > _margin)
             {
                 return;
             }
@@ -263,12 +267,12 @@ namespace FarseerPhysics.Dynamics.Contacts
             ToWorld(b, ref xfB, out vb, out nb);
             int edgeA, edgeB;
             float separationA = FindMaxSeparation(va, na, vb, out edgeA);
-            if (separationA > Speculative)
+            if (separationA > _margin)
             {
                 return;
             }
             float separationB = FindMaxSeparation(vb, nb, va, out edgeB);
-            if (separationB > Speculative)
+            if (separationB > _margin)
             {
                 return;
             }
@@ -305,11 +309,11 @@ namespace FarseerPhysics.Dynamics.Contacts
             int key = (flip ? 1 << 20 : 0) | refEdge << 10 | incident;
             float s1 = Vector2.Dot(normal, p1 - r1);
             float s2 = Vector2.Dot(normal, p2 - r1);
-            if (s1 <= Speculative)
+            if (s1 <= _margin)
             {
                 AddPoint(p1 - normal * (s1 / 2f), s1, key * 2);
             }
-            if (s2 <= Speculative && Vector2.DistanceSquared(p1, p2) > 1e-4f)
+            if (s2 <= _margin && Vector2.DistanceSquared(p1, p2) > 1e-4f)
             {
                 AddPoint(p2 - normal * (s2 / 2f), s2, key * 2 + 1);
             }

@@ -152,7 +152,7 @@ namespace FarseerPhysics.Dynamics
             }
 
             BroadPhase.UpdatePairs(_globals, _addPair);
-            Collide();
+            Collide(dt);
 
             foreach (Body body in DynamicBodyList)
             {
@@ -268,7 +268,7 @@ namespace FarseerPhysics.Dynamics
             _contactsByPair.Add(key, contact);
         }
 
-        private void Collide()
+        private void Collide(float dt)
         {
             for (int i = _contacts.Count - 1; i >= 0; i--)
             {
@@ -282,7 +282,7 @@ namespace FarseerPhysics.Dynamics
                 }
                 if (CollisionFilter.ShouldCollide(a, b))
                 {
-                    contact.Update();
+                    contact.Update(dt);
                 }
                 else
                 {
