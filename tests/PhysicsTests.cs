@@ -226,7 +226,8 @@ namespace TheBridge.Tests
             foreach (Vertices piece in pieces)
             {
                 area += piece.GetArea();
-                Assert.Equal(piece.GetArea(), new PolygonShape(piece, 1).Vertices.Length == piece.Count ? piece.GetArea() : -1f);
+                // A convex piece keeps every vertex in its shape's hull.
+                Assert.Equal(piece.Count, new PolygonShape(piece, 1).Vertices.Length);
             }
             Assert.Equal(outline.GetArea(), area, 2);
         }
