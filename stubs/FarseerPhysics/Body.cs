@@ -76,8 +76,10 @@ namespace FarseerPhysics.Dynamics
             get { return Xf.Position; }
             set
             {
+                // A small move stretches the fat boxes ahead; a warp does not.
+                Vector2 displacement = value - Xf.Position;
                 Xf.Position = value;
-                Synchronize(Vector2.Zero);
+                Synchronize(displacement.LengthSquared() < 2500f ? displacement : Vector2.Zero);
                 Awake = true;
             }
         }

@@ -48,6 +48,8 @@ namespace FarseerPhysics.Dynamics
         internal readonly BroadPhase BroadPhase = new BroadPhase();
         private readonly List<Contact> _contacts = new List<Contact>();
         private readonly Dictionary<long, Contact> _contactsByPair = new Dictionary<long, Contact>();
+        private readonly List<Contact> _activeContacts = new List<Contact>();
+        private readonly List<Joint> _activeJoints = new List<Joint>();
 
         /// <summary>
         /// Scratch for this world's queries and ray casts, so worlds on different threads share none.
@@ -172,7 +174,8 @@ namespace FarseerPhysics.Dynamics
                 body.Spin *= 1f / (1f + dt * body.AngularDamping);
             }
 
-            List<Contact> active = new List<Contact>();
+            List<Contact> active = _activeContacts;
+            active.Clear();
             foreach (Contact contact in _contacts)
             {
                 if (contact.PointCount > 0 && (contact.FixtureA.Body.InvMass > 0f || contact.FixtureB.Body.InvMass > 0f))
@@ -181,7 +184,8 @@ namespace FarseerPhysics.Dynamics
                     active.Add(contact);
                 }
             }
-            List<Joint> joints = new List<Joint>();
+            List<Joint> joints = _activeJoints;
+            joints.Clear();
             foreach (Joint joint in JointList)
             {
                 if (joint.IsActive)
