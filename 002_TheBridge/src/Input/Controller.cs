@@ -130,7 +130,7 @@ namespace TheBridge.Input
                 case ActionType.Select:
                     return Pressed(Keys.Enter) || Pressed(Buttons.A);
                 case ActionType.GoBack:
-                    return Pressed(Keys.Escape) || Pressed(Keys.Back) || Pressed(Buttons.B) || TouchManager.ContainsLeftSwipeGesture();
+                    return Pressed(Keys.Escape) || Pressed(Buttons.B) || TouchManager.ContainsLeftSwipeGesture();
                 case ActionType.Pause:
                     return Pressed(Keys.Escape) || Pressed(Buttons.Start) || TouchManager.ContainsDoubleTap();
                 case ActionType.SelectionLeft:
