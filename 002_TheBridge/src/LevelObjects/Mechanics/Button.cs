@@ -26,7 +26,7 @@ namespace TheBridge.LevelObjects.Mechanics
         /// <summary>
         /// The upward force on the cap beyond what cancels its own weight.
         /// </summary>
-        public float ButtonUpForceDelta = 20000f;
+        public float ButtonUpForceDelta = 27000f;
         /// <summary>
         /// The frictionless inner walls of the housing, when the button has them.
         /// </summary>
@@ -72,17 +72,17 @@ namespace TheBridge.LevelObjects.Mechanics
             this.scale = scale;
             up = new Vector2((float)System.Math.Sin(rotation), -(float)System.Math.Cos(rotation));
 
-            // Housing, in its own frame where up is -Y: a floor plate and two side walls around a
-            // 60 by 16 cap that travels 14 (times scale).
+            // Housing, in its own frame where up is -Y: a floor plate and two side walls as high as
+            // the pressed cap, around a 60 by 16 cap that travels 14 (times scale).
             float capHalfWidth = 30f * scale, capHalfHeight = 8f * scale, travel = 14f * scale, wall = 6f * scale;
             restOffset = capHalfHeight + travel;
             pressedOffset = restOffset - travel * pressFraction;
             buttonBody = BodyFactory.CreateBody(level.physicsSimulator, position, GravityPlane.Normal);
             buttonBody.BodyType = BodyType.Static;
-            AddBox(buttonBody, capHalfWidth + 2 * wall, wall / 2, new Vector2(0, wall / 2));
+            AddBox(buttonBody, capHalfWidth + wall, wall / 2, new Vector2(0, wall / 2));
             for (int side = -1; side <= 1; side += 2)
             {
-                Fixture f = AddBox(buttonBody, wall / 2, restOffset / 2 + capHalfHeight, new Vector2(side * (capHalfWidth + wall), -restOffset / 2 - capHalfHeight));
+                Fixture f = AddBox(buttonBody, wall / 2, capHalfHeight, new Vector2(side * (capHalfWidth + wall / 2), -capHalfHeight));
                 if (smoothInside)
                 {
                     f.Friction = 0f;
@@ -96,7 +96,7 @@ namespace TheBridge.LevelObjects.Mechanics
             body.BodyType = BodyType.Dynamic;
             AddBox(body, capHalfWidth - 1f, capHalfHeight, Vector2.Zero);
             body.Rotation = rotation;
-            body.LinearDamping = 5f;
+            body.LinearDamping = 1f;
             body.UserData = this;
         }
 
