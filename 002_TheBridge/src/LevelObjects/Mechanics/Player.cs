@@ -12,6 +12,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using TheBridge.Audio;
 using TheBridge.Audio.Enums;
+using TheBridge.Cameras;
 using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.Input.Enums;
