@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TheBridge.Tests
 {
-    [Collection("Sensor")]
+    [Collection("GameWorld")]
     public class SensorProxyTests
     {
         [Fact]
