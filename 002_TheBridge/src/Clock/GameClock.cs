@@ -1,4 +1,5 @@
 using System;
+using TheBridge.GameElements;
 
 namespace TheBridge.Clock
 {

@@ -34,6 +34,7 @@ namespace TheBridge.Levels
         public bool IgnorePlayerInversionForCamera;
         public float AveragePhysicsIterationTicks = 0;
         public bool IsGravityRotating;
+        public Phrase[] Hints;
         public List<LevelObject> LevelObjects;
         public List<PhysicalBody> PhysicalBodies;
         public Vector2 PlayerStartPosition;

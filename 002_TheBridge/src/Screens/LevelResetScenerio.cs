@@ -11,5 +11,6 @@ namespace TheBridge.Screens
         PlayerFallOff,
         KeyFallOff,
         PlayerTouchPlayer,
+        PlayerTalkToPlayer,
     }
 }

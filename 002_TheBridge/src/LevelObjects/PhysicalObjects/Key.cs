@@ -203,7 +203,7 @@ namespace TheBridge.LevelObjects.PhysicalObjects
                             {
                                 transitionPosition.Set(body.Position.X, body.Position.Y);
                                 transitionPosition.GoTo(goal.position.X, goal.position.Y, 1, false, TransitionType.Cubic);
-                                level.camera.PlaySpatialSound(false, body.Position, SoundType.KeyPickup);
+                                level.camera.PlaySpatialSound(false, body.Position, SoundType.KeyPickup, 1f, 0f);
                                 // Disabling the body marks the key as picked up for the rest of
                                 // Update and takes it out of the physics. This also keeps the
                                 // pickup from firing again.

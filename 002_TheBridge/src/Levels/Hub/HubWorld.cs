@@ -1359,7 +1359,7 @@ namespace TheBridge.Levels.Hub
 									// gravity rotation.
 									if (dimension != GravityPlane.OffsetVector)
 									{
-										HubWorld.IsGravityRotating = true;
+										this.IsGravityRotating = true;
 									}
 								}
 								if (num < 0f)
@@ -1370,7 +1370,7 @@ namespace TheBridge.Levels.Hub
 									}
 									if (dimension != GravityPlane.OffsetVector)
 									{
-										HubWorld.IsGravityRotating = true;
+										this.IsGravityRotating = true;
 									}
 								}
 							}

@@ -148,7 +148,7 @@ namespace TheBridge.Screens.Hints
                         TitleScale,
                         true,
                         new Vector2(TitleScale * Drawer.fontBold.MeasureString(StringManager.GetString(Phrase.ShowNextHint)).X / 2 + 170, bottomLocation.Y),
-                        ImageType.EnterKey,
+                        Microsoft.Xna.Framework.Input.Keys.Enter,
                         TitleScale * 1.5f,
                         -10,
                         1,
