@@ -62,6 +62,8 @@ namespace TheBridge.Tests
         {
             if (game == null)
             {
+                // The screens of a game made by another test class stay, since the game loads once.
+                GameWorld.screens?.Clear();
                 game = new GameWorld();
                 game.RunOneFrame();
             }
