@@ -23,9 +23,7 @@ namespace TheBridge.Tests
         static readonly Lazy<GameWorld> game = new Lazy<GameWorld>(() =>
         {
             Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N")));
-            GameWorld world = new GameWorld();
-            world.RunOneFrame();
-            return world;
+            return TestGame.Get();
         });
 
         /// <summary>A content manager of its own over the game's root, as the hub areas and screens make.</summary>

@@ -36,9 +36,7 @@ namespace TheBridge.Tests
         static readonly Lazy<GameWorld> game = new Lazy<GameWorld>(() =>
         {
             Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N")));
-            GameWorld world = new GameWorld();
-            world.RunOneFrame();
-            return world;
+            return TestGame.Get();
         });
 
         /// <summary>Holds exactly these keys on the keyboard and lets the controller read them.</summary>

@@ -32,8 +32,7 @@ namespace TheBridge.Tests
             Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "levels-" + Guid.NewGuid().ToString("N")));
             if (game == null)
             {
-                game = new GameWorld();
-                game.RunOneFrame();
+                game = TestGame.Get();
             }
             GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
             GameWorld.gameSaver.Update();

@@ -59,11 +59,16 @@ namespace TheBridge.Tests
         [Fact]
         public void MouseDragsBecomeTouchesInDesignScreenSpace()
         {
-            using (Game game = new Game())
+            // The tests' one game, its window set to 960x540 as the resolution menu sets it; a
+            // second Game would take the graphics context from under the first.
+            TestGame.Get();
+            GraphicsDeviceManager manager = GameWorld.graphicsManager;
+            Point size = new Point(manager.PreferredBackBufferWidth, manager.PreferredBackBufferHeight);
+            try
             {
-                GraphicsDeviceManager manager = new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 960, PreferredBackBufferHeight = 540 };
-                ((IGraphicsDeviceManager)manager).CreateDevice();
-                GameWorld.graphics = game.GraphicsDevice;
+                manager.PreferredBackBufferWidth = 960;
+                manager.PreferredBackBufferHeight = 540;
+                manager.ApplyChanges();
                 Drawer.CalculateRatio();
 
                 TouchManager touches = new TouchManager(IntPtr.Zero);
@@ -79,6 +84,13 @@ namespace TheBridge.Tests
                 Assert.Equal(new Vector2(200, 100), touches.touchMotions[firstDrag].firstTouchTime.ScreenPoint);
                 Rectangle button = new Rectangle(940, 520, 40, 40);
                 Assert.True(touches.IsFirstPointInRectangle(ref button));
+            }
+            finally
+            {
+                manager.PreferredBackBufferWidth = size.X;
+                manager.PreferredBackBufferHeight = size.Y;
+                manager.ApplyChanges();
+                Drawer.CalculateRatio();
             }
         }
     }

@@ -49,8 +49,7 @@ namespace TheBridge.Tests
         {
             if (game == null)
             {
-                game = new GameWorld();
-                game.RunOneFrame();
+                game = TestGame.Get();
             }
             Hold();
             Level level = new World1Level2();
