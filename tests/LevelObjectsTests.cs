@@ -62,10 +62,7 @@ namespace TheBridge.Tests
         {
             if (game == null)
             {
-                // The screens of a game made by another test class stay, since the game loads once.
-                GameWorld.screens?.Clear();
-                game = new GameWorld();
-                game.RunOneFrame();
+                game = TestGame.Game;
             }
             Hold();
             Level level = new World1Level2();
