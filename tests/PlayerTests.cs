@@ -7,7 +7,9 @@ using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.LevelObjects.Mechanics;
 using TheBridge.LevelObjects.Mechanics.Enums;
+using TheBridge.LevelObjects.PhysicalObjects;
 using TheBridge.LevelObjects.Platforms.Death;
+using TheBridge.LevelObjects.Platforms.Standard;
 using TheBridge.Levels;
 using TheBridge.Screens;
 using Xunit;
@@ -20,10 +22,19 @@ namespace TheBridge.Tests
     /// on a clock that moves one sixtieth of a second a frame.
     /// </summary>
     [Collection("GameWorld")]
-    public class PlayerTests
+    public class PlayerTests : System.IDisposable
     {
         const long FrameTicks = 166667;
         static GameWorld game;
+
+        /// <summary>
+        /// Leaves no level or held key behind for the next class's first game frame.
+        /// </summary>
+        public void Dispose()
+        {
+            Hold();
+            GameWorld.screens.Clear();
+        }
 
         static void Hold(params Keys[] keys)
         {
@@ -89,6 +100,10 @@ namespace TheBridge.Tests
         public void AfterAQuarterTurnOfGravityWalkingFollowsTheWallItLandsOn()
         {
             Level level = Start(out Player player);
+            // The level's block would fall left too, land on his head and pin him to the wall.
+            foreach (DynamicBody body in level.DynamicBodies)
+                if (body is Block)
+                    body.body.Enabled = false;
             // Gravity turns from down to left; the player falls onto the level's left wall.
             level.physicsSimulator.RotateGravity(-MathHelper.PiOver2, GravityPlane.Normal);
             Run(level, 120);
