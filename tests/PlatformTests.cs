@@ -61,7 +61,7 @@ namespace TheBridge.Tests
         {
             // The tests' one game, its window set to 960x540 as the resolution menu sets it; a
             // second Game would take the graphics context from under the first.
-            TestGame.Game;
+            Assert.NotNull(TestGame.Game);
             GraphicsDeviceManager manager = GameWorld.graphicsManager;
             Point size = new Point(manager.PreferredBackBufferWidth, manager.PreferredBackBufferHeight);
             try
