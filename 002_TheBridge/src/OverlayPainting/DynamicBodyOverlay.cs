@@ -50,6 +50,9 @@ namespace TheBridge.OverlayPainting
             public int processingCount;
             public bool stoppedThread;
             public bool runningThread;
+            // Pixels a worker painted, uploaded by PostDrawUpdate on the UI thread, which the
+            // graphics device needs; a worker that waited for the UI thread could deadlock it.
+            public Tuple<Texture2D, uint[]> pendingUpload;
         }
 
         public DynamicBodyOverlay(bool neverReenableIfNotRunningSmoothly, int threadsToUse)
@@ -223,7 +226,7 @@ namespace TheBridge.OverlayPainting
                 // Writes into the buffer just before the one being drawn. With 2 buffers and
                 // renderingImageIndex 0, this is (0 + 2 - 1) % 2 = 1.
                 int index = (threadObjects[thisThreadIndex].renderingImageIndex + threadObjects[thisThreadIndex].allImages.Length - 1) % threadObjects[thisThreadIndex].allImages.Length;
-                PopulateActiveBuffer(threadObjects[thisThreadIndex].allImages[index], ref baseImageType, ref maskImageType, ref frame);
+                PopulateActiveBuffer(threadObjects[thisThreadIndex].allImages[index], ref baseImageType, ref maskImageType, ref frame, threadObjects[thisThreadIndex]);
 
                 // Flips so GetTexture returns the buffer that was just filled.
                 threadObjects[thisThreadIndex].renderingImageIndex = (threadObjects[thisThreadIndex].renderingImageIndex + 1) % threadObjects[thisThreadIndex].allImages.Length;
@@ -242,7 +245,7 @@ namespace TheBridge.OverlayPainting
         /// Fills one texture with overlay pixels shaped by the slot's mask. It returns without work
         /// if the slot's texture has not been created.
         /// </summary>
-        private void PopulateActiveBuffer(Texture2D[] bufferToUse, ref ImageType baseImageType, ref ImageType maskImageType, ref int frame)
+        private void PopulateActiveBuffer(Texture2D[] bufferToUse, ref ImageType baseImageType, ref ImageType maskImageType, ref int frame, PerThreadObjects worker = null)
         {
             int maskIndex = GetArrayIndex(maskImageType, frame);
 
@@ -290,6 +293,11 @@ namespace TheBridge.OverlayPainting
                     }
                 }
 
+                if (worker != null)
+                {
+                    worker.pendingUpload = Tuple.Create(bufferToUse[maskIndex], (uint[])temp.Clone());
+                    return;
+                }
                 try
                 {
                     // XNA throws InvalidOperationException when writing a texture the device is
@@ -439,12 +447,25 @@ namespace TheBridge.OverlayPainting
         }
 
         /// <summary>
-        /// Called once per draw. It lets every worker make one more pass.
+        /// Called once per draw, on the UI thread. It uploads what the workers painted and lets every
+        /// worker make one more pass.
         /// </summary>
         public void PostDrawUpdate()
         {
             for (int i = 0; i < threadObjects.Length; i++)
             {
+                Tuple<Texture2D, uint[]> upload = Interlocked.Exchange(ref this.threadObjects[i].pendingUpload, null);
+                if (upload != null)
+                {
+                    try
+                    {
+                        upload.Item1.SetData<uint>(upload.Item2);
+                    }
+                    catch (InvalidOperationException e)
+                    {
+                        GameWorld.DebugException(e);
+                    }
+                }
                 this.threadObjects[i].textureQueryCount++;
             }
         }
