@@ -9,6 +9,14 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;
+using TheBridge.Audio;
+using TheBridge.Audio.Enums;
+using TheBridge.GameElements;
+using TheBridge.LevelObjects.PhysicalObjects;
+using TheBridge.LevelObjects.Platforms.Death;
+using TheBridge.LevelObjects.Platforms.Standard;
+using TheBridge.Levels;
+using TheBridge.Rendering;
 using Xunit;
 
 namespace TheBridge.Tests
@@ -118,93 +126,16 @@ namespace TheBridge.Tests
         }
 
         [Fact]
-        public void ABodyDroppedOnTheGroundComesToRest()
-        {
-            World world = NewWorld();
-            Ground(world);
-            Body box = Box(world, new Vector2(0, -200));
-
-            Run(world, 240);
-
-            Assert.InRange(box.Position.Y, -21.5f, -19f);
-            Assert.InRange(box.LinearVelocity.Length(), 0f, 1f);
-            Assert.InRange(Math.Abs(box.Rotation), 0f, 0.01f);
-        }
-
-        [Fact]
-        public void RotatedGravityAndInversionTurnTheFall()
-        {
-            World world = NewWorld();
-            Body box = Box(world, new Vector2(0, -500));
-            Body inverted = Box(world, new Vector2(500, -500));
-            inverted.Inverted = true;
-
-            world.RotateGravity(MathHelper.PiOver2, GravityPlane.Normal);
-            Run(world, 30);
-
-            Assert.Equal(500f, world.Gravity[0].X, 2);
-            Assert.True(box.LinearVelocity.X > 200f);
-            Assert.InRange(box.LinearVelocity.Y, -1f, 1f);
-            Assert.True(inverted.LinearVelocity.X < -200f);
-        }
-
-        [Fact]
-        public void AnInvertedBodyFallsUpward()
-        {
-            World world = NewWorld();
-            Ground(world);
-            Body box = Box(world, new Vector2(0, -21));
-            box.Inverted = true;
-
-            Run(world, 60);
-
-            Assert.True(box.Position.Y < -100f);
-        }
-
-        [Fact]
-        public void FixturesThatIgnoreEachOtherPassThrough()
+        public void FixturesInTheSameNegativeGroupPassThroughEachOther()
         {
             World world = NewWorld();
             Body ground = Ground(world);
-            Body ignoring = Box(world, new Vector2(0, -100));
             Body grouped = Box(world, new Vector2(300, -100));
-            Body blocked = Box(world, new Vector2(-300, -100));
-            // One side alone is enough, as Chain.cs expects.
-            ignoring.FixtureList[0].CollisionFilter.IgnoreCollisionWith(ground.FixtureList[0]);
             grouped.FixtureList[0].CollisionFilter.CollisionGroup = -2;
             ground.FixtureList[0].CollisionFilter.CollisionGroup = -2;
 
             Run(world, 60);
-
-            Assert.True(ignoring.Position.Y > 50f);
             Assert.True(grouped.Position.Y > 50f);
-            Assert.InRange(blocked.Position.Y, -21.5f, -19f);
-
-            // Restored, the filter lets the pair collide again at the next step.
-            ground.FixtureList[0].CollisionFilter.CollisionGroup = 0;
-            ignoring.FixtureList[0].CollisionFilter.RestoreCollisionWith(ground.FixtureList[0]);
-            Assert.False(ignoring.FixtureList[0].CollisionFilter.IsFixtureIgnored(ground.FixtureList[0]));
-            ignoring.Position = new Vector2(0, -100);
-            ignoring.LinearVelocity = Vector2.Zero;
-            Run(world, 120);
-            Assert.InRange(ignoring.Position.Y, -21.5f, -19f);
-        }
-
-        [Fact]
-        public void AFixedRevoluteJointHoldsABodyAtItsAnchor()
-        {
-            World world = NewWorld();
-            Body link = Box(world, new Vector2(0, 0));
-            JointFactory.CreateFixedRevoluteJoint(world, link, new Vector2(0, -20), new Vector2(300, 300));
-            link.LinearVelocity = new Vector2(400, 0);
-            link.AngularDamping = 5;
-
-            Run(world, 600);
-
-            // It swings down and settles under the pin.
-            Assert.InRange(Vector2.Distance(link.Xf.Apply(new Vector2(0, -20)), new Vector2(300, 300)), 0f, 1f);
-            Assert.InRange(link.Position.X, 299f, 301f);
-            Assert.InRange(link.Position.Y, 319f, 321f);
         }
 
         [Fact]
@@ -230,6 +161,96 @@ namespace TheBridge.Tests
                 Assert.Equal(piece.Count, new PolygonShape(piece, 1).Vertices.Length);
             }
             Assert.Equal(outline.GetArea(), area, 2);
+        }
+    }
+
+    /// <summary>
+    /// The game's own bodies, built as the levels build them, in the world of the first level of
+    /// world 1 far from its geometry, stepped frame by frame by the level.
+    /// </summary>
+    [Collection("GameWorld")]
+    public class LevelPhysicsTests
+    {
+        static readonly Vector2 Far = new Vector2(-20000f, -20000f);
+
+        static Level Start()
+        {
+            _ = TestGame.Game;
+            TestGame.Hold();
+            Level level = new World1Level2();
+            Run(level, 1);
+            return level;
+        }
+
+        static void Run(Level level, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+                level.Update();
+        }
+
+        static Block NewBlock(Level level, Vector2 position)
+        {
+            return new Block(level, 0.121f, position, 0f, ImageType.W1L2BlockCollide, ImageType.W1L2BlockOverlay, GravityPlane.Normal,
+                new MovementSoundData(SoundType.WallMoving, SoundType.WallStop, 500f, 80f, 500f), 0f, 0f, 0f, 1f, Vector2.Zero, 108f, new Color(170, 170, 170), 0.1205f);
+        }
+
+        static AABB Bounds(PhysicalBody physical)
+        {
+            AABB bounds, piece;
+            physical.body.FixtureList[0].GetAABB(out bounds, 0);
+            foreach (Fixture fixture in physical.body.FixtureList)
+            {
+                fixture.GetAABB(out piece, 0);
+                bounds = AABB.Combine(ref bounds, ref piece);
+            }
+            return bounds;
+        }
+
+        [Fact]
+        public void ABlockRestsOnAPlatformAndFallsTheTurnedOrInvertedWayAndAnIgnoringOnePassesThrough()
+        {
+            Level level = Start();
+            Platform platform = new Platform(level, 0.12f, Far, 0f, ObjectStatic.GetVertices(ImageType.PlatformHorzCollide), ImageType.Blank, Vector2.Zero, 0.625f);
+            Block block = NewBlock(level, Far + new Vector2(-100f, -250f));
+            Block ghost = NewBlock(level, Far + new Vector2(100f, -250f));
+            ghost.IgnoreCollisionWith(platform.body);
+
+            Run(level, 180);
+            Assert.InRange(Bounds(block).UpperBound.Y - Bounds(platform).LowerBound.Y, -1f, 1.5f);
+            Assert.InRange(block.body.LinearVelocity.Length(), 0f, 1f);
+            Assert.True(ghost.body.Position.Y > Bounds(platform).UpperBound.Y + 200f);
+
+            // Restored, the pair collides again.
+            ghost.ResetCollisionWith(platform.body);
+            ghost.body.Position = Far + new Vector2(100f, -250f);
+            ghost.body.LinearVelocity = Vector2.Zero;
+            Run(level, 180);
+            Assert.InRange(Bounds(ghost).UpperBound.Y - Bounds(platform).LowerBound.Y, -1f, 1.5f);
+
+            // Free of the platform, a quarter turn later it falls sideways; inverted, back again.
+            level.physicsSimulator.RotateGravity(MathHelper.PiOver2, GravityPlane.Normal);
+            Vector2 down = Vector2.Normalize(level.physicsSimulator.Gravity[(int)GravityPlane.Normal]);
+            Run(level, 30);
+            Assert.InRange(Vector2.Dot(block.body.LinearVelocity, down), 240f, 260f);
+            Assert.InRange(block.body.LinearVelocity.Y, -1f, 1f);
+
+            block.body.Inverted = true;
+            Run(level, 60);
+            Assert.InRange(Vector2.Dot(block.body.LinearVelocity, down), -260f, -240f);
+        }
+
+        [Fact]
+        public void AChainHangsItsBallUnderTheAnchor()
+        {
+            Level level = Start();
+            DeathBall ball = new DeathBall(level, 0.276f, Far + new Vector2(200f, 0f), 0f, GravityPlane.Normal);
+            Vector2 anchor = Far + new Vector2(0f, -300f);
+            Chain chain = new Chain(level, ball, anchor);
+
+            Run(level, 600);
+            Assert.InRange(Vector2.Distance(chain.links[0].Body.Xf.Apply(new Vector2(0f, 12.5f)), anchor), 0f, 1f);
+            Assert.InRange(ball.body.Position.X - anchor.X, -5f, 5f);
+            Assert.InRange(ball.body.Position.Y - anchor.Y, chain.links.Length * 25f - 2f, chain.links.Length * 25f + 1f);
         }
     }
 }
