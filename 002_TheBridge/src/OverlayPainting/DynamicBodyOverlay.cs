@@ -172,6 +172,9 @@ namespace TheBridge.OverlayPainting
                 // once the game exits.
                 while (threadObjects[thisThreadIndex].stoppedThread)
                 {
+                    // A paused worker runs no pass, so Reset, which waits for that, goes on even
+                    // when no frame was handed to this worker since the last Reset.
+                    threadObjects[thisThreadIndex].runningThread = false;
                     Thread.Sleep(7);
 
                     if (!isActive || GameWorld.HasExitedGame)
