@@ -64,7 +64,10 @@ namespace TheBridge.Tests
             {
                 game = TestGame.Game;
             }
+            // The controller takes in the keys released by an earlier test before the level resets
+            // the player, who would otherwise take a rewind as still held and refuse the next one.
             Hold();
+            GameWorld.controller.Update();
             Level level = new World1Level2();
             GameWorld.screens.Clear();
             GameWorld.screens.Add(level);
@@ -204,8 +207,9 @@ namespace TheBridge.Tests
         {
             Level level = Start();
             DeathBall ball = Ball(level, Far, GravityPlane.Normal);
-            Chain chain = Add(level, new Chain(level, ball, Far + new Vector2(0f, -300f)));
-            ball.body.LinearVelocity = new Vector2(400f, 0f);
+            // Links weigh far more than the ball, so a kick to the ball hardly stirs them; a chain
+            // hung at a slant swings down under gravity.
+            Chain chain = Add(level, new Chain(level, ball, Far + new Vector2(-300f, -300f)));
 
             Run(level, 30);
             Vector2[] pose = new Vector2[chain.links.Length];
