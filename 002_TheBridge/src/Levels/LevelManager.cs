@@ -47,8 +47,9 @@ namespace TheBridge.Levels
         private static int justCompletedWorld;
 
         /// <summary>
-        /// Starts loading the title behind a loading screen. The door of a level whose win just
-        /// completed its world leads to that world's chapter-over hallway.
+        /// Starts loading the title behind a loading screen, in place of every screen open now (a
+        /// door calls this from its level's update, which then stops). The door of a level whose
+        /// win just completed its world leads to that world's chapter-over hallway.
         /// </summary>
         public static void SwitchToLevel(LevelTitle title)
         {
@@ -56,6 +57,8 @@ namespace TheBridge.Levels
             if (world > 0 && title == Hallways[world - 1] && justCompletedWorld == world + (GameWorld.EnableDarkWorlds ? 4 : 0))
                 title = DoneHallways[world - 1];
             justCompletedWorld = 0;
+            for (int i = 0; i < GameWorld.screens.Count; i++)
+                GameWorld.screens[i].Disposed = true;
             GameWorld.screens.Play(new LoadingScreen(title));
         }
 

@@ -18,9 +18,10 @@ namespace TheBridge.LevelObjects.Mechanics
     /// A pressure button. Its body is the cap, held up by ApplyUpForce and kept on the button's
     /// axis between its rest and pressed positions; buttonBody is the static housing under it.
     /// Pushing the cap down past the press point runs every delegate's active action, letting it
-    /// rise again runs their inactive action.
+    /// rise again runs their inactive action. Levels add it to LevelObjects alone: it is no
+    /// DynamicBody, whose indices Level.Reset hands out in LevelObjects order.
     /// </summary>
-    class Button : DynamicBody
+    class Button : PhysicalBody
     {
         public Body buttonBody;
         /// <summary>
@@ -32,7 +33,16 @@ namespace TheBridge.LevelObjects.Mechanics
         /// </summary>
         public List<Fixture> SmoothInsideFixtures = new List<Fixture>();
         public float Transparency = 1f;
-        public bool UseShadow = true;
+        public Vector2 drawOffset;
+
+        /// <summary>
+        /// Whether other bodies' shadows fall on the button.
+        /// </summary>
+        public bool UseShadow
+        {
+            get { return !IsShadowIgnored; }
+            set { IsShadowIgnored = !value; }
+        }
 
         private readonly ILevelActionDelegate[] actions;
         private readonly ImageType back;
@@ -43,6 +53,11 @@ namespace TheBridge.LevelObjects.Mechanics
         private readonly float scale;
         private readonly Vector2 up;
         private bool isPressed;
+        /// <summary>
+        /// The cap's offset along the axis and its speed, one entry a frame, for rewinding.
+        /// </summary>
+        private readonly List<Vector2> previousStates = new List<Vector2>();
+        private const int MaxPreviousStates = 8125;
 
         public Button(Level level, float layerDepth, ILevelActionDelegate[] actions, Vector2 position, float rotation, ImageType front, ImageType back, ImageType middle)
             : this(level, layerDepth, actions, position, rotation, front, back, middle, 1f)
@@ -62,9 +77,8 @@ namespace TheBridge.LevelObjects.Mechanics
         /// <param name="smoothInside">The housing's inner walls are frictionless and listed in SmoothInsideFixtures.</param>
         /// <param name="pressFraction">How far down its travel the cap must go to count as pressed.</param>
         public Button(Level level, float layerDepth, ILevelActionDelegate[] actions, Vector2 position, float rotation, ImageType front, ImageType back, ImageType middle, float scale, bool smoothInside, float pressFraction)
-            : base(level, layerDepth, GravityPlane.Normal, null, 16f * scale, 16f * scale, 60f * scale, scale, Vector2.Zero, new GenericDBBacktrackStateManager(100, 8125), 0f)
+            : base(level, layerDepth)
         {
-            (previousStates as GenericDBBacktrackStateManager).dynamicBody = this;
             this.actions = actions;
             this.front = front;
             this.back = back;
@@ -190,6 +204,7 @@ namespace TheBridge.LevelObjects.Mechanics
         public override void Reset()
         {
             base.Reset();
+            previousStates.Clear();
             body.IsStatic = false;
             body.Position = buttonBody.Position + up * restOffset;
             body.Rotation = buttonBody.Rotation;
@@ -201,6 +216,22 @@ namespace TheBridge.LevelObjects.Mechanics
         public override void Update()
         {
             base.Update();
+            if (TimeBacktracker.HasInitiallized)
+            {
+                if (!TimeBacktracker.IsActive())
+                {
+                    if (previousStates.Count == MaxPreviousStates)
+                        previousStates.RemoveAt(0);
+                    previousStates.Add(new Vector2(CapOffset(), Vector2.Dot(body.LinearVelocity, up)));
+                }
+                else if (previousStates.Count > 0)
+                {
+                    Vector2 state = previousStates[previousStates.Count - 1];
+                    previousStates.RemoveAt(previousStates.Count - 1);
+                    body.Position = buttonBody.Position + up * state.X;
+                    body.LinearVelocity = up * state.Y;
+                }
+            }
             bool pressed = CapOffset() < pressedOffset;
             // While rewinding the cap's history moves it, and the delegates' targets rewind
             // themselves, so the actions only run in normal play.
@@ -230,11 +261,6 @@ namespace TheBridge.LevelObjects.Mechanics
             Drawer.Draw(TextureStatic.Get(back), buttonBody.Position + drawOffset, TextureStatic.GetClipRectangle(back, 0), color, buttonBody.Rotation, TextureStatic.GetOrigin(back, 0), 0.5f * scale, SpriteEffects.None, LayerDepth);
             Drawer.Draw(TextureStatic.Get(middle), body.Position + drawOffset, TextureStatic.GetClipRectangle(middle, 0), color, body.Rotation, TextureStatic.GetOrigin(middle, 0), 0.5f * scale, SpriteEffects.None, LayerDepth + 0.000001f);
             Drawer.Draw(TextureStatic.Get(front), buttonBody.Position + drawOffset, TextureStatic.GetClipRectangle(front, 0), color, buttonBody.Rotation, TextureStatic.GetOrigin(front, 0), 0.5f * scale, SpriteEffects.None, LayerDepth + 0.000002f);
-            if (UseShadow && shadow != null)
-            {
-                shadow.TransparencyOverride = Transparency;
-                base.Draw();
-            }
         }
     }
 }

@@ -1,0 +1,46 @@
+using System.Linq;
+using Microsoft.Xna.Framework.Input;
+using TheBridge.GameElements;
+using TheBridge.Levels;
+using TheBridge.Levels.Enums;
+using TheBridge.Screens;
+using Xunit;
+
+namespace TheBridge.Tests
+{
+    /// <summary>Every present level, entered as a door enters it, runs under walking, rotating and rewinding.</summary>
+    [Collection("GameWorld")]
+    public class LevelRunTests
+    {
+        [Fact]
+        public void EachPresentLevelRunsAfterEnteringItThroughTheLoadingScreen()
+        {
+            GameWorld game = TestGame.Game;
+            Keys[][] inputs = { new[] { Keys.A }, new[] { Keys.Left }, new[] { Keys.D, Keys.Right }, new[] { Keys.Space } };
+            foreach (LevelTitle title in new[] { LevelTitle.World1Level2, LevelTitle.World2Level2, LevelTitle.World2Level6, LevelTitle.World3Level5,
+                LevelTitle.World4Level1, LevelTitle.World4Level2, LevelTitle.World4Level3, LevelTitle.World4Level5, LevelTitle.World4Level6 })
+            {
+                TestGame.Hold();
+                LevelManager.SwitchToLevel(title);
+                // The level switched from goes, and the new one comes in under the loading screen.
+                Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == title), 3000));
+                Assert.Single(GameWorld.screens.OfType<Level>());
+                // Once the loading screen fades out, the level under it runs.
+                for (int i = 0; GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
+                {
+                    Assert.True(i < 1000, title + " never left the loading screen");
+                    TestGame.Hold(i % 2 == 0 ? Keys.Enter : Keys.None);
+                    TestGame.Step();
+                }
+                Level level = GameWorld.screens.OfType<Level>().Single();
+                for (int i = 0; i < 80; i++)
+                {
+                    TestGame.Hold(inputs[i / 20]);
+                    TestGame.Step();
+                }
+                TestGame.Hold();
+                Assert.Same(level, GameWorld.player.level);
+            }
+        }
+    }
+}
