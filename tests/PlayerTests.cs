@@ -63,6 +63,8 @@ namespace TheBridge.Tests
                 game = TestGame.Game;
             }
             Hold();
+            // The level's reset reads the controller: it must see the keys released first.
+            GameWorld.controller.Update();
             Level level = new World1Level2();
             GameWorld.screens.Clear();
             GameWorld.screens.Add(level);
