@@ -32,11 +32,6 @@ namespace TheBridge.Tests
         static readonly Vector2 Far = new Vector2(-20000f, -20000f);
         static GameWorld game;
 
-        static void Hold(params Keys[] keys)
-        {
-            typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(keys) });
-        }
-
         static void Run(Level level, int frames)
         {
             for (int i = 0; i < frames; i++)
@@ -51,11 +46,11 @@ namespace TheBridge.Tests
 
         static void RewindTo(Level level, long time)
         {
-            Hold(Keys.Space);
+            TestGame.Hold(Keys.Space);
             TimeBacktracker.Begin();
             while (TimeBacktracker.IsActive() && GameClock.BacktrackNow > time)
                 Run(level, 1);
-            Hold();
+            TestGame.Hold();
         }
 
         static Level Start()
@@ -66,7 +61,7 @@ namespace TheBridge.Tests
             }
             // The controller takes in the keys released by an earlier test before the level resets
             // the player, who would otherwise take a rewind as still held and refuse the next one.
-            Hold();
+            TestGame.Hold();
             GameWorld.controller.Update();
             Level level = new World1Level2();
             GameWorld.screens.Clear();
@@ -138,9 +133,9 @@ namespace TheBridge.Tests
 
             ball.body.Position = Far;
             ball.body.LinearVelocity = Vector2.Zero;
-            Hold(Keys.Left);
+            TestGame.Hold(Keys.Left);
             Run(level, 60);
-            Hold();
+            TestGame.Hold();
 
             Vector2 plane = level.physicsSimulator.Gravity[(int)GravityPlane.PlaneA];
             Assert.Equal(normal, level.physicsSimulator.Gravity[(int)GravityPlane.Normal]);

@@ -32,13 +32,8 @@ namespace TheBridge.Tests
         /// </summary>
         public void Dispose()
         {
-            Hold();
+            TestGame.Hold();
             GameWorld.screens.Clear();
-        }
-
-        static void Hold(params Keys[] keys)
-        {
-            typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(keys) });
         }
 
         static void Run(Level level, int frames)
@@ -62,7 +57,7 @@ namespace TheBridge.Tests
             {
                 game = TestGame.Game;
             }
-            Hold();
+            TestGame.Hold();
             // The level's reset reads the controller: it must see the keys released first.
             GameWorld.controller.Update();
             Level level = new World1Level2();
@@ -85,13 +80,13 @@ namespace TheBridge.Tests
             player.FacingRight = false;
             float startX = player.body.Position.X;
 
-            Hold(Keys.D);
+            TestGame.Hold(Keys.D);
             Run(level, 40);
             Assert.True(player.body.Position.X > startX + 60);
             Assert.True(player.FacingRight);
             Assert.Equal(PlayerState.Walking, player.state);
 
-            Hold();
+            TestGame.Hold();
             Run(level, 60);
             Assert.Equal(PlayerState.Idle, player.state);
             Assert.True(player.body.LinearVelocity.Length() < 5);
@@ -111,7 +106,7 @@ namespace TheBridge.Tests
             Assert.Equal(PlayerState.Idle, player.state);
             Vector2 landed = player.body.Position;
 
-            Hold(Keys.A); // left of a player standing on the left wall is up the screen
+            TestGame.Hold(Keys.A); // left of a player standing on the left wall is up the screen
             Run(level, 40);
             Assert.True(player.body.Position.Y < landed.Y - 60);
             Assert.True(System.Math.Abs(player.body.Position.X - landed.X) < 10);
@@ -138,23 +133,23 @@ namespace TheBridge.Tests
         public void RewindingReturnsThePlayerToAnEarlierPositionAndState()
         {
             Level level = Start(out Player player);
-            Hold(Keys.D);
+            TestGame.Hold(Keys.D);
             Run(level, 30);
             Vector2 earlier = player.body.Position;
             long earlierTime = GameClock.BacktrackNow;
             Run(level, 30);
-            Hold();
+            TestGame.Hold();
             Run(level, 60);
             Assert.Equal(PlayerState.Idle, player.state);
 
-            Hold(Keys.Space);
+            TestGame.Hold(Keys.Space);
             TimeBacktracker.Begin();
             while (TimeBacktracker.IsActive() && GameClock.BacktrackNow > earlierTime)
                 Run(level, 1);
 
             Assert.True(Vector2.Distance(earlier, player.body.Position) < 10);
             Assert.Equal(PlayerState.Walking, player.state);
-            Hold();
+            TestGame.Hold();
         }
 
         [Fact]
