@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TheBridge.Tests
 {
-    [Collection("StringManager")]
+    [Collection("GameWorld")]
     public class EnumsTests
     {
         [Fact]
@@ -44,9 +44,17 @@ namespace TheBridge.Tests
         public void ALanguageWithoutATableFallsBackToEnglish()
         {
             StringManager.Initiallize();
-            StringManager.CurrentLanguageIndex = StringManager.French;
-            StringManager.GetString(Phrase.Loading);
-            Assert.Equal("Loading", StringManager.GetString(Phrase.Loading));
+            int language = StringManager.CurrentLanguageIndex;
+            try
+            {
+                StringManager.CurrentLanguageIndex = StringManager.French;
+                StringManager.GetString(Phrase.Loading);
+                Assert.Equal("Loading", StringManager.GetString(Phrase.Loading));
+            }
+            finally
+            {
+                StringManager.CurrentLanguageIndex = language;
+            }
         }
     }
 }

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace TheBridge.Tests
 {
+    [Collection("GameWorld")]
     public class LevelTimesTests
     {
         [Fact]

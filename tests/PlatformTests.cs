@@ -28,6 +28,7 @@ namespace TheBridge.Tests
         public void SaveIsReadBackAndRestoredFromTheBackupWhenTheMainFileIsGone()
         {
             string root = Path.Combine(Path.GetTempPath(), "saves-" + Guid.NewGuid().ToString("N"));
+            string previousRoot = Environment.GetEnvironmentVariable("XNA_STORAGE_ROOT");
             Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", root);
             try
             {
@@ -46,7 +47,7 @@ namespace TheBridge.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", null);
+                Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", previousRoot);
                 Directory.Delete(root, true);
             }
         }

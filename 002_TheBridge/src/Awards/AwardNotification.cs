@@ -6,6 +6,7 @@ using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.Mathematics;
 using TheBridge.Rendering;
+using TheBridge.Screens;
 
 namespace TheBridge.Awards
 {
@@ -77,14 +78,14 @@ namespace TheBridge.Awards
         /// A chapter award reads like the loading screen's "Chapter II Completed"; any other award
         /// is its name with spaces between the words.
         /// </summary>
-        public static string GetName(AwardType awardType)
+        private static string GetName(AwardType awardType)
         {
             string name = awardType.ToString();
             bool mirrored = name.StartsWith("Mirrored");
             if (name.StartsWith("Chapter") || mirrored)
             {
                 string numeral = name.Substring(name.IndexOf("Chapter") + "Chapter".Length);
-                return StringManager.GetString(mirrored ? Phrase.MirroredChapter : Phrase.Chapter) + " " + numeral + " " + StringManager.GetString(Phrase.Completed);
+                return LoadingScreenDrawer.AppendCompleted(StringManager.GetString(mirrored ? Phrase.MirroredChapter : Phrase.Chapter) + " " + numeral);
             }
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < name.Length; i++)

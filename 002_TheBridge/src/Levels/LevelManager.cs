@@ -215,7 +215,7 @@ namespace TheBridge.Levels
             for (int i = 0; i < TextureStatic.Sprites.Length; i++)
             {
                 SpriteData[] frames = TextureStatic.Sprites[i];
-                if (frames != null && frames.Length > 0 && TextureStatic.NonSharedInfo[(int)frames[0].SpriteSheet] != null && !TextureStatic.NonSharedInfo[(int)frames[0].SpriteSheet].HasLoaded)
+                if (frames != null && frames.Length > 0)
                     TextureStatic.Get((ImageType)i, 0);
             }
         }

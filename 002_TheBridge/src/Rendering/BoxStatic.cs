@@ -43,12 +43,7 @@ namespace TheBridge.Rendering
         {
             if (sizes == null) Load();
             Vector2 half = sizes[(int)boxType] / 2;
-            Vertices vertices = new Vertices();
-            vertices.Add(new Vector2(-half.X, -half.Y));
-            vertices.Add(new Vector2(half.X, -half.Y));
-            vertices.Add(new Vector2(half.X, half.Y));
-            vertices.Add(new Vector2(-half.X, half.Y));
-            return vertices;
+            return PolygonTools.CreateRectangle(half.X, half.Y);
         }
     }
 }

@@ -89,10 +89,7 @@ namespace TheBridge.Rendering
             switch (shape)
             {
                 case Shape.Box:
-                    vertices.Add(new Vector2(-w, -h));
-                    vertices.Add(new Vector2(w, -h));
-                    vertices.Add(new Vector2(w, h));
-                    vertices.Add(new Vector2(-w, h));
+                    vertices = PolygonTools.CreateRectangle(w, h);
                     break;
                 case Shape.Disc:
                     for (int i = 0; i < 4 * steps; i++)
@@ -120,15 +117,10 @@ namespace TheBridge.Rendering
                     break;
             }
             Matrix turn = Matrix.CreateRotationZ(quarterTurns * MathHelper.PiOver2);
-            float area = 0;
             for (int i = 0; i < vertices.Count; i++)
                 vertices[i] = Vector2.Transform(vertices[i], turn);
-            for (int i = 0; i < vertices.Count; i++)
-            {
-                area += vertices[i].X * vertices[(i + 1) % vertices.Count].Y - vertices[(i + 1) % vertices.Count].X * vertices[i].Y;
-            }
             // Outlines are kept counter-clockwise, as polygon shapes expect.
-            if (area < 0)
+            if (vertices.GetSignedArea() < 0)
                 vertices.Reverse();
             return vertices;
         }

@@ -68,7 +68,7 @@ namespace TheBridge.Screens
 		/// For language index 16 the Completed phrase goes before the title. For every other
 		/// language it follows the title after a space.
 		/// </summary>
-		private static string AppendCompleted(string original)
+		internal static string AppendCompleted(string original)
 		{
 			if (StringManager.CurrentLanguageIndex == 16)
 				return StringManager.GetString(Phrase.Completed) + " " + original;
