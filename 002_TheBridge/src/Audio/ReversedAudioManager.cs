@@ -18,27 +18,6 @@ namespace TheBridge.Audio
     /// </summary>
     class ReversedAudioManager
     {
-        /// <summary>Sounds at Sounds\default\[name].</summary>
-        static readonly SpecialSoundType[] gameplaySounds =
-        {
-            SpecialSoundType.AppleFall1, SpecialSoundType.AppleFall2, SpecialSoundType.AppleSnap, SpecialSoundType.BallRoll,
-            SpecialSoundType.BallRollGrass, SpecialSoundType.ButtonPress, SpecialSoundType.Chain0, SpecialSoundType.Chain1,
-            SpecialSoundType.Chain2, SpecialSoundType.Chain3, SpecialSoundType.Chain4, SpecialSoundType.ClockChime,
-            SpecialSoundType.ClockSqueak1, SpecialSoundType.ClockSqueak2, SpecialSoundType.ClockTick, SpecialSoundType.ClothRustle1,
-            SpecialSoundType.ClothRustle2, SpecialSoundType.ClothRustle3, SpecialSoundType.ClothRustle4, SpecialSoundType.ClothRustle5,
-            SpecialSoundType.DoorEnter, SpecialSoundType.DoorLock, SpecialSoundType.DoorUnlock, SpecialSoundType.EnterVeil,
-            SpecialSoundType.Erase, SpecialSoundType.ExitVeil, SpecialSoundType.Footstep, SpecialSoundType.FootstepGrass1,
-            SpecialSoundType.FootstepGrass2, SpecialSoundType.FootstepGrass3, SpecialSoundType.FootstepGrass4, SpecialSoundType.FootstepGrass5,
-            SpecialSoundType.FootstepGrass6, SpecialSoundType.FootstepGrass7, SpecialSoundType.Hypercube, SpecialSoundType.HypercubeActivate,
-            SpecialSoundType.Invert, SpecialSoundType.KeyPickup, SpecialSoundType.KeySlide, SpecialSoundType.Land1,
-            SpecialSoundType.Land2, SpecialSoundType.LandGrass1, SpecialSoundType.LandGrass2, SpecialSoundType.MenaceGrowl1,
-            SpecialSoundType.PocketReachIn, SpecialSoundType.PocketReachOut, SpecialSoundType.Shuffle1, SpecialSoundType.Shuffle2,
-            SpecialSoundType.Shuffle3, SpecialSoundType.Shuffle4, SpecialSoundType.ShuffleGrass1, SpecialSoundType.ShuffleGrass2,
-            SpecialSoundType.ShuffleGrass3, SpecialSoundType.ShuffleGrass4, SpecialSoundType.TreeRustle1, SpecialSoundType.TreeRustle2,
-            SpecialSoundType.TreeRustle3, SpecialSoundType.TreeRustle4, SpecialSoundType.TreeRustle5, SpecialSoundType.WallMoving,
-            SpecialSoundType.WallStop1, SpecialSoundType.WallStop2, SpecialSoundType.WallStop3
-        };
-
         /// <summary>The most plays remembered; older ones are forgotten first.</summary>
         const int MaxRecords = 256;
 
@@ -71,7 +50,9 @@ namespace TheBridge.Audio
         public ReversedAudioManager(AudioManager owner)
         {
             this.owner = owner;
-            foreach (SpecialSoundType type in gameplaySounds)
+            // The gameplay sounds, at Sounds\default\[name], are the members after EndNoise, the
+            // ones AudioManager's loading thread leaves to this class.
+            for (SpecialSoundType type = SpecialSoundType.EndNoise + 1; type <= SpecialSoundType.WallStop3; type++)
             {
                 string path = @"Sounds\default\" + type;
                 try
