@@ -28,49 +28,20 @@ namespace TheBridge.Tests
     [Collection("GameWorld")]
     public class LevelObjectsTests
     {
-        const long FrameTicks = 166667;
         static readonly Vector2 Far = new Vector2(-20000f, -20000f);
-        static GameWorld game;
-
-        static void Run(Level level, int frames)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                GameClock.Now += FrameTicks;
-                GameClock.BacktrackNow = System.Math.Max(0, GameClock.BacktrackNow + (TimeBacktracker.IsActive() ? -FrameTicks : FrameTicks));
-                GameWorld.controller.Update();
-                TimeBacktracker.Update();
-                level.Update();
-            }
-        }
 
         static void RewindTo(Level level, long time)
         {
             TestGame.Hold(Keys.Space);
             TimeBacktracker.Begin();
             while (TimeBacktracker.IsActive() && GameClock.BacktrackNow > time)
-                Run(level, 1);
+                TestGame.RunLevel(level, 1);
             TestGame.Hold();
         }
 
         static Level Start()
         {
-            if (game == null)
-            {
-                game = TestGame.Game;
-            }
-            // The controller takes in the keys released by an earlier test before the level resets
-            // the player, who would otherwise take a rewind as still held and refuse the next one.
-            TestGame.Hold();
-            GameWorld.controller.Update();
-            Level level = new World1Level2();
-            GameWorld.screens.Clear();
-            GameWorld.screens.Add(level);
-            for (int i = 0; i < 1200 && level.camera.IsCinematicCameraRunning(); i++)
-                Run(level, 1);
-            GameWorld.player.StartDrawing();
-            Run(level, 120);
-            return level;
+            return TestGame.EnterLevel(120);
         }
 
         /// <summary>
@@ -110,13 +81,13 @@ namespace TheBridge.Tests
             DeathBall ball = Ball(level, Far, GravityPlane.Normal);
             Vortex vortex = Add(level, new Vortex(level, Far + new Vector2(0f, -150f), 400f, true));
 
-            Run(level, 40);
+            TestGame.RunLevel(level, 40);
             Assert.True(ball.body.Position.Y < Far.Y - 20f);
 
             vortex.IsOn = false;
             ball.body.Position = Far;
             ball.body.LinearVelocity = Vector2.Zero;
-            Run(level, 40);
+            TestGame.RunLevel(level, 40);
             Assert.True(ball.body.Position.Y > Far.Y + 20f);
         }
 
@@ -128,13 +99,13 @@ namespace TheBridge.Tests
             Add(level, new GravityPlaneController(level, new Vector2(0f, 1f), GravityPlane.PlaneA, new DynamicBody[] { ball }));
             Add(level, new GravityPlaneControlRegion(level, Square(300f), GameWorld.player.body.Position));
             Vector2 normal = level.physicsSimulator.Gravity[(int)GravityPlane.Normal];
-            Run(level, 1);
+            TestGame.RunLevel(level, 1);
             Assert.True(GravityPlaneController.ContainsPlayer);
 
             ball.body.Position = Far;
             ball.body.LinearVelocity = Vector2.Zero;
             TestGame.Hold(Keys.Left);
-            Run(level, 60);
+            TestGame.RunLevel(level, 60);
             TestGame.Hold();
 
             Vector2 plane = level.physicsSimulator.Gravity[(int)GravityPlane.PlaneA];
@@ -153,16 +124,16 @@ namespace TheBridge.Tests
                 ImageType.ButtonFront, ImageType.ButtonBack, ImageType.ButtonMiddle));
             Block block = Add(level, new Block(level, .5f, Far + new Vector2(0f, -150f), 0f, ImageType.BlockCollide, ImageType.Blank, GravityPlane.Normal,
                 new MovementSoundData(SoundType.WallMoving, SoundType.WallStop, 500f, 80f, 500f), 0f, 0f, 0f, 1f, Vector2.Zero, 178f, Color.Gray, .5f));
-            Run(level, 5);
+            TestGame.RunLevel(level, 5);
             Assert.True(button.ButtonIsUp());
 
-            Run(level, 120);
+            TestGame.RunLevel(level, 120);
             Assert.False(button.ButtonIsUp());
             Assert.False(vortex.IsOn);
 
             block.body.Enabled = false;
             block.body.Position = Far + new Vector2(0f, 5000f);
-            Run(level, 180);
+            TestGame.RunLevel(level, 180);
             Assert.True(button.ButtonIsUp());
             Assert.True(vortex.IsOn);
         }
@@ -178,7 +149,7 @@ namespace TheBridge.Tests
             Add(level, new EscherianTriggerRegion(level, Square(300f), Far + new Vector2(2000f, 0f), secondSet, firstSet, .7f, false, true));
             DeathBall ball = Ball(level, Far, GravityPlane.Normal);
 
-            Run(level, 20);
+            TestGame.RunLevel(level, 20);
             Assert.Equal(.3f, ball.LayerDepth);
             Assert.True(Ignores(ball, second));
             Assert.False(Ignores(ball, first));
@@ -186,7 +157,7 @@ namespace TheBridge.Tests
 
             ball.body.Position = Far + new Vector2(2000f, 0f);
             ball.body.LinearVelocity = Vector2.Zero;
-            Run(level, 20);
+            TestGame.RunLevel(level, 20);
             Assert.Equal(.7f, ball.LayerDepth);
             Assert.True(Ignores(ball, first));
             Assert.False(Ignores(ball, second));
@@ -206,12 +177,12 @@ namespace TheBridge.Tests
             // hung at a slant swings down under gravity.
             Chain chain = Add(level, new Chain(level, ball, Far + new Vector2(-300f, -300f)));
 
-            Run(level, 30);
+            TestGame.RunLevel(level, 30);
             Vector2[] pose = new Vector2[chain.links.Length];
             for (int i = 0; i < pose.Length; i++)
                 pose[i] = chain.links[i].Body.Position;
             long earlier = GameClock.BacktrackNow;
-            Run(level, 40);
+            TestGame.RunLevel(level, 40);
             Assert.True(Vector2.Distance(pose[pose.Length - 1], chain.links[pose.Length - 1].Body.Position) > 10f);
 
             RewindTo(level, earlier);

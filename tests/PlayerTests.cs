@@ -24,8 +24,6 @@ namespace TheBridge.Tests
     [Collection("GameWorld")]
     public class PlayerTests : System.IDisposable
     {
-        const long FrameTicks = 166667;
-        static GameWorld game;
 
         /// <summary>
         /// Leaves no level or held key behind for the next class's first game frame.
@@ -36,39 +34,13 @@ namespace TheBridge.Tests
             GameWorld.screens.Clear();
         }
 
-        static void Run(Level level, int frames)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                GameClock.Now += FrameTicks;
-                GameClock.BacktrackNow = System.Math.Max(0, GameClock.BacktrackNow + (TimeBacktracker.IsActive() ? -FrameTicks : FrameTicks));
-                GameWorld.controller.Update();
-                TimeBacktracker.Update();
-                level.Update();
-            }
-        }
-
         /// <summary>
         /// Enters the level, draws the player in and lets him settle.
         /// </summary>
         static Level Start(out Player player)
         {
-            if (game == null)
-            {
-                game = TestGame.Game;
-            }
-            TestGame.Hold();
-            // The level's reset reads the controller: it must see the keys released first.
-            GameWorld.controller.Update();
-            Level level = new World1Level2();
-            GameWorld.screens.Clear();
-            GameWorld.screens.Add(level);
+            Level level = TestGame.EnterLevel(240);
             player = GameWorld.player;
-            // The opening camera pan runs first; the player is drawn in once it is over.
-            for (int i = 0; i < 1200 && level.camera.IsCinematicCameraRunning(); i++)
-                Run(level, 1);
-            player.StartDrawing();
-            Run(level, 240);
             Assert.Equal(PlayerState.Idle, player.state);
             return level;
         }
@@ -81,13 +53,13 @@ namespace TheBridge.Tests
             float startX = player.body.Position.X;
 
             TestGame.Hold(Keys.D);
-            Run(level, 40);
+            TestGame.RunLevel(level, 40);
             Assert.True(player.body.Position.X > startX + 60);
             Assert.True(player.FacingRight);
             Assert.Equal(PlayerState.Walking, player.state);
 
             TestGame.Hold();
-            Run(level, 60);
+            TestGame.RunLevel(level, 60);
             Assert.Equal(PlayerState.Idle, player.state);
             Assert.True(player.body.LinearVelocity.Length() < 5);
         }
@@ -102,12 +74,12 @@ namespace TheBridge.Tests
                     body.body.Enabled = false;
             // Gravity turns from down to left; the player falls onto the level's left wall.
             level.physicsSimulator.RotateGravity(-MathHelper.PiOver2, GravityPlane.Normal);
-            Run(level, 120);
+            TestGame.RunLevel(level, 120);
             Assert.Equal(PlayerState.Idle, player.state);
             Vector2 landed = player.body.Position;
 
             TestGame.Hold(Keys.A); // left of a player standing on the left wall is up the screen
-            Run(level, 40);
+            TestGame.RunLevel(level, 40);
             Assert.True(player.body.Position.Y < landed.Y - 60);
             Assert.True(System.Math.Abs(player.body.Position.X - landed.X) < 10);
             Assert.False(player.FacingRight);
@@ -121,11 +93,11 @@ namespace TheBridge.Tests
             level.DynamicBodies.Add(ball);
             level.LevelObjects.Add(ball);
 
-            Run(level, 1);
+            TestGame.RunLevel(level, 1);
             Assert.Equal(PlayerState.Dying, player.state);
             Assert.False(player.CanMove());
 
-            Run(level, 120);
+            TestGame.RunLevel(level, 120);
             Assert.Contains(GameWorld.screens, screen => screen is LevelOverScreen);
         }
 
@@ -134,18 +106,18 @@ namespace TheBridge.Tests
         {
             Level level = Start(out Player player);
             TestGame.Hold(Keys.D);
-            Run(level, 30);
+            TestGame.RunLevel(level, 30);
             Vector2 earlier = player.body.Position;
             long earlierTime = GameClock.BacktrackNow;
-            Run(level, 30);
+            TestGame.RunLevel(level, 30);
             TestGame.Hold();
-            Run(level, 60);
+            TestGame.RunLevel(level, 60);
             Assert.Equal(PlayerState.Idle, player.state);
 
             TestGame.Hold(Keys.Space);
             TimeBacktracker.Begin();
             while (TimeBacktracker.IsActive() && GameClock.BacktrackNow > earlierTime)
-                Run(level, 1);
+                TestGame.RunLevel(level, 1);
 
             Assert.True(Vector2.Distance(earlier, player.body.Position) < 10);
             Assert.Equal(PlayerState.Walking, player.state);
@@ -157,13 +129,13 @@ namespace TheBridge.Tests
         {
             Level level = Start(out Player player);
             player.EnterSleep();
-            Run(level, 120);
+            TestGame.RunLevel(level, 120);
             Assert.Equal(PlayerState.Sleeping, player.state);
             Assert.False(player.CanMove());
 
             player.WakeUp();
             Assert.Equal(PlayerState.WakingUp, player.state);
-            Run(level, 600);
+            TestGame.RunLevel(level, 600);
             Assert.Equal(PlayerState.Idle, player.state);
         }
     }

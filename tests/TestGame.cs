@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
+using TheBridge.Clock;
 using TheBridge.GameElements;
+using TheBridge.Levels;
 using Xunit;
 
 namespace TheBridge.Tests
@@ -46,6 +48,45 @@ namespace TheBridge.Tests
         {
             runUiThreadWork.Invoke(null, null);
             Game.RunOneFrame();
+        }
+
+        const long FrameTicks = 166667;
+
+        /// <summary>
+        /// Steps a level in GameWorld.Update's order (clock, controller, rewind, level), on a clock
+        /// that moves one sixtieth of a second a frame.
+        /// </summary>
+        public static void RunLevel(Level level, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                GameClock.Now += FrameTicks;
+                GameClock.BacktrackNow = Math.Max(0, GameClock.BacktrackNow + (TimeBacktracker.IsActive() ? -FrameTicks : FrameTicks));
+                GameWorld.controller.Update();
+                TimeBacktracker.Update();
+                level.Update();
+            }
+        }
+
+        /// <summary>
+        /// Puts the first level of world 1 alone on the screen stack, lets its opening camera pan
+        /// run, draws the player in and lets him settle for the given frames.
+        /// </summary>
+        public static Level EnterLevel(int settleFrames)
+        {
+            GameWorld world = Game;
+            // The level's reset reads the controller: it must see the keys of an earlier test
+            // released first, or it takes a rewind as still held and refuses the next one.
+            Hold();
+            GameWorld.controller.Update();
+            Level level = new World1Level2();
+            GameWorld.screens.Clear();
+            GameWorld.screens.Add(level);
+            for (int i = 0; i < 1200 && level.camera.IsCinematicCameraRunning(); i++)
+                RunLevel(level, 1);
+            GameWorld.player.StartDrawing();
+            RunLevel(level, settleFrames);
+            return level;
         }
 
         /// <summary>Steps the game frame by frame until the condition holds; false if it never does.</summary>
