@@ -1,8 +1,10 @@
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using TheBridge.GameElements;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
+using TheBridge.Mathematics;
 using TheBridge.Screens;
 using Xunit;
 
@@ -41,6 +43,24 @@ namespace TheBridge.Tests
                 TestGame.Hold();
                 Assert.Same(level, GameWorld.player.level);
             }
+        }
+
+        [Fact]
+        public void HallwayGravityTurnsBothWaysOnlyWithinItsBand()
+        {
+            GameWorld game = TestGame.Game;
+            TestGame.Hold();
+            LevelManager.SwitchToLevel(LevelTitle.World1Hub);
+            Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<World1Hub>().Any() && !GameWorld.screens.OfType<LoadingScreen>().Any(), 3000));
+            Level hallway = GameWorld.screens.OfType<World1Hub>().Single();
+            foreach (var (key, edge) in new[] { (Keys.Left, 4.7624f), (Keys.Right, 4.6624f) })
+            {
+                TestGame.Hold(key);
+                TestGame.RunUntil(() => false, 180);
+                Vector2 gravity = hallway.physicsSimulator.Gravity[0];
+                Assert.InRange(RotationHelper.Vector2ToAngle(gravity.X, gravity.Y), edge - 0.015f, edge + 0.015f);
+            }
+            TestGame.Hold();
         }
     }
 }

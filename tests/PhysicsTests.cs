@@ -228,7 +228,7 @@ namespace TheBridge.Tests
             Assert.InRange(Bounds(ghost).UpperBound.Y - Bounds(platform).LowerBound.Y, -1f, 1.5f);
 
             // Free of the platform, a quarter turn later it falls sideways; inverted, back again.
-            level.physicsSimulator.RotateGravity(MathHelper.PiOver2, GravityPlane.Normal);
+            level.physicsSimulator.RotateGravity(-MathHelper.PiOver2, GravityPlane.Normal);
             Vector2 down = Vector2.Normalize(level.physicsSimulator.Gravity[(int)GravityPlane.Normal]);
             Run(level, 30);
             Assert.InRange(Vector2.Dot(block.body.LinearVelocity, down), 240f, 260f);

@@ -73,7 +73,7 @@ namespace TheBridge.Tests
                 if (body is Block)
                     body.body.Enabled = false;
             // Gravity turns from down to left; the player falls onto the level's left wall.
-            level.physicsSimulator.RotateGravity(-MathHelper.PiOver2, GravityPlane.Normal);
+            level.physicsSimulator.RotateGravity(MathHelper.PiOver2, GravityPlane.Normal);
             TestGame.RunLevel(level, 120);
             Assert.Equal(PlayerState.Idle, player.state);
             Vector2 landed = player.body.Position;

@@ -32,8 +32,22 @@ namespace TheBridge.Tests
             Assert.True(TestGame.RunUntil(() => !Has<StartScreen>() && Has<HubWorld>(), 3000));
             Level hub = GameWorld.screens.OfType<HubWorld>().Single();
             Assert.Same(hub, GameWorld.player.level);
-            // A new save starts asleep under the apple tree.
+            // A new save starts asleep under the apple tree; rocking the tree with the gravity keys
+            // drops the apple that wakes him, and then he walks.
             Assert.Equal(PlayerState.Sleeping, GameWorld.player.state);
+            for (int i = 0; GameWorld.player.state == PlayerState.Sleeping; i++)
+            {
+                Assert.True(i < 3000, "the player never woke");
+                TestGame.Hold(i / 40 % 2 == 0 ? Keys.Left : Keys.Right);
+                TestGame.Step();
+            }
+            TestGame.Hold();
+            Assert.True(TestGame.RunUntil(() => GameWorld.player.CanMove(), 1200));
+            float x = GameWorld.player.body.Position.X;
+            TestGame.Hold(Keys.D);
+            TestGame.RunUntil(() => false, 60);
+            TestGame.Hold();
+            Assert.True(GameWorld.player.body.Position.X > x + 50);
 
             TestGame.Hold(Keys.Escape);
             TestGame.Step();

@@ -94,14 +94,14 @@ namespace FarseerPhysics.Dynamics
 
         /// <summary>
         /// Turns one plane's gravity by radians, keeping its length; a positive angle turns it from
-        /// +y towards +x.
+        /// +x towards +y, raising its RotationHelper angle.
         /// </summary>
         public void RotateGravity(float radians, GravityPlane plane)
         {
             Vector2 g = Gravity[(int)plane];
             float c = (float)Math.Cos(radians);
             float s = (float)Math.Sin(radians);
-            Gravity[(int)plane] = new Vector2(g.X * c + g.Y * s, -g.X * s + g.Y * c);
+            Gravity[(int)plane] = new Vector2(g.X * c - g.Y * s, g.X * s + g.Y * c);
             WakeAllBodies();
         }
 
