@@ -12,16 +12,18 @@ namespace TheBridge.Rendering
     /// its cell (turned a quarter turn more for each _2, _3, _4), a disc, or a half ring. Sizes
     /// follow the spacing the levels place them at (e.g. horizontal platforms 360 apart, vertical
     /// ones 230, grid pieces one 178-unit cell). Every outline is centred on its own centroid, so
-    /// Platform and Block use it as a body-local shape. The outlines are shared: callers copy
-    /// before changing them.
+    /// Platform and Block use it as a body-local shape, but a whole-level ground: that is the
+    /// plainest shape that carries and encloses what its level places, a polygon or a closed round
+    /// room, given in level coordinates and moved back by where the level's platform puts the
+    /// body's origin. The outlines are shared: callers copy before changing them.
     /// </summary>
     internal static class ObjectStatic
     {
-        private enum Shape { Box, QuarterDisc, Fillet, Disc, HalfRing }
+        private enum Shape { Box, QuarterDisc, Fillet, Disc, HalfRing, Ground, Ring }
 
         private static readonly object[][] Table =
         {
-            // image, shape, width, height, quarter turns
+            // image, shape, width, height, quarter turns[, numbers of the shape]
             new object[] { ImageType.PlatformHorzCollide, Shape.Box, 360f, 40f, 0 },
             new object[] { ImageType.PlatformHorzCust1Collide, Shape.Box, 360f, 40f, 0 },
             new object[] { ImageType.PlatformVertCollide, Shape.Box, 40f, 230f, 0 },
@@ -52,9 +54,30 @@ namespace TheBridge.Rendering
             new object[] { ImageType.HouseForeground, Shape.Box, 1000f, 40f, 0 },
             new object[] { ImageType.W1L5Background2, Shape.Box, 1780f, 40f, 0 },
             new object[] { ImageType.W4L1Background1, Shape.Box, 1780f, 40f, 0 },
-            new object[] { ImageType.W4LABackground1, Shape.Box, 1780f, 40f, 0 },
-            new object[] { ImageType.W4L6GlobalBackground, Shape.Box, 1780f, 40f, 0 },
-            new object[] { ImageType.W4L6MiddleBackground, Shape.Box, 1780f, 40f, 0 },
+            // World4Level1's ground, placed at (0, 0), which Platform moves by (-25, -45): under the
+            // arc its player walks, the ground its two lower smokestacks (571, 889) and (907, 760)
+            // stand on, down to the bottom fall region at 1043 and across to the right one at 1323.
+            new object[] { ImageType.W4LABackground1, Shape.Ground, -25f, -45f, 0, new[] { 169.9f, 1043f, 1323f, 600.3f, 1323f, 1043f } },
+            // World4Level2's ground, placed at (0, 0), which Platform moves by 5/7 of its image
+            // origin (89, 89) and by (20, 40): a closed room whose walls run under the feet of its
+            // doors and players (50 below their centres), the ball's (58) and the turned door's
+            // wall at 507, joined where they meet; a step at 510 down to 910 under the mirrored
+            // key. The 3x3 boxes the level places stand in its corners.
+            new object[] { ImageType.W3L1Piece1, Shape.Ground, -83.571f, -103.571f, 0, new[] { 27.7f, -282.9f, 957f, -282.9f, 957f, 1010f, 27.7f, 1010f, 27.7f, -282.9f,
+                127.7f, 362.2f, 417.9f, 797.5f, 510f, 821.2f, 510f, 910f, 757.1f, 910f, 857f, 564.7f, 664.8f, 227.7f, 507f, 217.9f, 507f, -182.9f, 127.7f, 362.2f } },
+            // World4Level3's ground, placed at (-1, 2), which Platform moves by (-25, -45): the
+            // round room of its camera's centre (40, 0) whose floor is under the player's feet at
+            // 358.5 and whose wall is under its doors.
+            new object[] { ImageType.W4L6GlobalBackground, Shape.Ring, 358.5f, 40f, 0, new[] { 40f, 0f, -26f, -43f } },
+            // World4Level3's S curve for its ball, placed at (82, -68), which Platform moves by
+            // (-25, -45): a closed room with the ball's floor (58 under it) on the right, the
+            // button's floor a step up on the left, one ball's width wide, as far from the left
+            // wall as the ball's radius, and a ceiling one cell above it.
+            new object[] { ImageType.W4L6MiddleBackground, Shape.Ground, 57f, -113f, 0, new[] { -588f, -508.5f, 634.4f, -508.5f, 634.4f, 339f, -588f, 339f, -588f, -508.5f,
+                -488f, -408.5f, -488f, -230.5f, -372f, -230.5f, -372f, 239f, 534.4f, 239f, 534.4f, -408.5f, -488f, -408.5f } },
+            // World4Level6's sliding block: its Length, 282, is the half width it smashes with, and
+            // it runs in the 30-high slot its two cage boxes leave.
+            new object[] { ImageType.W4LDBlockCollide, Shape.Box, 564f, 28f, 0 },
         };
 
         private static Dictionary<ImageType, Vertices> outlines;
@@ -64,9 +87,10 @@ namespace TheBridge.Rendering
             outlines = new Dictionary<ImageType, Vertices>();
             foreach (object[] row in Table)
             {
-                Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4]);
+                Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4], row.Length > 5 ? (float[])row[5] : null);
                 Vector2 centre = -vertices.GetCentroid();
-                vertices.Translate(ref centre);
+                if ((Shape)row[1] != Shape.Ground && (Shape)row[1] != Shape.Ring)
+                    vertices.Translate(ref centre);
                 outlines[(ImageType)row[0]] = vertices;
             }
         }
@@ -81,7 +105,7 @@ namespace TheBridge.Rendering
             return outlines.TryGetValue(imageType, out vertices) ? vertices : outlines[ImageType.BlockCollide];
         }
 
-        private static Vertices Build(Shape shape, float width, float height, int quarterTurns)
+        private static Vertices Build(Shape shape, float width, float height, int quarterTurns, float[] numbers)
         {
             Vertices vertices = new Vertices();
             float w = width / 2, h = height / 2;
@@ -114,6 +138,24 @@ namespace TheBridge.Rendering
                         vertices.Add(Arc(Vector2.Zero, width, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
                     for (int i = 2 * steps; i >= 0; i--)
                         vertices.Add(Arc(Vector2.Zero, width - height, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
+                    break;
+                case Shape.Ground:
+                    // The numbers are the polygon's corners in level coordinates; (width, height) is
+                    // where the level's placement puts the body's own origin, and the quarter turns
+                    // are the body's, undone here.
+                    for (int i = 0; i < numbers.Length; i += 2)
+                        vertices.Add(new Vector2(numbers[i] - width, numbers[i + 1] - height));
+                    quarterTurns = -quarterTurns;
+                    break;
+                case Shape.Ring:
+                    // A closed round room of inner radius width and walls height thick, centred on
+                    // the first two numbers in level coordinates, the body's origin placed at the
+                    // last two; one outline, cut through at its top.
+                    Vector2 middle = new Vector2(numbers[0] - numbers[2], numbers[1] - numbers[3]);
+                    for (int i = 0; i <= 16 * steps; i++)
+                        vertices.Add(Arc(middle, width + height, -MathHelper.PiOver2 + i % (16 * steps) * MathHelper.Pi / (8 * steps)));
+                    for (int i = 16 * steps; i >= 0; i--)
+                        vertices.Add(Arc(middle, width, -MathHelper.PiOver2 + i % (16 * steps) * MathHelper.Pi / (8 * steps)));
                     break;
             }
             Matrix turn = Matrix.CreateRotationZ(quarterTurns * MathHelper.PiOver2);
