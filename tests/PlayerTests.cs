@@ -11,13 +11,15 @@ using TheBridge.LevelObjects.PhysicalObjects;
 using TheBridge.LevelObjects.Platforms.Death;
 using TheBridge.LevelObjects.Platforms.Standard;
 using TheBridge.Levels;
+using TheBridge.Levels.Enums;
+using TheBridge.Rendering;
 using TheBridge.Screens;
 using Xunit;
 
 namespace TheBridge.Tests
 {
     /// <summary>
-    /// The player in the first level of world 1 (standing on its floor at the start point), driven
+    /// The player in the first level of world 1 or its hallway (standing on its floor at the start point), driven
     /// through the keyboard and the game's controller, frame by frame in GameWorld.Update's order,
     /// on a clock that moves one sixtieth of a second a frame.
     /// </summary>
@@ -62,6 +64,24 @@ namespace TheBridge.Tests
             TestGame.RunLevel(level, 60);
             Assert.Equal(PlayerState.Idle, player.state);
             Assert.True(player.body.LinearVelocity.Length() < 5);
+        }
+
+        [Fact]
+        public void WalksAcrossTheJoinOfTwoHallwayFloorBoxesBothWays()
+        {
+            LevelManager.PreviousLevelReset = LevelTitle.Null; // not out of a level's door: he starts by the home door
+            Level level = TestGame.EnterLevel(240, LevelTitle.World1Hub);
+            Player player = GameWorld.player;
+            float join = BoxStatic.FromGridPosition(2.5f, 2).X; // the floor boxes (2,2) and (3,2) of the hallway meet here
+            Assert.True(player.body.Position.X < join - 60);
+
+            TestGame.Hold(Keys.D);
+            TestGame.RunLevel(level, 60);
+            Assert.True(player.body.Position.X > join + 60);
+
+            TestGame.Hold(Keys.A);
+            TestGame.RunLevel(level, 70);
+            Assert.True(player.body.Position.X < join - 60);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.Levels;
+using TheBridge.Levels.Enums;
 using Xunit;
 
 namespace TheBridge.Tests
@@ -69,17 +70,18 @@ namespace TheBridge.Tests
         }
 
         /// <summary>
-        /// Puts the first level of world 1 alone on the screen stack, lets its opening camera pan
-        /// run, draws the player in and lets him settle for the given frames.
+        /// Puts a level (the first level of world 1 unless told) alone on the screen stack as
+        /// LevelManager builds it, lets its opening camera pan run, draws the player in and lets him
+        /// settle for the given frames.
         /// </summary>
-        public static Level EnterLevel(int settleFrames)
+        public static Level EnterLevel(int settleFrames, LevelTitle title = LevelTitle.World1Level2)
         {
             GameWorld world = Game;
             // The level's reset reads the controller: it must see the keys of an earlier test
             // released first, or it takes a rewind as still held and refuses the next one.
             Hold();
             GameWorld.controller.Update();
-            Level level = new World1Level2();
+            Level level = (Level)LevelManager.SwitchToLevelWithoutLoader(title);
             GameWorld.screens.Clear();
             GameWorld.screens.Add(level);
             for (int i = 0; i < 1200 && level.camera.IsCinematicCameraRunning(); i++)

@@ -256,7 +256,10 @@ namespace FarseerPhysics.Dynamics.Contacts
             }
         }
 
-        private void CollidePolygons(PolygonShape a, ref Transform xfA, PolygonShape b, ref Transform xfB)
+        /// <summary>
+        /// staticFace, when given, is the face of the static polygon that is the reference face.
+        /// </summary>
+        private void CollidePolygons(PolygonShape a, ref Transform xfA, PolygonShape b, ref Transform xfB, int staticFace = -1)
         {
             if (a.Vertices.Length < 2 || b.Vertices.Length < 2)
             {
@@ -277,10 +280,10 @@ namespace FarseerPhysics.Dynamics.Contacts
                 return;
             }
 
-            // The reference face is A's unless B's separates clearly more.
-            bool flip = separationB > separationA + 0.1f;
+            // The reference face is A's unless B's separates clearly more, or is the static face handed on.
+            bool flip = staticFace >= 0 ? FixtureB.Body.BodyType == BodyType.Static : separationB > separationA + 0.1f;
             Vector2[] rv = flip ? vb : va, rn = flip ? nb : na, iv = flip ? va : vb, inn = flip ? na : nb;
-            int refEdge = flip ? edgeB : edgeA;
+            int refEdge = staticFace >= 0 ? staticFace : flip ? edgeB : edgeA;
             Vector2 normal = rn[refEdge];
 
             // The incident edge faces the reference normal most.
@@ -305,6 +308,16 @@ namespace FarseerPhysics.Dynamics.Contacts
             {
                 return;
             }
+            // A corner of a static polygon that this face meets is no corner where another static
+            // fixture goes on flat beyond it, as where floor boxes touch: the flat face is the reference.
+            Fixture other = flip ? FixtureA : FixtureB;
+            int corner = p1 == iv[incident] ? incident : p2 == iv[(incident + 1) % iv.Length] ? (incident + 1) % iv.Length : -1;
+            int face = staticFace < 0 && corner >= 0 && other.Body.BodyType == BodyType.Static ? ContinuedFace(other, flip ? FixtureB : FixtureA, iv, inn, corner) : -1;
+            if (face >= 0)
+            {
+                CollidePolygons(a, ref xfA, b, ref xfB, face);
+                return;
+            }
             Normal = flip ? -normal : normal;
             int key = (flip ? 1 << 20 : 0) | refEdge << 10 | incident;
             float s1 = Vector2.Dot(normal, p1 - r1);
@@ -317,6 +330,25 @@ namespace FarseerPhysics.Dynamics.Contacts
             {
                 AddPoint(p2 - normal * (s2 / 2f), s2, key * 2 + 1);
             }
+        }
+
+        /// <summary>
+        /// The face of the static fixture's polygon (world vertices v, normals n) at its corner c that
+        /// a static fixture colliding with the given one continues beyond c (it holds the point a pixel
+        /// past c along the face and a pixel under it), or -1.
+        /// </summary>
+        private static int ContinuedFace(Fixture fixture, Fixture with, Vector2[] v, Vector2[] n, int c)
+        {
+            for (int k = 0; k < 2; k++)
+            {
+                int face = (c + v.Length - k) % v.Length;
+                Vector2 along = v[c] - v[k == 0 ? (c + 1) % v.Length : face];
+                if (along.LengthSquared() > 0f && fixture.Body.World.HoldsStatic(v[c] + Vector2.Normalize(along) - n[face], fixture, with))
+                {
+                    return face;
+                }
+            }
+            return -1;
         }
 
         /// <summary>

@@ -388,6 +388,23 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
+        /// Whether a static fixture other than except, which collides with the given one, holds the point.
+        /// </summary>
+        internal bool HoldsStatic(Vector2 point, Fixture except, Fixture with)
+        {
+            bool found = false;
+            AABB aabb = new AABB(point, point);
+            BroadPhase.Query(_globals, proxyId =>
+            {
+                Fixture fixture = BroadPhase.GetUserData(proxyId).Fixture;
+                found = fixture != except && fixture.Body.BodyType == BodyType.Static &&
+                        fixture.Shape.TestPoint(ref fixture.Body.Xf, point) && CollisionFilter.ShouldCollide(fixture, with);
+                return !found;
+            }, ref aabb);
+            return found;
+        }
+
+        /// <summary>
         /// Reports every fixture that the segment point1-point2 crosses to the game's shadow callback
         /// that data.raycastCallbackType names.
         /// </summary>
