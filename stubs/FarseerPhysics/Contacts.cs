@@ -308,8 +308,9 @@ namespace FarseerPhysics.Dynamics.Contacts
             {
                 return;
             }
-            // A corner of a static polygon that this face meets is no corner where another static
-            // fixture goes on flat beyond it, as where floor boxes touch: the flat face is the reference.
+            // A corner of a static polygon that this face meets is no corner where static ground goes
+            // on flat beyond it, as where floor boxes touch, or past an obtuse corner of a piece of a
+            // curved floor: the flat face is the reference.
             Fixture other = flip ? FixtureA : FixtureB;
             int corner = p1 == iv[incident] ? incident : p2 == iv[(incident + 1) % iv.Length] ? (incident + 1) % iv.Length : -1;
             int face = staticFace < 0 && corner >= 0 && other.Body.BodyType == BodyType.Static ? ContinuedFace(other, flip ? FixtureB : FixtureA, iv, inn, corner) : -1;
@@ -334,8 +335,8 @@ namespace FarseerPhysics.Dynamics.Contacts
 
         /// <summary>
         /// The face of the static fixture's polygon (world vertices v, normals n) at its corner c that
-        /// a static fixture colliding with the given one continues beyond c (it holds the point a pixel
-        /// past c along the face and a pixel under it), or -1.
+        /// a static fixture colliding with the given one, or the polygon itself, continues beyond c (it
+        /// holds the point a pixel past c along the face and a pixel under it), or -1.
         /// </summary>
         private static int ContinuedFace(Fixture fixture, Fixture with, Vector2[] v, Vector2[] n, int c)
         {
@@ -343,7 +344,7 @@ namespace FarseerPhysics.Dynamics.Contacts
             {
                 int face = (c + v.Length - k) % v.Length;
                 Vector2 along = v[c] - v[k == 0 ? (c + 1) % v.Length : face];
-                if (along.LengthSquared() > 0f && fixture.Body.World.HoldsStatic(v[c] + Vector2.Normalize(along) - n[face], fixture, with))
+                if (along.LengthSquared() > 0f && fixture.Body.World.HoldsStatic(v[c] + Vector2.Normalize(along) - n[face], with))
                 {
                     return face;
                 }

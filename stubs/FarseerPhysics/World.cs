@@ -388,16 +388,16 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Whether a static fixture other than except, which collides with the given one, holds the point.
+        /// Whether a static fixture that collides with the given one holds the point.
         /// </summary>
-        internal bool HoldsStatic(Vector2 point, Fixture except, Fixture with)
+        internal bool HoldsStatic(Vector2 point, Fixture with)
         {
             bool found = false;
             AABB aabb = new AABB(point, point);
             BroadPhase.Query(_globals, proxyId =>
             {
                 Fixture fixture = BroadPhase.GetUserData(proxyId).Fixture;
-                found = fixture != except && fixture.Body.BodyType == BodyType.Static &&
+                found = fixture.Body.BodyType == BodyType.Static &&
                         fixture.Shape.TestPoint(ref fixture.Body.Xf, point) && CollisionFilter.ShouldCollide(fixture, with);
                 return !found;
             }, ref aabb);
