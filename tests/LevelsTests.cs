@@ -2,12 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using TheBridge.Awards;
 using TheBridge.GameElements;
 using TheBridge.LevelObjects.Mechanics;
+using TheBridge.LevelObjects.Mechanics.Enums;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
 using TheBridge.Rendering;
+using TheBridge.Screens;
 using TheBridge.Storage;
 using Xunit;
 
@@ -97,6 +100,36 @@ namespace TheBridge.Tests
             Assert.True(LevelTimesManager.HasBeatenLevel(LevelTitle.World4Level1, false));
 
             var doors = (LevelManager.SwitchToLevelWithoutLoader(LevelTitle.World4Hub) as Level).LevelObjects.OfType<Goal>().ToList();
+            Assert.True(doors[2].IsOpen);
+            Assert.False(doors[3].IsOpen);
+        }
+
+        [Fact]
+        public void World4Level1IsWonThroughItsDoorWithTheKeysAndOpensTheNextDoor()
+        {
+            StartGame();
+            LevelManager.SwitchToLevel(LevelTitle.World4Level1);
+            Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == LevelTitle.World4Level1), 3000));
+            for (int i = 0; GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
+            {
+                Assert.True(i < 1000);
+                TestGame.Hold(i % 2 == 0 ? Keys.Enter : Keys.None);
+                TestGame.Step();
+            }
+            TestGame.Hold();
+            Goal goal = GameWorld.screens.OfType<Level>().Single().LevelObjects.OfType<Goal>().Single();
+            Assert.True(TestGame.RunUntil(() => GameWorld.player.state == PlayerState.Idle, 3000));
+
+            // The key falls onto the arc beside the player, who takes it at once, and it unlocks the
+            // door; upside down on the arc, the player walks to the door with D and goes in with W.
+            TestGame.Hold(Keys.D);
+            Assert.True(TestGame.RunUntil(() => goal.IsPlayerAtDoor(false), 600));
+            TestGame.Hold(Keys.W);
+            Assert.True(TestGame.RunUntil(() => LevelTimesManager.HasBeatenLevel(LevelTitle.World4Level1, false), 600));
+            TestGame.Hold();
+
+            Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == LevelTitle.World4Hub), 3000));
+            var doors = GameWorld.screens.OfType<Level>().Single(l => l.levelTitle == LevelTitle.World4Hub).LevelObjects.OfType<Goal>().ToList();
             Assert.True(doors[2].IsOpen);
             Assert.False(doors[3].IsOpen);
         }
