@@ -75,9 +75,10 @@ namespace TheBridge.Rendering
             // wall as the ball's radius, and a ceiling one cell above it.
             new object[] { ImageType.W4L6MiddleBackground, Shape.Ground, 57f, -113f, 0, new[] { -588f, -508.5f, 634.4f, -508.5f, 634.4f, 339f, -588f, 339f, -588f, -508.5f,
                 -488f, -408.5f, -488f, -230.5f, -372f, -230.5f, -372f, 239f, 534.4f, 239f, 534.4f, -408.5f, -488f, -408.5f } },
-            // World4Level6's sliding block: its Length, 282, is the half width it smashes with, and
-            // it runs in the 30-high slot its two cage boxes leave.
-            new object[] { ImageType.W4LDBlockCollide, Shape.Box, 564f, 28f, 0 },
+            // World4Level6's sliding block, running in the 30-high slot its two cage boxes leave: as
+            // wide as the stops it slides between leave it to rest at 688 and 1089, where the level
+            // places it, its dust (282 ahead of its centre) just beyond its face.
+            new object[] { ImageType.W4LDBlockCollide, Shape.Box, 550f, 28f, 0 },
         };
 
         private static Dictionary<ImageType, Vertices> outlines;
