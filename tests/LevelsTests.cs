@@ -105,11 +105,13 @@ namespace TheBridge.Tests
         }
 
         [Fact]
-        public void World4Level1IsWonThroughItsDoorWithTheKeysAndOpensTheNextDoor()
+        public void World4Level2IsWonThroughItsDoorWithTheKeysAndOpensTheNextDoor()
         {
+            // A save that has beaten World4Level1, which opens World4Level2's door.
             StartGame();
-            LevelManager.SwitchToLevel(LevelTitle.World4Level1);
-            Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == LevelTitle.World4Level1), 3000));
+            LevelManager.RecordWinLevel(LevelTitle.World4Level1);
+            LevelManager.SwitchToLevel(LevelTitle.World4Level2);
+            Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == LevelTitle.World4Level2), 3000));
             for (int i = 0; GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
             {
                 Assert.True(i < 1000);
@@ -117,21 +119,21 @@ namespace TheBridge.Tests
                 TestGame.Step();
             }
             TestGame.Hold();
-            Goal goal = GameWorld.screens.OfType<Level>().Single().LevelObjects.OfType<Goal>().Single();
+            Level level = GameWorld.screens.OfType<Level>().Single();
             Assert.True(TestGame.RunUntil(() => GameWorld.player.state == PlayerState.Idle, 3000));
 
-            // The key falls onto the arc beside the player, who takes it at once, and it unlocks the
-            // door; upside down on the arc, the player walks to the door with D and goes in with W.
-            TestGame.Hold(Keys.D);
-            Assert.True(TestGame.RunUntil(() => goal.IsPlayerAtDoor(false), 600));
+            // The player starts on the wall up and left of him, the open door stands on the wall to
+            // his right: the left arrow turns gravity through up until it points at that wall.
+            TestGame.Hold(Keys.Left);
+            Assert.True(TestGame.RunUntil(() => level.physicsSimulator.Gravity[0].X > 0 && Math.Abs(level.physicsSimulator.Gravity[0].Y) < 20, 1000));
             TestGame.Hold(Keys.W);
-            Assert.True(TestGame.RunUntil(() => LevelTimesManager.HasBeatenLevel(LevelTitle.World4Level1, false), 600));
+            Assert.True(TestGame.RunUntil(() => LevelTimesManager.HasBeatenLevel(LevelTitle.World4Level2, false), 600));
             TestGame.Hold();
 
             Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == LevelTitle.World4Hub), 3000));
             var doors = GameWorld.screens.OfType<Level>().Single(l => l.levelTitle == LevelTitle.World4Hub).LevelObjects.OfType<Goal>().ToList();
-            Assert.True(doors[2].IsOpen);
-            Assert.False(doors[3].IsOpen);
+            Assert.True(doors[3].IsOpen);
+            Assert.False(doors[4].IsOpen);
         }
 
         [Fact]

@@ -12,10 +12,10 @@ namespace TheBridge.Rendering
     /// its cell (turned a quarter turn more for each _2, _3, _4), a disc, or a half ring. Sizes
     /// follow the spacing the levels place them at (e.g. horizontal platforms 360 apart, vertical
     /// ones 230, grid pieces one 178-unit cell). Every outline is centred on its own centroid, so
-    /// Platform and Block use it as a body-local shape, but a whole-level ground: that is the
-    /// plainest shape that carries and encloses what its level places, a polygon or a closed round
-    /// room, given in level coordinates and moved back by where the level's platform puts the
-    /// body's origin. The outlines are shared: callers copy before changing them.
+    /// Platform and Block use it as a body-local shape, but a whole-level ground: the plainest
+    /// shape that carries and encloses what its level places (a polygon, a room cut through from
+    /// an outer box, or a closed round room), given in level coordinates less where the level's
+    /// platform puts the body's origin. The outlines are shared: callers copy before changing them.
     /// </summary>
     internal static class ObjectStatic
     {
@@ -54,15 +54,16 @@ namespace TheBridge.Rendering
             new object[] { ImageType.HouseForeground, Shape.Box, 1000f, 40f, 0 },
             new object[] { ImageType.W1L5Background2, Shape.Box, 1780f, 40f, 0 },
             new object[] { ImageType.W4L1Background1, Shape.Box, 1780f, 40f, 0 },
-            // World4Level1's ground, placed at (0, 0), which Platform moves by (-25, -45): under the
-            // arc its player walks, the ground its two lower smokestacks (571, 889) and (907, 760)
-            // stand on, down to the bottom fall region at 1043 and across to the right one at 1323.
-            new object[] { ImageType.W4LABackground1, Shape.Ground, -25f, -45f, 0, new[] { 169.9f, 1043f, 1323f, 600.3f, 1323f, 1043f } },
+            // World4Level1's ground, placed at (0, 0), which Platform moves by (-25, -45): the plate
+            // that holds its key and mirrored ball where the level puts them under its upward
+            // gravity, its underside on the ball's top (643 - 29), one cell wide over the key's
+            // length and the ball, until the veil turns that gravity and they fall off.
+            new object[] { ImageType.W4LABackground1, Shape.Ground, -25f, -45f, 0, new[] { 493f, 574f, 671f, 574f, 671f, 614f, 493f, 614f } },
             // World4Level2's ground, placed at (0, 0), which Platform moves by 5/7 of its image
             // origin (89, 89) and by (20, 40): a closed room whose walls run under the feet of its
-            // doors and players (50 below their centres), the ball's (58) and the turned door's
-            // wall at 507, joined where they meet; a step at 510 down to 910 under the mirrored
-            // key. The 3x3 boxes the level places stand in its corners.
+            // player, doors and ball where they stand (50 below their centres, the ball's 58), the
+            // turned door's wall at 507, joined where they meet; a step at 510 down to 910 under
+            // the mirrored key, where the level's mirrored 3x3 boxes stand.
             new object[] { ImageType.W3L1Piece1, Shape.Ground, -83.571f, -103.571f, 0, new[] { 27.7f, -282.9f, 957f, -282.9f, 957f, 1010f, 27.7f, 1010f, 27.7f, -282.9f,
                 127.7f, 362.2f, 417.9f, 797.5f, 510f, 821.2f, 510f, 910f, 757.1f, 910f, 857f, 564.7f, 664.8f, 227.7f, 507f, 217.9f, 507f, -182.9f, 127.7f, 362.2f } },
             // World4Level3's ground, placed at (-1, 2), which Platform moves by (-25, -45): the
