@@ -17,12 +17,14 @@ namespace TheBridge.Rendering
     /// </summary>
     internal static class ObjectStatic
     {
-        private enum Shape { Box, QuarterDisc, Fillet, Disc, HalfRing }
+        private enum Shape { Box, QuarterDisc, Fillet, Disc, HalfRing, Ground }
 
         private static readonly object[][] Table =
         {
-            // image, shape, width, height, quarter turns
-            new object[] { ImageType.PlatformHorzCollide, Shape.Box, 360f, 40f, 0 },
+            // image, shape, width, height, quarter turns[, numbers of the shape]
+            // World1Level2's floor and ceiling: its block's lift waits for a player standing below
+            // 835 or above 165, i.e. on a surface 10 from the centre lines at 900 and 100.
+            new object[] { ImageType.PlatformHorzCollide, Shape.Box, 360f, 20f, 0 },
             new object[] { ImageType.PlatformHorzCust1Collide, Shape.Box, 360f, 40f, 0 },
             new object[] { ImageType.PlatformVertCollide, Shape.Box, 40f, 230f, 0 },
             new object[] { ImageType.PlatformVertShortCollide, Shape.Box, 40f, 115f, 0 },
@@ -32,7 +34,14 @@ namespace TheBridge.Rendering
             new object[] { ImageType.Platform_178_178_VertCollide_Cut, Shape.Box, 89f, 178f, 0 },
             new object[] { ImageType.BlockCollide, Shape.Box, 178f, 178f, 0 },
             new object[] { ImageType.BlockCircleCollide, Shape.Disc, 178f, 178f, 0 },
-            new object[] { ImageType.HalfLoopCollide, Shape.HalfRing, 450f, 40f, 0 },
+            // World1Level2's sliding door, resting at 645 on the floor and at 355 under the ceiling,
+            // in the 42-wide gap of the middle row; thin enough for its lift to raise it.
+            new object[] { ImageType.W1L2BlockCollide, Shape.Box, 10f, 490f, 0 },
+            // World1Level2's loop: centred 390 from the floor and ceiling it joins at x 740 (its
+            // PlayerRetentionRegion's outer radius), as thick as they are, its ends running on
+            // inside them for 115.1 and 117, which puts its centroid where the level places it,
+            // 205 right of and 0.5 above its centre.
+            new object[] { ImageType.HalfLoopCollide, Shape.HalfRing, 410f, 20f, 0, new[] { 115.1f, 117f } },
             new object[] { ImageType.quarterSqCircle_collide, Shape.QuarterDisc, 178f, 178f, 0 },
             new object[] { ImageType.quarterSqCircle_2_collide, Shape.QuarterDisc, 178f, 178f, 1 },
             new object[] { ImageType.quarterSqCircle_3_collide, Shape.QuarterDisc, 178f, 178f, 2 },
@@ -51,7 +60,11 @@ namespace TheBridge.Rendering
             new object[] { ImageType.HubWorldGround8, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HouseForeground, Shape.Box, 1000f, 40f, 0 },
             new object[] { ImageType.W1L5Background2, Shape.Box, 1780f, 40f, 0 },
-            new object[] { ImageType.W4L1Background1, Shape.Box, 1780f, 40f, 0 },
+            // World2Level2's ground, placed at (-93, 45), which Platform moves by (-25, -45): a floor
+            // under its doors and the mirrored key and ball chain at 438, across the level between
+            // its fall regions, and the wall at 1173 that its turned door, button and key chain
+            // stand on, up to the top fall region.
+            new object[] { ImageType.W4L1Background1, Shape.Ground, -118f, 0f, 0, new[] { -341f, 438f, 1173f, 438f, 1173f, -445f, 1213f, -445f, 1213f, 478f, -341f, 478f } },
             new object[] { ImageType.W4LABackground1, Shape.Box, 1780f, 40f, 0 },
             new object[] { ImageType.W4L6GlobalBackground, Shape.Box, 1780f, 40f, 0 },
             new object[] { ImageType.W4L6MiddleBackground, Shape.Box, 1780f, 40f, 0 },
@@ -64,9 +77,10 @@ namespace TheBridge.Rendering
             outlines = new Dictionary<ImageType, Vertices>();
             foreach (object[] row in Table)
             {
-                Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4]);
+                Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4], row.Length > 5 ? (float[])row[5] : null);
                 Vector2 centre = -vertices.GetCentroid();
-                vertices.Translate(ref centre);
+                if ((Shape)row[1] != Shape.Ground)
+                    vertices.Translate(ref centre);
                 outlines[(ImageType)row[0]] = vertices;
             }
         }
@@ -81,7 +95,7 @@ namespace TheBridge.Rendering
             return outlines.TryGetValue(imageType, out vertices) ? vertices : outlines[ImageType.BlockCollide];
         }
 
-        private static Vertices Build(Shape shape, float width, float height, int quarterTurns)
+        private static Vertices Build(Shape shape, float width, float height, int quarterTurns, float[] numbers)
         {
             Vertices vertices = new Vertices();
             float w = width / 2, h = height / 2;
@@ -109,11 +123,26 @@ namespace TheBridge.Rendering
                         vertices.Add(Arc(new Vector2(w, -h), width, MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
                     break;
                 case Shape.HalfRing:
-                    // The right half of a ring of outer radius width and thickness height.
+                    // The right half of a ring of outer radius width and thickness height, its ends
+                    // running on straight to the left, the lower (+y) one for the first number, the
+                    // upper for the second.
+                    float lowerRun = numbers == null ? 0 : numbers[0], upperRun = numbers == null ? 0 : numbers[1];
+                    if (upperRun > 0) vertices.Add(new Vector2(-upperRun, -width));
                     for (int i = 0; i <= 2 * steps; i++)
                         vertices.Add(Arc(Vector2.Zero, width, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
+                    if (lowerRun > 0) vertices.Add(new Vector2(-lowerRun, width));
+                    if (lowerRun > 0) vertices.Add(new Vector2(-lowerRun, width - height));
                     for (int i = 2 * steps; i >= 0; i--)
                         vertices.Add(Arc(Vector2.Zero, width - height, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
+                    if (upperRun > 0) vertices.Add(new Vector2(-upperRun, height - width));
+                    break;
+                case Shape.Ground:
+                    // The numbers are the polygon's corners in level coordinates; (width, height) is
+                    // where the level's placement puts the body's own origin, and the quarter turns
+                    // are the body's, undone here.
+                    for (int i = 0; i < numbers.Length; i += 2)
+                        vertices.Add(new Vector2(numbers[i] - width, numbers[i + 1] - height));
+                    quarterTurns = -quarterTurns;
                     break;
             }
             Matrix turn = Matrix.CreateRotationZ(quarterTurns * MathHelper.PiOver2);
