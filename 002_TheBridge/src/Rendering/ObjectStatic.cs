@@ -26,17 +26,21 @@ namespace TheBridge.Rendering
             // 835 or above 165, i.e. on a surface 10 from the centre lines at 900 and 100.
             new object[] { ImageType.PlatformHorzCollide, Shape.Box, 360f, 20f, 0 },
             new object[] { ImageType.PlatformHorzCust1Collide, Shape.Box, 360f, 40f, 0 },
-            new object[] { ImageType.PlatformVertCollide, Shape.Box, 40f, 230f, 0 },
+            // The same piece upright: the hub stacks it 360 apart, and World1Level2's three at 230
+            // apart then close its left side from floor to ceiling.
+            new object[] { ImageType.PlatformVertCollide, Shape.Box, 20f, 360f, 0 },
             new object[] { ImageType.PlatformVertShortCollide, Shape.Box, 40f, 115f, 0 },
             new object[] { ImageType.Platform_178_178_HorzCollide, Shape.Box, 178f, 178f, 0 },
             new object[] { ImageType.Platform_178_178_VertCollide, Shape.Box, 178f, 178f, 0 },
             new object[] { ImageType.Platform_178_178_HorzCollide_Cut, Shape.Box, 178f, 89f, 0 },
             new object[] { ImageType.Platform_178_178_VertCollide_Cut, Shape.Box, 89f, 178f, 0 },
-            new object[] { ImageType.BlockCollide, Shape.Box, 178f, 178f, 0 },
-            new object[] { ImageType.BlockCircleCollide, Shape.Disc, 178f, 178f, 0 },
+            // World1Level2's middle row, 200 apart from its left wall to the disc that ends it and
+            // the round of its loop, 400 to 600 high, the slot its block slides in left between.
+            new object[] { ImageType.BlockCollide, Shape.Box, 200f, 200f, 0 },
+            new object[] { ImageType.BlockCircleCollide, Shape.Disc, 200f, 200f, 0 },
             // World1Level2's sliding door, resting at 645 on the floor and at 355 under the ceiling,
-            // in the 42-wide gap of the middle row; thin enough for its lift to raise it.
-            new object[] { ImageType.W1L2BlockCollide, Shape.Box, 10f, 490f, 0 },
+            // through the 20-wide slot of the middle row; thin enough for its lift to raise it.
+            new object[] { ImageType.W1L2BlockCollide, Shape.Box, 16f, 490f, 0 },
             // World1Level2's loop: centred 390 from the floor and ceiling it joins at x 740 (its
             // PlayerRetentionRegion's outer radius), as thick as they are, its ends running on
             // inside them for 115.1 and 117, which puts its centroid where the level places it,
@@ -59,7 +63,11 @@ namespace TheBridge.Rendering
             new object[] { ImageType.HubWorldGround7, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround8, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HouseForeground, Shape.Box, 1000f, 40f, 0 },
-            new object[] { ImageType.W1L5Background2, Shape.Box, 1780f, 40f, 0 },
+            // World2Level6's ground, placed at (968, 124) a quarter turn round, which Platform moves
+            // by (40, -20): under its upward gravity, the beam its ball rests against at 348, from
+            // the right edge of its bounds at 911 to the column on its left, whose face at 89
+            // holds the mirrored form's doors, one under this beam and one under the row at 979.
+            new object[] { ImageType.W1L5Background2, Shape.Ground, 1008f, 104f, 1, new[] { 89f, 308f, 911f, 308f, 911f, 348f, 89f, 348f } },
             // World2Level2's ground, placed at (-93, 45), which Platform moves by (-25, -45): a floor
             // under its doors and the mirrored key and ball chain at 438, across the level between
             // its fall regions, and the wall at 1173 that its turned door, button and key chain
@@ -92,7 +100,7 @@ namespace TheBridge.Rendering
         {
             if (outlines == null) ObjectLoader();
             Vertices vertices;
-            return outlines.TryGetValue(imageType, out vertices) ? vertices : outlines[ImageType.BlockCollide];
+            return outlines.TryGetValue(imageType, out vertices) ? vertices : outlines[ImageType.Platform_178_178_HorzCollide];
         }
 
         private static Vertices Build(Shape shape, float width, float height, int quarterTurns, float[] numbers)
