@@ -1,7 +1,12 @@
 using System.Linq;
+using FarseerPhysics.Collision;
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Dynamics.Contacts;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using TheBridge.GameElements;
+using TheBridge.LevelObjects.Gravity;
+using TheBridge.LevelObjects.Mechanics.Enums;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
 using TheBridge.Mathematics;
@@ -10,7 +15,10 @@ using Xunit;
 
 namespace TheBridge.Tests
 {
-    /// <summary>Every present level, entered as a door enters it, runs under walking, rotating and rewinding.</summary>
+    /// <summary>
+    /// Every present level, entered as a door enters it, starts with the player standing and every
+    /// body it placed still in it, and runs under walking, rotating and rewinding.
+    /// </summary>
     [Collection("GameWorld")]
     public class LevelRunTests
     {
@@ -35,6 +43,12 @@ namespace TheBridge.Tests
                     TestGame.Step();
                 }
                 Level level = GameWorld.screens.OfType<Level>().Single();
+                // After the level's settling steps the player stands on its ground, and no key,
+                // ball or block has left the level: past the box of its ground, or into a region
+                // that ends a fall.
+                Assert.True(GameWorld.player.state != PlayerState.Falling && GameWorld.player.body.LinearVelocity.Length() < 5 && StandsOnGround(GameWorld.player.body), title + ": the player doesn't stand");
+                foreach (var dynamicBody in level.DynamicBodies)
+                    Assert.True(IsInLevel(level, dynamicBody.body.Position), title + ": " + dynamicBody.GetType().Name + " left the level, at " + dynamicBody.body.Position);
                 for (int i = 0; i < 80; i++)
                 {
                     TestGame.Hold(inputs[i / 20]);
@@ -43,6 +57,31 @@ namespace TheBridge.Tests
                 TestGame.Hold();
                 Assert.Same(level, GameWorld.player.level);
             }
+        }
+
+        static bool StandsOnGround(Body body)
+        {
+            for (ContactEdge edge = body.ContactList; edge != null; edge = edge.Next)
+                if (edge.Other.IsStatic && edge.Contact.IsTouching())
+                    return true;
+            return false;
+        }
+
+        static bool IsInLevel(Level level, Vector2 position)
+        {
+            Vector2 min = new Vector2(float.MaxValue), max = new Vector2(float.MinValue);
+            foreach (Body body in level.physicsSimulator.BodyList.Where(b => b.IsStatic && b.Enabled))
+                foreach (Fixture fixture in body.FixtureList)
+                {
+                    AABB box;
+                    fixture.GetAABB(out box, 0);
+                    min = Vector2.Min(min, box.LowerBound);
+                    max = Vector2.Max(max, box.UpperBound);
+                }
+            // A key may hang a cell or two above its ground.
+            Vector2 margin = new Vector2(500);
+            return Vector2.Clamp(position, min - margin, max + margin) == position &&
+                !level.LevelObjects.OfType<FallToInfinityRegion>().Any(region => region.IsInsideRegion(ref position));
         }
 
         [Fact]

@@ -7,13 +7,15 @@ namespace TheBridge.Rendering
 {
     /// <summary>
     /// Collision outlines of the images that level geometry is built from. The source art of these
-    /// images is missing, so each outline is the plainest shape its name and size describe, kept in
-    /// the table below in level units: a box, a quarter disc or the fillet a quarter disc leaves in
-    /// its cell (turned a quarter turn more for each _2, _3, _4), a disc, or a half ring. Sizes
-    /// follow the spacing the levels place them at (e.g. horizontal platforms 360 apart, vertical
-    /// ones 230, grid pieces one 178-unit cell). Every outline is centred on its own centroid, so
-    /// Platform and Block use it as a body-local shape. The outlines are shared: callers copy
-    /// before changing them.
+    /// images is missing, so each outline is the plainest shape that the placements, sizes and
+    /// regions of the levels using it describe, kept in the table below in level units: a box, a
+    /// quarter disc or the fillet a quarter disc leaves in its cell (turned a quarter turn more for
+    /// each _2, _3, _4), a disc, a half ring, or a whole level's ground, a polygon in that level's
+    /// coordinates. Sizes follow the spacing the levels place them at (e.g. horizontal platforms
+    /// 360 apart, grid pieces one 178-unit cell). Outlines are centred on their own centroid, so
+    /// Platform and Block use them as body-local shapes; a cell shape is centred on its cell and a
+    /// ground lies where its level puts it, each less the move Platform gives an outline that is
+    /// not centred. The outlines are shared: callers copy before changing them.
     /// </summary>
     internal static class ObjectStatic
     {
@@ -65,9 +67,9 @@ namespace TheBridge.Rendering
             new object[] { ImageType.HouseForeground, Shape.Box, 1000f, 40f, 0 },
             // World2Level6's ground, placed at (968, 124) a quarter turn round, which Platform moves
             // by (40, -20): under its upward gravity, the beam its ball rests against at 348, from
-            // the right edge of its bounds at 911 to the column on its left, whose face at 89
-            // holds the mirrored form's doors, one under this beam and one under the row at 979.
-            new object[] { ImageType.W1L5Background2, Shape.Ground, 1008f, 104f, 1, new[] { 89f, 308f, 911f, 308f, 911f, 348f, 89f, 348f } },
+            // the right edge of its bounds at 911 to their left one above the key's column, 135,
+            // short of the column's face at 89 by more than the player's width.
+            new object[] { ImageType.W1L5Background2, Shape.Ground, 1008f, 104f, 1, new[] { 135f, 308f, 911f, 308f, 911f, 348f, 135f, 348f } },
             // World2Level2's ground, placed at (-93, 45), which Platform moves by (-25, -45): a floor
             // under its doors and the mirrored key and ball chain at 438, across the level between
             // its fall regions, and the wall at 1173 that its turned door, button and key chain
@@ -78,6 +80,13 @@ namespace TheBridge.Rendering
             new object[] { ImageType.W4L6MiddleBackground, Shape.Box, 1780f, 40f, 0 },
         };
 
+        /// <summary>
+        /// Platform moves an outline that is not centred on its centroid by half its image's origin,
+        /// (89, 89) for a 178 cell, and by the perspective offset (20, 40); a cell shape is kept
+        /// that far the other way from its cell's centre, so it fills the cell its level places.
+        /// </summary>
+        private static readonly Vector2 CellShift = new Vector2(64.5f, 84.5f);
+
         private static Dictionary<ImageType, Vertices> outlines;
 
         public static void ObjectLoader()
@@ -87,6 +96,8 @@ namespace TheBridge.Rendering
             {
                 Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4], row.Length > 5 ? (float[])row[5] : null);
                 Vector2 centre = -vertices.GetCentroid();
+                if ((Shape)row[1] == Shape.QuarterDisc || (Shape)row[1] == Shape.Fillet)
+                    centre = CellShift;
                 if ((Shape)row[1] != Shape.Ground)
                     vertices.Translate(ref centre);
                 outlines[(ImageType)row[0]] = vertices;
