@@ -43,10 +43,10 @@ namespace TheBridge.Rendering
             // World1Level2's sliding door, resting at 645 on the floor and at 355 under the ceiling,
             // through the 20-wide slot of the middle row; thin enough for its lift to raise it.
             new object[] { ImageType.W1L2BlockCollide, Shape.Box, 16f, 490f, 0 },
-            // World1Level2's loop: centred 390 from the floor and ceiling it joins at x 740 (its
-            // PlayerRetentionRegion's outer radius), as thick as they are, its ends running on
-            // inside them for 115.1 and 117, which puts its centroid where the level places it,
-            // 205 right of and 0.5 above its centre.
+            // World1Level2's loop: round its PlayerRetentionRegion's focus (740, 500), 390 from the
+            // floor and ceiling it joins at x 740 (the region's outer radius), as thick as they are,
+            // its ends running on inside them for 115.1 and 117, which puts its centroid where the
+            // level places it, 205 right of and 0.5 above the focus.
             new object[] { ImageType.HalfLoopCollide, Shape.HalfRing, 410f, 20f, 0, new[] { 115.1f, 117f } },
             new object[] { ImageType.quarterSqCircle_collide, Shape.QuarterDisc, 178f, 178f, 0 },
             new object[] { ImageType.quarterSqCircle_2_collide, Shape.QuarterDisc, 178f, 178f, 1 },
@@ -145,15 +145,14 @@ namespace TheBridge.Rendering
                     // The right half of a ring of outer radius width and thickness height, its ends
                     // running on straight to the left, the lower (+y) one for the first number, the
                     // upper for the second.
-                    float lowerRun = numbers == null ? 0 : numbers[0], upperRun = numbers == null ? 0 : numbers[1];
-                    if (upperRun > 0) vertices.Add(new Vector2(-upperRun, -width));
+                    vertices.Add(new Vector2(-numbers[1], -width));
                     for (int i = 0; i <= 2 * steps; i++)
                         vertices.Add(Arc(Vector2.Zero, width, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
-                    if (lowerRun > 0) vertices.Add(new Vector2(-lowerRun, width));
-                    if (lowerRun > 0) vertices.Add(new Vector2(-lowerRun, width - height));
+                    vertices.Add(new Vector2(-numbers[0], width));
+                    vertices.Add(new Vector2(-numbers[0], width - height));
                     for (int i = 2 * steps; i >= 0; i--)
                         vertices.Add(Arc(Vector2.Zero, width - height, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
-                    if (upperRun > 0) vertices.Add(new Vector2(-upperRun, height - width));
+                    vertices.Add(new Vector2(-numbers[1], height - width));
                     break;
                 case Shape.Ground:
                     // The numbers are the polygon's corners in level coordinates; (width, height) is
