@@ -19,7 +19,7 @@ namespace TheBridge.Rendering
     /// </summary>
     internal static class ObjectStatic
     {
-        private enum Shape { Box, QuarterDisc, Fillet, Disc, HalfRing, Ground }
+        private enum Shape { Box, Corner, Side, Disc, HalfRing, Ground }
 
         private static readonly object[][] Table =
         {
@@ -48,14 +48,20 @@ namespace TheBridge.Rendering
             // its ends running on inside them for 115.1 and 117, which puts its centroid where the
             // level places it, 205 right of and 0.5 above the focus.
             new object[] { ImageType.HalfLoopCollide, Shape.HalfRing, 410f, 20f, 0, new[] { 115.1f, 117f } },
-            new object[] { ImageType.quarterSqCircle_collide, Shape.QuarterDisc, 178f, 178f, 0 },
-            new object[] { ImageType.quarterSqCircle_2_collide, Shape.QuarterDisc, 178f, 178f, 1 },
-            new object[] { ImageType.quarterSqCircle_3_collide, Shape.QuarterDisc, 178f, 178f, 2 },
-            new object[] { ImageType.quarterSqCircle_4_collide, Shape.QuarterDisc, 178f, 178f, 3 },
-            new object[] { ImageType.spline178_collide, Shape.Fillet, 178f, 178f, 0 },
-            new object[] { ImageType.spline178_2_collide, Shape.Fillet, 178f, 178f, 1 },
-            new object[] { ImageType.spline178_3_collide, Shape.Fillet, 178f, 178f, 2 },
-            new object[] { ImageType.spline178_4_collide, Shape.Fillet, 178f, 178f, 3 },
+            // World3Level5's frame, its inside faces half a cell in from the level's edges, at 89 and
+            // 1513, 89 and 979, where its slowdown regions and invisible walls begin and its key and
+            // grey ball rest. A corner piece runs along both sides to the side piece 445 from the
+            // corner, rounded inside round the focus of the corner's retention region, 178 away.
+            new object[] { ImageType.quarterSqCircle_collide, Shape.Corner, 178f, 178f, 0, new[] { 356f, 178f } },
+            new object[] { ImageType.quarterSqCircle_2_collide, Shape.Corner, 178f, 178f, 1, new[] { 356f, 178f } },
+            new object[] { ImageType.quarterSqCircle_3_collide, Shape.Corner, 178f, 178f, 2, new[] { 356f, 178f } },
+            new object[] { ImageType.quarterSqCircle_4_collide, Shape.Corner, 178f, 178f, 3, new[] { 356f, 178f } },
+            // Its side pieces close the frame across their cell, up to the next corner piece or
+            // the invisible wall; one image serves both ends of the top and of the bottom.
+            new object[] { ImageType.spline178_collide, Shape.Side, 178f, 178f, 0 },
+            new object[] { ImageType.spline178_2_collide, Shape.Side, 178f, 178f, 1 },
+            new object[] { ImageType.spline178_3_collide, Shape.Side, 178f, 178f, 3 },
+            new object[] { ImageType.spline178_4_collide, Shape.Side, 178f, 178f, 2 },
             new object[] { ImageType.HubWorldGround1, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround2, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround3, Shape.Box, 930f, 200f, 0 },
@@ -96,7 +102,7 @@ namespace TheBridge.Rendering
             {
                 Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4], row.Length > 5 ? (float[])row[5] : null);
                 Vector2 centre = -vertices.GetCentroid();
-                if ((Shape)row[1] == Shape.QuarterDisc || (Shape)row[1] == Shape.Fillet)
+                if ((Shape)row[1] == Shape.Corner || (Shape)row[1] == Shape.Side)
                     centre = CellShift;
                 if ((Shape)row[1] != Shape.Ground)
                     vertices.Translate(ref centre);
@@ -128,18 +134,24 @@ namespace TheBridge.Rendering
                     for (int i = 0; i < 4 * steps; i++)
                         vertices.Add(Arc(Vector2.Zero, w, i * MathHelper.PiOver2 / steps));
                     break;
-                case Shape.QuarterDisc:
-                    // Corner at the cell's lower left, arc toward the upper right.
-                    vertices.Add(new Vector2(-w, h));
+                case Shape.Corner:
+                    // A frame's corner at the cell's upper right, its inside faces through the
+                    // cell's centre, running on to the first number from it, the inside corner
+                    // rounded by a quarter circle of the second number's radius.
+                    vertices.Add(new Vector2(w, -h));
+                    vertices.Add(new Vector2(w, numbers[0]));
+                    vertices.Add(new Vector2(0, numbers[0]));
                     for (int i = 0; i <= steps; i++)
-                        vertices.Add(Arc(new Vector2(-w, h), width, -i * MathHelper.PiOver2 / steps));
+                        vertices.Add(Arc(new Vector2(-numbers[1], numbers[1]), numbers[1], -i * MathHelper.PiOver2 / steps));
+                    vertices.Add(new Vector2(-numbers[0], 0));
+                    vertices.Add(new Vector2(-numbers[0], -h));
                     break;
-                case Shape.Fillet:
-                    // The cell less a quarter disc centred on its upper right corner.
+                case Shape.Side:
+                    // A frame's side: the left half of the cell.
+                    vertices.Add(new Vector2(-w, -h));
+                    vertices.Add(new Vector2(0, -h));
+                    vertices.Add(new Vector2(0, h));
                     vertices.Add(new Vector2(-w, h));
-                    vertices.Add(new Vector2(w, h));
-                    for (int i = 1; i <= steps; i++)
-                        vertices.Add(Arc(new Vector2(w, -h), width, MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
                     break;
                 case Shape.HalfRing:
                     // The right half of a ring of outer radius width and thickness height, its ends
