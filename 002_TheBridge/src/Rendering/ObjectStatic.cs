@@ -9,13 +9,14 @@ namespace TheBridge.Rendering
     /// Collision outlines of the images that level geometry is built from. The source art of these
     /// images is missing, so each outline is the plainest shape that the placements, sizes and
     /// regions of the levels using it describe, kept in the table below in level units: a box, a
-    /// quarter disc or the fillet a quarter disc leaves in its cell (turned a quarter turn more for
-    /// each _2, _3, _4), a disc, a half ring, or a whole level's ground, a polygon in that level's
-    /// coordinates. Sizes follow the spacing the levels place them at (e.g. horizontal platforms
-    /// 360 apart, grid pieces one 178-unit cell). Outlines are centred on their own centroid, so
-    /// Platform and Block use them as body-local shapes; a cell shape is centred on its cell and a
-    /// ground lies where its level puts it, each less the move Platform gives an outline that is
-    /// not centred. The outlines are shared: callers copy before changing them.
+    /// frame's corner or side laid from a 178-unit cell (turned a quarter turn at a time), a disc,
+    /// a half ring, or a whole level's ground, a polygon in that level's coordinates. Sizes follow
+    /// the spacing the levels place them at (e.g. horizontal platforms 360 apart, grid pieces one
+    /// 178-unit cell, frame pieces running on to the next). Outlines are centred on their own
+    /// centroid, so Platform and Block use them as body-local shapes; a corner or side lies where
+    /// its level places its cell and a ground where its level puts it, each less the move Platform
+    /// gives an outline that is not centred. The outlines are shared: callers copy before changing
+    /// them.
     /// </summary>
     internal static class ObjectStatic
     {
@@ -34,7 +35,9 @@ namespace TheBridge.Rendering
             new object[] { ImageType.PlatformVertShortCollide, Shape.Box, 40f, 115f, 0 },
             new object[] { ImageType.Platform_178_178_HorzCollide, Shape.Box, 178f, 178f, 0 },
             new object[] { ImageType.Platform_178_178_VertCollide, Shape.Box, 178f, 178f, 0 },
-            new object[] { ImageType.Platform_178_178_HorzCollide_Cut, Shape.Box, 178f, 89f, 0 },
+            // World3Level5's cut platform: the upper half of its cell, level with the bar it starts,
+            // whose top the player's start stands on.
+            new object[] { ImageType.Platform_178_178_HorzCollide_Cut, Shape.Side, 178f, 89f, 1, new[] { 89f } },
             new object[] { ImageType.Platform_178_178_VertCollide_Cut, Shape.Box, 89f, 178f, 0 },
             // World1Level2's middle row, 200 apart from its left wall to the disc that ends it and
             // the round of its loop, 400 to 600 high, the slot its block slides in left between.
@@ -56,12 +59,13 @@ namespace TheBridge.Rendering
             new object[] { ImageType.quarterSqCircle_2_collide, Shape.Corner, 178f, 178f, 1, new[] { 356f, 178f } },
             new object[] { ImageType.quarterSqCircle_3_collide, Shape.Corner, 178f, 178f, 2, new[] { 356f, 178f } },
             new object[] { ImageType.quarterSqCircle_4_collide, Shape.Corner, 178f, 178f, 3, new[] { 356f, 178f } },
-            // Its side pieces close the frame across their cell, up to the next corner piece or
-            // the invisible wall; one image serves both ends of the top and of the bottom.
-            new object[] { ImageType.spline178_collide, Shape.Side, 178f, 178f, 0 },
-            new object[] { ImageType.spline178_2_collide, Shape.Side, 178f, 178f, 1 },
-            new object[] { ImageType.spline178_3_collide, Shape.Side, 178f, 178f, 3 },
-            new object[] { ImageType.spline178_4_collide, Shape.Side, 178f, 178f, 2 },
+            // Its side pieces run on along the frame both ways to the middle of their side, 267 from
+            // their centre: one image serves both ends of the top and of the bottom, and the player
+            // passes the invisible walls there.
+            new object[] { ImageType.spline178_collide, Shape.Side, 178f, 178f, 0, new[] { 267f } },
+            new object[] { ImageType.spline178_2_collide, Shape.Side, 178f, 178f, 1, new[] { 267f } },
+            new object[] { ImageType.spline178_3_collide, Shape.Side, 178f, 178f, 3, new[] { 267f } },
+            new object[] { ImageType.spline178_4_collide, Shape.Side, 178f, 178f, 2, new[] { 267f } },
             new object[] { ImageType.HubWorldGround1, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround2, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround3, Shape.Box, 930f, 200f, 0 },
@@ -86,13 +90,6 @@ namespace TheBridge.Rendering
             new object[] { ImageType.W4L6MiddleBackground, Shape.Box, 1780f, 40f, 0 },
         };
 
-        /// <summary>
-        /// Platform moves an outline that is not centred on its centroid by half its image's origin,
-        /// (89, 89) for a 178 cell, and by the perspective offset (20, 40); a cell shape is kept
-        /// that far the other way from its cell's centre, so it fills the cell its level places.
-        /// </summary>
-        private static readonly Vector2 CellShift = new Vector2(64.5f, 84.5f);
-
         private static Dictionary<ImageType, Vertices> outlines;
 
         public static void ObjectLoader()
@@ -103,7 +100,10 @@ namespace TheBridge.Rendering
                 Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4], row.Length > 5 ? (float[])row[5] : null);
                 Vector2 centre = -vertices.GetCentroid();
                 if ((Shape)row[1] == Shape.Corner || (Shape)row[1] == Shape.Side)
-                    centre = CellShift;
+                    // Platform moves an outline that is not centred on its centroid by half its
+                    // image's origin, a quarter of the image, and by the perspective offset; a cell
+                    // piece is kept that far the other way from its cell's centre.
+                    centre = new Vector2((float)row[2], (float)row[3]) / 4 + PerspectiveFinder.GetOffsetVector();
                 if ((Shape)row[1] != Shape.Ground)
                     vertices.Translate(ref centre);
                 outlines[(ImageType)row[0]] = vertices;
@@ -123,7 +123,7 @@ namespace TheBridge.Rendering
         private static Vertices Build(Shape shape, float width, float height, int quarterTurns, float[] numbers)
         {
             Vertices vertices = new Vertices();
-            float w = width / 2, h = height / 2;
+            float w = width / 2, h = height / 2, cell = BoxStatic.GridSize / 2;
             const int steps = 8;
             switch (shape)
             {
@@ -138,20 +138,20 @@ namespace TheBridge.Rendering
                     // A frame's corner at the cell's upper right, its inside faces through the
                     // cell's centre, running on to the first number from it, the inside corner
                     // rounded by a quarter circle of the second number's radius.
-                    vertices.Add(new Vector2(w, -h));
-                    vertices.Add(new Vector2(w, numbers[0]));
+                    vertices.Add(new Vector2(cell, -cell));
+                    vertices.Add(new Vector2(cell, numbers[0]));
                     vertices.Add(new Vector2(0, numbers[0]));
                     for (int i = 0; i <= steps; i++)
                         vertices.Add(Arc(new Vector2(-numbers[1], numbers[1]), numbers[1], -i * MathHelper.PiOver2 / steps));
                     vertices.Add(new Vector2(-numbers[0], 0));
-                    vertices.Add(new Vector2(-numbers[0], -h));
+                    vertices.Add(new Vector2(-numbers[0], -cell));
                     break;
                 case Shape.Side:
-                    // A frame's side: the left half of the cell.
-                    vertices.Add(new Vector2(-w, -h));
-                    vertices.Add(new Vector2(0, -h));
-                    vertices.Add(new Vector2(0, h));
-                    vertices.Add(new Vector2(-w, h));
+                    // The left half of a cell, running up and down to the number from its centre.
+                    vertices.Add(new Vector2(-cell, -numbers[0]));
+                    vertices.Add(new Vector2(0, -numbers[0]));
+                    vertices.Add(new Vector2(0, numbers[0]));
+                    vertices.Add(new Vector2(-cell, numbers[0]));
                     break;
                 case Shape.HalfRing:
                     // The right half of a ring of outer radius width and thickness height, its ends
