@@ -7,42 +7,66 @@ namespace TheBridge.Rendering
 {
     /// <summary>
     /// Collision outlines of the images that level geometry is built from. The source art of these
-    /// images is missing, so each outline is the plainest shape its name and size describe, kept in
-    /// the table below in level units: a box, a quarter disc or the fillet a quarter disc leaves in
-    /// its cell (turned a quarter turn more for each _2, _3, _4), a disc, or a half ring. Sizes
-    /// follow the spacing the levels place them at (e.g. horizontal platforms 360 apart, vertical
-    /// ones 230, grid pieces one 178-unit cell). Every outline is centred on its own centroid, so
-    /// Platform and Block use it as a body-local shape, but a whole-level ground: the plainest
-    /// shape that carries and encloses what its level places (a polygon, a room cut through from
-    /// an outer box, or a closed round room), given in level coordinates less where the level's
-    /// platform puts the body's origin. The outlines are shared: callers copy before changing them.
+    /// images is missing, so each outline is the plainest shape that the placements, sizes and
+    /// regions of the levels using it describe, kept in the table below in level units: a box, a
+    /// frame's corner or side laid from a 178-unit cell (turned a quarter turn at a time), a disc,
+    /// a half ring, or a whole level's ground in that level's coordinates: a polygon (a room cut
+    /// through to its inside from an outer box) or a closed round room. Sizes follow the spacing
+    /// the levels place them at (e.g. horizontal platforms 360 apart, grid pieces one 178-unit
+    /// cell, frame pieces running on to the next). Outlines are centred on their own centroid, so
+    /// Platform and Block use them as body-local shapes; a corner or side lies where
+    /// its level places its cell and a ground where its level puts it, each less the move Platform
+    /// gives an outline that is not centred. The outlines are shared: callers copy before changing
+    /// them.
     /// </summary>
     internal static class ObjectStatic
     {
-        private enum Shape { Box, QuarterDisc, Fillet, Disc, HalfRing, Ground, Ring }
+        private enum Shape { Box, Corner, Side, Disc, HalfRing, Ground, Ring }
 
         private static readonly object[][] Table =
         {
             // image, shape, width, height, quarter turns[, numbers of the shape]
-            new object[] { ImageType.PlatformHorzCollide, Shape.Box, 360f, 40f, 0 },
+            // World1Level2's floor and ceiling: its block's lift waits for a player standing below
+            // 835 or above 165, i.e. on a surface 10 from the centre lines at 900 and 100.
+            new object[] { ImageType.PlatformHorzCollide, Shape.Box, 360f, 20f, 0 },
             new object[] { ImageType.PlatformHorzCust1Collide, Shape.Box, 360f, 40f, 0 },
-            new object[] { ImageType.PlatformVertCollide, Shape.Box, 40f, 230f, 0 },
+            // The same piece upright: the hub stacks it 360 apart, and World1Level2's three at 230
+            // apart then close its left side from floor to ceiling.
+            new object[] { ImageType.PlatformVertCollide, Shape.Box, 20f, 360f, 0 },
             new object[] { ImageType.PlatformVertShortCollide, Shape.Box, 40f, 115f, 0 },
             new object[] { ImageType.Platform_178_178_HorzCollide, Shape.Box, 178f, 178f, 0 },
             new object[] { ImageType.Platform_178_178_VertCollide, Shape.Box, 178f, 178f, 0 },
-            new object[] { ImageType.Platform_178_178_HorzCollide_Cut, Shape.Box, 178f, 89f, 0 },
+            // World3Level5's cut platform: the upper half of its cell, level with the bar it starts,
+            // whose top the player's start stands on.
+            new object[] { ImageType.Platform_178_178_HorzCollide_Cut, Shape.Side, 178f, 89f, 1, new[] { 89f } },
             new object[] { ImageType.Platform_178_178_VertCollide_Cut, Shape.Box, 89f, 178f, 0 },
-            new object[] { ImageType.BlockCollide, Shape.Box, 178f, 178f, 0 },
-            new object[] { ImageType.BlockCircleCollide, Shape.Disc, 178f, 178f, 0 },
-            new object[] { ImageType.HalfLoopCollide, Shape.HalfRing, 450f, 40f, 0 },
-            new object[] { ImageType.quarterSqCircle_collide, Shape.QuarterDisc, 178f, 178f, 0 },
-            new object[] { ImageType.quarterSqCircle_2_collide, Shape.QuarterDisc, 178f, 178f, 1 },
-            new object[] { ImageType.quarterSqCircle_3_collide, Shape.QuarterDisc, 178f, 178f, 2 },
-            new object[] { ImageType.quarterSqCircle_4_collide, Shape.QuarterDisc, 178f, 178f, 3 },
-            new object[] { ImageType.spline178_collide, Shape.Fillet, 178f, 178f, 0 },
-            new object[] { ImageType.spline178_2_collide, Shape.Fillet, 178f, 178f, 1 },
-            new object[] { ImageType.spline178_3_collide, Shape.Fillet, 178f, 178f, 2 },
-            new object[] { ImageType.spline178_4_collide, Shape.Fillet, 178f, 178f, 3 },
+            // World1Level2's middle row, 200 apart from its left wall to the disc that ends it and
+            // the round of its loop, 400 to 600 high, the slot its block slides in left between.
+            new object[] { ImageType.BlockCollide, Shape.Box, 200f, 200f, 0 },
+            new object[] { ImageType.BlockCircleCollide, Shape.Disc, 200f, 200f, 0 },
+            // World1Level2's sliding door, resting at 645 on the floor and at 355 under the ceiling,
+            // through the 20-wide slot of the middle row; thin enough for its lift to raise it.
+            new object[] { ImageType.W1L2BlockCollide, Shape.Box, 16f, 490f, 0 },
+            // World1Level2's loop: round its PlayerRetentionRegion's focus (740, 500), 390 from the
+            // floor and ceiling it joins at x 740 (the region's outer radius), as thick as they are,
+            // its ends running on inside them for 115.1 and 117, which puts its centroid where the
+            // level places it, 205 right of and 0.5 above the focus.
+            new object[] { ImageType.HalfLoopCollide, Shape.HalfRing, 410f, 20f, 0, new[] { 115.1f, 117f } },
+            // World3Level5's frame, its inside faces half a cell in from the level's edges, at 89 and
+            // 1513, 89 and 979, where its slowdown regions and invisible walls begin and its key and
+            // grey ball rest. A corner piece runs along both sides to the side piece 445 from the
+            // corner, rounded inside round the focus of the corner's retention region, 178 away.
+            new object[] { ImageType.quarterSqCircle_collide, Shape.Corner, 178f, 178f, 0, new[] { 356f, 178f } },
+            new object[] { ImageType.quarterSqCircle_2_collide, Shape.Corner, 178f, 178f, 1, new[] { 356f, 178f } },
+            new object[] { ImageType.quarterSqCircle_3_collide, Shape.Corner, 178f, 178f, 2, new[] { 356f, 178f } },
+            new object[] { ImageType.quarterSqCircle_4_collide, Shape.Corner, 178f, 178f, 3, new[] { 356f, 178f } },
+            // Its side pieces run on along the frame both ways to the middle of their side, 267 from
+            // their centre: one image serves both ends of the top and of the bottom, and the player
+            // passes the invisible walls there.
+            new object[] { ImageType.spline178_collide, Shape.Side, 178f, 178f, 0, new[] { 267f } },
+            new object[] { ImageType.spline178_2_collide, Shape.Side, 178f, 178f, 1, new[] { 267f } },
+            new object[] { ImageType.spline178_3_collide, Shape.Side, 178f, 178f, 3, new[] { 267f } },
+            new object[] { ImageType.spline178_4_collide, Shape.Side, 178f, 178f, 2, new[] { 267f } },
             new object[] { ImageType.HubWorldGround1, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround2, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround3, Shape.Box, 930f, 200f, 0 },
@@ -52,8 +76,16 @@ namespace TheBridge.Rendering
             new object[] { ImageType.HubWorldGround7, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HubWorldGround8, Shape.Box, 930f, 200f, 0 },
             new object[] { ImageType.HouseForeground, Shape.Box, 1000f, 40f, 0 },
-            new object[] { ImageType.W1L5Background2, Shape.Box, 1780f, 40f, 0 },
-            new object[] { ImageType.W4L1Background1, Shape.Box, 1780f, 40f, 0 },
+            // World2Level6's ground, placed at (968, 124) a quarter turn round, which Platform moves
+            // by (40, -20): under its upward gravity, the beam its ball rests against at 348, from
+            // the right edge of its bounds at 911 to their left one above the key's column, 135,
+            // short of the column's face at 89 by more than the player's width.
+            new object[] { ImageType.W1L5Background2, Shape.Ground, 1008f, 104f, 1, new[] { 135f, 308f, 911f, 308f, 911f, 348f, 135f, 348f } },
+            // World2Level2's ground, placed at (-93, 45), which Platform moves by (-25, -45): a floor
+            // under its doors and the mirrored key and ball chain at 438, across the level between
+            // its fall regions, and the wall at 1173 that its turned door, button and key chain
+            // stand on, up to the top fall region.
+            new object[] { ImageType.W4L1Background1, Shape.Ground, -118f, 0f, 0, new[] { -341f, 438f, 1173f, 438f, 1173f, -445f, 1213f, -445f, 1213f, 478f, -341f, 478f } },
             // World4Level1's ground, placed at (0, 0), which Platform moves by (-25, -45): the plate
             // that holds its key and mirrored ball where the level puts them under its upward
             // gravity, its underside on the ball's top (643 - 29), one cell wide over the key's
@@ -91,6 +123,11 @@ namespace TheBridge.Rendering
             {
                 Vertices vertices = Build((Shape)row[1], (float)row[2], (float)row[3], (int)row[4], row.Length > 5 ? (float[])row[5] : null);
                 Vector2 centre = -vertices.GetCentroid();
+                if ((Shape)row[1] == Shape.Corner || (Shape)row[1] == Shape.Side)
+                    // Platform moves an outline that is not centred on its centroid by half its
+                    // image's origin, a quarter of the image, and by the perspective offset; a cell
+                    // piece is kept that far the other way from its cell's centre.
+                    centre = new Vector2((float)row[2], (float)row[3]) / 4 + PerspectiveFinder.GetOffsetVector();
                 if ((Shape)row[1] != Shape.Ground && (Shape)row[1] != Shape.Ring)
                     vertices.Translate(ref centre);
                 outlines[(ImageType)row[0]] = vertices;
@@ -104,13 +141,13 @@ namespace TheBridge.Rendering
         {
             if (outlines == null) ObjectLoader();
             Vertices vertices;
-            return outlines.TryGetValue(imageType, out vertices) ? vertices : outlines[ImageType.BlockCollide];
+            return outlines.TryGetValue(imageType, out vertices) ? vertices : outlines[ImageType.Platform_178_178_HorzCollide];
         }
 
         private static Vertices Build(Shape shape, float width, float height, int quarterTurns, float[] numbers)
         {
             Vertices vertices = new Vertices();
-            float w = width / 2, h = height / 2;
+            float w = width / 2, h = height / 2, cell = BoxStatic.GridSize / 2;
             const int steps = 8;
             switch (shape)
             {
@@ -121,25 +158,37 @@ namespace TheBridge.Rendering
                     for (int i = 0; i < 4 * steps; i++)
                         vertices.Add(Arc(Vector2.Zero, w, i * MathHelper.PiOver2 / steps));
                     break;
-                case Shape.QuarterDisc:
-                    // Corner at the cell's lower left, arc toward the upper right.
-                    vertices.Add(new Vector2(-w, h));
+                case Shape.Corner:
+                    // A frame's corner at the cell's upper right, its inside faces through the
+                    // cell's centre, running on to the first number from it, the inside corner
+                    // rounded by a quarter circle of the second number's radius.
+                    vertices.Add(new Vector2(cell, -cell));
+                    vertices.Add(new Vector2(cell, numbers[0]));
+                    vertices.Add(new Vector2(0, numbers[0]));
                     for (int i = 0; i <= steps; i++)
-                        vertices.Add(Arc(new Vector2(-w, h), width, -i * MathHelper.PiOver2 / steps));
+                        vertices.Add(Arc(new Vector2(-numbers[1], numbers[1]), numbers[1], -i * MathHelper.PiOver2 / steps));
+                    vertices.Add(new Vector2(-numbers[0], 0));
+                    vertices.Add(new Vector2(-numbers[0], -cell));
                     break;
-                case Shape.Fillet:
-                    // The cell less a quarter disc centred on its upper right corner.
-                    vertices.Add(new Vector2(-w, h));
-                    vertices.Add(new Vector2(w, h));
-                    for (int i = 1; i <= steps; i++)
-                        vertices.Add(Arc(new Vector2(w, -h), width, MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
+                case Shape.Side:
+                    // The left half of a cell, running up and down to the number from its centre.
+                    vertices.Add(new Vector2(-cell, -numbers[0]));
+                    vertices.Add(new Vector2(0, -numbers[0]));
+                    vertices.Add(new Vector2(0, numbers[0]));
+                    vertices.Add(new Vector2(-cell, numbers[0]));
                     break;
                 case Shape.HalfRing:
-                    // The right half of a ring of outer radius width and thickness height.
+                    // The right half of a ring of outer radius width and thickness height, its ends
+                    // running on straight to the left, the lower (+y) one for the first number, the
+                    // upper for the second.
+                    vertices.Add(new Vector2(-numbers[1], -width));
                     for (int i = 0; i <= 2 * steps; i++)
                         vertices.Add(Arc(Vector2.Zero, width, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
+                    vertices.Add(new Vector2(-numbers[0], width));
+                    vertices.Add(new Vector2(-numbers[0], width - height));
                     for (int i = 2 * steps; i >= 0; i--)
                         vertices.Add(Arc(Vector2.Zero, width - height, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
+                    vertices.Add(new Vector2(-numbers[1], height - width));
                     break;
                 case Shape.Ground:
                     // The numbers are the polygon's corners in level coordinates; (width, height) is
