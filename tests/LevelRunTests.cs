@@ -101,5 +101,26 @@ namespace TheBridge.Tests
             }
             TestGame.Hold();
         }
+
+        [Fact]
+        public void World3Level5sMiddleBarHoldsThePlayerWalkingAlongItPastItsPairedTriggerRegions()
+        {
+            GameWorld game = TestGame.Game;
+            TestGame.Hold();
+            LevelManager.SwitchToLevel(LevelTitle.World3Level5);
+            for (int i = 0; !GameWorld.screens.OfType<World3Level5>().Any() || GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
+            {
+                Assert.True(i < 3000);
+                TestGame.Hold(i % 2 == 0 ? Keys.Enter : Keys.None);
+                TestGame.Step();
+            }
+            TestGame.Hold();
+            Assert.True(TestGame.RunUntil(() => GameWorld.player.CanMove(), 3000));
+            float y = GameWorld.player.body.Position.Y;
+            TestGame.Hold(Keys.D);
+            Assert.True(TestGame.RunUntil(() => GameWorld.player.body.Position.X > 1000 || System.Math.Abs(GameWorld.player.body.Position.Y - y) > 20, 400));
+            TestGame.Hold();
+            Assert.InRange(GameWorld.player.body.Position.Y, y - 20, y + 20);
+        }
     }
 }

@@ -57,8 +57,10 @@ namespace TheBridge.LevelObjects.Gravity
         }
 
         /// <summary>
-        /// Applies the region once to each body that enters it; while rewinding, the bodies'
-        /// histories restore the region they were in.
+        /// Applies the region once to each body that enters it. As with a chain's links, a body
+        /// keeps the region it took while it stays inside that one, so of regions at the same spot
+        /// the one it met first holds; while rewinding, the bodies' histories restore the region
+        /// they were in.
         /// </summary>
         public override void Update()
         {
@@ -67,9 +69,11 @@ namespace TheBridge.LevelObjects.Gravity
             for (int i = 0; i < level.DynamicBodies.Count; i++)
             {
                 DynamicBody body = level.DynamicBodies[i];
-                if (body.body == null || body.IgnoreETRs || body.ContainingETR == this || (NeverDetectObjects && !(body is Player)))
+                if (body.body == null || body.IgnoreETRs || (NeverDetectObjects && !(body is Player)))
                     continue;
                 Vector2 position = body.body.Position;
+                if (body.ContainingETR != null && body.ContainingETR.IsInsideRegion(ref position))
+                    continue;
                 if (IsInsideRegion(ref position))
                 {
                     body.ContainingETR = this;
