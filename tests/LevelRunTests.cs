@@ -30,19 +30,7 @@ namespace TheBridge.Tests
             foreach (LevelTitle title in new[] { LevelTitle.World1Level2, LevelTitle.World2Level2, LevelTitle.World2Level6, LevelTitle.World3Level5,
                 LevelTitle.World4Level1, LevelTitle.World4Level2, LevelTitle.World4Level3, LevelTitle.World4Level5, LevelTitle.World4Level6 })
             {
-                TestGame.Hold();
-                LevelManager.SwitchToLevel(title);
-                // The level switched from goes, and the new one comes in under the loading screen.
-                Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == title), 3000));
-                Assert.Single(GameWorld.screens.OfType<Level>());
-                // Once the loading screen fades out, the level under it runs.
-                for (int i = 0; GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
-                {
-                    Assert.True(i < 1000, title + " never left the loading screen");
-                    TestGame.Hold(i % 2 == 0 ? Keys.Enter : Keys.None);
-                    TestGame.Step();
-                }
-                Level level = GameWorld.screens.OfType<Level>().Single();
+                Level level = TestGame.EnterThroughLoadingScreen(title);
                 // After the level's settling steps the player stands on its ground, and no key,
                 // ball or block has left the level: past the box of its ground, or into a region
                 // that ends a fall.
@@ -106,15 +94,7 @@ namespace TheBridge.Tests
         public void World3Level5sMiddleBarHoldsThePlayerWalkingAlongItPastItsPairedTriggerRegions()
         {
             GameWorld game = TestGame.Game;
-            TestGame.Hold();
-            LevelManager.SwitchToLevel(LevelTitle.World3Level5);
-            for (int i = 0; !GameWorld.screens.OfType<World3Level5>().Any() || GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
-            {
-                Assert.True(i < 3000);
-                TestGame.Hold(i % 2 == 0 ? Keys.Enter : Keys.None);
-                TestGame.Step();
-            }
-            TestGame.Hold();
+            TestGame.EnterThroughLoadingScreen(LevelTitle.World3Level5);
             Assert.True(TestGame.RunUntil(() => GameWorld.player.CanMove(), 3000));
             float y = GameWorld.player.body.Position.Y;
             TestGame.Hold(Keys.D);

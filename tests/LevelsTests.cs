@@ -110,16 +110,7 @@ namespace TheBridge.Tests
             // A save that has beaten World4Level1, which opens World4Level2's door.
             StartGame();
             LevelManager.RecordWinLevel(LevelTitle.World4Level1);
-            LevelManager.SwitchToLevel(LevelTitle.World4Level2);
-            Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == LevelTitle.World4Level2), 3000));
-            for (int i = 0; GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
-            {
-                Assert.True(i < 1000);
-                TestGame.Hold(i % 2 == 0 ? Keys.Enter : Keys.None);
-                TestGame.Step();
-            }
-            TestGame.Hold();
-            Level level = GameWorld.screens.OfType<Level>().Single();
+            Level level = TestGame.EnterThroughLoadingScreen(LevelTitle.World4Level2);
             Assert.True(TestGame.RunUntil(() => GameWorld.player.state == PlayerState.Idle, 3000));
 
             // The player starts on the wall up and left of him, the open door stands on the wall to

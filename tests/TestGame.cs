@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
+using TheBridge.Screens;
 using Xunit;
 
 namespace TheBridge.Tests
@@ -89,6 +91,26 @@ namespace TheBridge.Tests
             GameWorld.player.StartDrawing();
             RunLevel(level, settleFrames);
             return level;
+        }
+
+        /// <summary>
+        /// Switches to a level as a door does: the level switched from goes, the new one comes in
+        /// under the loading screen, and continue is pressed until that fades out.
+        /// </summary>
+        public static Level EnterThroughLoadingScreen(LevelTitle title)
+        {
+            Hold();
+            LevelManager.SwitchToLevel(title);
+            Assert.True(RunUntil(() => GameWorld.screens.OfType<Level>().Any(l => l.levelTitle == title), 3000));
+            Assert.Single(GameWorld.screens.OfType<Level>());
+            for (int i = 0; GameWorld.screens.OfType<LoadingScreen>().Any(s => !s.FadingOut); i++)
+            {
+                Assert.True(i < 1000, title + " never left the loading screen");
+                Hold(i % 2 == 0 ? Keys.Enter : Keys.None);
+                Step();
+            }
+            Hold();
+            return GameWorld.screens.OfType<Level>().Single();
         }
 
         /// <summary>Steps the game frame by frame until the condition holds; false if it never does.</summary>
