@@ -65,7 +65,7 @@ namespace TheBridge.LevelObjects.Mechanics
         readonly List<PlayerPosition> deadBodies = new List<PlayerPosition>();
         World bodyWorld;
         Level previousLevel;
-        bool grounded, hasShownLevelOver, fellOff;
+        bool grounded, onMovableGround, hasShownLevelOver, fellOff;
         int airFrames;
         float contactAngle;
         Vector2 groundNormal;
@@ -283,6 +283,7 @@ namespace TheBridge.LevelObjects.Mechanics
         {
             float best = -1f;
             groundNormal = -down;
+            onMovableGround = false;
 
             for (ContactEdge edge = body.ContactList; edge != null; edge = edge.Next)
             {
@@ -304,6 +305,7 @@ namespace TheBridge.LevelObjects.Mechanics
                 {
                     best = up;
                     groundNormal = normal;
+                    onMovableGround = !edge.Other.IsStatic;
                 }
             }
 
@@ -330,6 +332,9 @@ namespace TheBridge.LevelObjects.Mechanics
                     input = Math.Sign(side);
             }
             bool steep = grounded && -Vector2.Dot(groundNormal, down) < MaxStandUp && retainingRegion == null;
+            // Walking feet don't grip a body that moves, so he walks on one as rough as World4Level6's
+            // block (friction 1000.4) too; standing still he grips and rides it.
+            body.FixtureList[0].Friction = grounded && !steep && input != 0 && onMovableGround ? 0f : 1f;
 
             if (input != 0)
             {
