@@ -106,6 +106,24 @@ namespace TheBridge.Tests
         }
 
         [Fact]
+        public void WalksAlongTheTopOfWorld4Level6sRoughSlidingBlock()
+        {
+            Level level = TestGame.EnterLevel(60, LevelTitle.World4Level6);
+            Player player = GameWorld.player;
+            Block block = (Block)level.DynamicBodies.Find(body => body is Block);
+            // The level gives the block a friction of 1000.4; it rests at its left stop, its top at 1253.
+            player.body.Position = new Vector2(560f, 1200f);
+            player.body.LinearVelocity = Vector2.Zero;
+            TestGame.RunLevel(level, 60);
+            Assert.Equal(PlayerState.Idle, player.state);
+            float along = player.body.Position.X - block.body.Position.X;
+
+            TestGame.Hold(Keys.D);
+            TestGame.RunLevel(level, 40);
+            Assert.True(player.body.Position.X - block.body.Position.X > along + 60f);
+        }
+
+        [Fact]
         public void ADeathBallErasesThePlayerAndTheLevelOverScreenFollows()
         {
             Level level = Start(out Player player);
