@@ -98,9 +98,11 @@ namespace TheBridge.Rendering
             // the mirrored key, where the level's mirrored 3x3 boxes stand; in that wall, a recess
             // back to 549, where the mirrored button (544, 98) sits against the ground, from the
             // box above it (37) to a ball's radius (58) below the button's end (127), so the ball
-            // can press it.
+            // can press it; where the slope meets the step, a cut round the mirrored ball's place
+            // (407.5, 794.2), 58 to each side of it and below it, so the ball starts free of the
+            // ground.
             new object[] { ImageType.W3L1Piece1, Shape.Ground, -83.571f, -103.571f, 0, new[] { 27.7f, -282.9f, 957f, -282.9f, 957f, 1010f, 27.7f, 1010f, 27.7f, -282.9f,
-                127.7f, 362.2f, 417.9f, 797.5f, 510f, 821.2f, 510f, 910f, 757.1f, 910f, 857f, 564.7f, 664.8f, 227.7f, 507f, 217.9f, 507f, 185f, 549f, 185f, 549f, 37f, 507f, 37f, 507f, -182.9f, 127.7f, 362.2f } },
+                127.7f, 362.2f, 349.5f, 694.9f, 349.5f, 852.2f, 465.5f, 852.2f, 465.5f, 809.7f, 510f, 821.2f, 510f, 910f, 757.1f, 910f, 857f, 564.7f, 664.8f, 227.7f, 507f, 217.9f, 507f, 185f, 549f, 185f, 549f, 37f, 507f, 37f, 507f, -182.9f, 127.7f, 362.2f } },
             // World4Level3's ground, placed at (-1, 2), which Platform moves by (-25, -45): the
             // round room of its camera's centre (40, 0) whose floor is under the player's feet at
             // 358.5 and whose wall is under its doors.
