@@ -19,7 +19,7 @@ using Xunit;
 namespace TheBridge.Tests
 {
     /// <summary>
-    /// The player in the first level of world 1 or its hallway (standing on its floor at the start point), driven
+    /// The player in the first level of world 1, its hallway or the level a test names (standing on its floor), driven
     /// through the keyboard and the game's controller, frame by frame in GameWorld.Update's order,
     /// on a clock that moves one sixtieth of a second a frame.
     /// </summary>
