@@ -10,7 +10,6 @@ using TheBridge.LevelObjects.Mechanics.Enums;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
 using TheBridge.Rendering;
-using TheBridge.Screens;
 using TheBridge.Storage;
 using Xunit;
 
