@@ -134,9 +134,11 @@ namespace TheBridge.Levels {
 			if( GameWorld.EnableDarkWorlds ) {
 				key = new Key( this, 0.51f, goal, new Vector2( 199.9855f, 617.5239f ), MathHelper.PiOver2, GravityPlane.PlaneC, false ) { DrawBlue = true };
 
+				// The key is the normal one mirrored about the middle row's centre line (500), so
+				// the veil pulls it up against the row's underside.
 				LevelObjects.Add( new GravityPlaneController(
 					this,
-					new Vector2( 0f, 1f ),
+					new Vector2( 0f, -1f ),
 					GravityPlane.PlaneC
 				) );
 
