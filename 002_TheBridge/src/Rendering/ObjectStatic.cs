@@ -10,11 +10,12 @@ namespace TheBridge.Rendering
     /// images is missing, so each outline is the plainest shape that the placements, sizes and
     /// regions of the levels using it describe, kept in the table below in level units: a box, a
     /// frame's corner or side laid from a 178-unit cell (turned a quarter turn at a time), a disc,
-    /// a half ring, or a whole level's ground in that level's coordinates: a polygon (a room cut
-    /// through to its inside from an outer box) or a closed round room. Sizes follow the spacing
-    /// the levels place them at (e.g. horizontal platforms 360 apart, grid pieces one 178-unit
-    /// cell, frame pieces running on to the next). Outlines are centred on their own centroid, so
-    /// Platform and Block use them as body-local shapes; a corner or side lies where
+    /// a half ring, or a level's ground, whole or a piece of it, in that level's coordinates: a
+    /// polygon (a room cut through to its inside from an outer box, a floor, a box with sloping
+    /// ends) or a closed round room. Sizes follow the spacing the levels place them at (e.g.
+    /// horizontal platforms 360 apart, grid pieces one 178-unit cell, frame pieces running on to
+    /// the next). Outlines are centred on their own centroid, so Platform and Block use them as
+    /// body-local shapes; a corner or side lies where
     /// its level places its cell and a ground where its level puts it, each less the move Platform
     /// gives an outline that is not centred. The outlines are shared: callers copy before changing
     /// them.
@@ -67,15 +68,28 @@ namespace TheBridge.Rendering
             new object[] { ImageType.spline178_2_collide, Shape.Side, 178f, 178f, 1, new[] { 267f } },
             new object[] { ImageType.spline178_3_collide, Shape.Side, 178f, 178f, 3, new[] { 267f } },
             new object[] { ImageType.spline178_4_collide, Shape.Side, 178f, 178f, 2, new[] { 267f } },
-            new object[] { ImageType.HubWorldGround1, Shape.Box, 930f, 200f, 0 },
-            new object[] { ImageType.HubWorldGround2, Shape.Box, 930f, 200f, 0 },
+            // The hub's ground: 930 x 200 pieces at the heights the hub places them (each again
+            // where its wrap seams and the finale repeat it, at the same spacing), whose ends meet
+            // their neighbours' tops, so the player walks over every join. Ground3, placed three
+            // times, and Ground5, lower than both its neighbours, stay boxes. Where a piece's end
+            // stands above its neighbour, the end runs down to the neighbour's top at 1 in 4;
+            // where it lies below Ground3, it rises to Ground3's top where Ground3 ends. The rest
+            // are given in the hub's coordinates as placed, which Platform moves by (-84, -72).
+            new object[] { ImageType.HubWorldGround1, Shape.Ground, -535f, 496f, 0, new[] { -916f, 539.3f, -630.8f, 468f, -434f, 468f, 14f, 580f, 14f, 668f, -916f, 668f } },
+            new object[] { ImageType.HubWorldGround2, Shape.Ground, -1465.65f, 567.3f, 0, new[] { -1846.65f, 499f, -1817f, 499f, -1655.8f, 539.3f, -916.65f, 539.3f, -916.65f, 739.3f, -1846.65f, 739.3f } },
             new object[] { ImageType.HubWorldGround3, Shape.Box, 930f, 200f, 0 },
-            new object[] { ImageType.HubWorldGround4, Shape.Box, 930f, 200f, 0 },
+            new object[] { ImageType.HubWorldGround4, Shape.Ground, -3191f, 517.7f, 0, new[] { -3572f, 499.65f, -3532.2f, 489.7f, -2679.2f, 489.7f, -2642f, 499f, -2642f, 689.7f, -3572f, 689.7f } },
             new object[] { ImageType.HubWorldGround5, Shape.Box, 930f, 200f, 0 },
-            new object[] { ImageType.HubWorldGround6, Shape.Box, 930f, 200f, 0 },
-            new object[] { ImageType.HubWorldGround7, Shape.Box, 930f, 200f, 0 },
-            new object[] { ImageType.HubWorldGround8, Shape.Box, 930f, 200f, 0 },
-            new object[] { ImageType.HouseForeground, Shape.Box, 1000f, 40f, 0 },
+            new object[] { ImageType.HubWorldGround6, Shape.Ground, -4645.251f, 523.35f, 0, new[] { -5026.251f, 495.35f, -4113.451f, 495.35f, -4096.251f, 499.65f, -4096.251f, 695.35f, -5026.251f, 695.35f } },
+            new object[] { ImageType.HubWorldGround7, Shape.Ground, -5168.345f, 498.55f, 0, new[] { -5549.345f, 397f, -5257f, 397f, -4962.8f, 470.55f, -4718.545f, 470.55f, -4619.345f, 495.35f, -4619.345f, 670.55f, -5549.345f, 670.55f } },
+            new object[] { ImageType.HubWorldGround8, Shape.Ground, 1489f, 534f, 0, new[] { 1108f, 580f, 1404f, 506f, 1850f, 506f, 2038f, 553f, 2038f, 706f, 1108f, 706f } },
+            // The hub house's upper floor, the house placed at (750, 230), which Platform moves by
+            // (-577.0, -489.9): its top under the feet of the player that the hub puts beside the
+            // World 2 and World 3 doors (327.3), as thick as the house's floor boards elsewhere (40),
+            // from left of the World 3 door (500) into the right wall (995). Between it and the
+            // ledge of the left wall (334) the storey is open to the ground floor, so turning gravity
+            // round takes the player up to it and back.
+            new object[] { ImageType.HouseForeground, Shape.Ground, 172.989f, -259.943f, 0, new[] { 500f, 327.3f, 1020f, 327.3f, 1020f, 367.3f, 500f, 367.3f } },
             // World2Level6's ground, placed at (968, 124) a quarter turn round, which Platform moves
             // by (40, -20): under its upward gravity, the beam its ball rests against at 348, from
             // the right edge of its bounds at 911 to their left one above the key's column, 135,
