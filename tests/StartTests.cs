@@ -1,11 +1,16 @@
+using System;
+using System.IO;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using TheBridge.Awards;
 using TheBridge.GameElements;
 using TheBridge.LevelObjects.Mechanics.Enums;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
 using TheBridge.Levels.Hub;
 using TheBridge.Screens;
+using TheBridge.Storage;
 using Xunit;
 
 namespace TheBridge.Tests
@@ -60,6 +65,64 @@ namespace TheBridge.Tests
             TestGame.Hold();
             Assert.True(TestGame.RunUntil(() => !Has<PauseScreen>(), 300));
             Assert.Contains(hub, GameWorld.screens);
+        }
+
+        static void NewSave(string name)
+        {
+            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N")));
+            GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
+            GameWorld.gameSaver.Update();
+            LevelTimesManager.Load();
+            AwardManager.Initiallize();
+            LevelManager.Reset();
+        }
+
+        [Fact]
+        public void OnceWorld1IsBeatenTurningGravityTakesThePlayerUpstairsInTheHubAndThroughTheWorld2Door()
+        {
+            // A save in which World 1 is beaten and the hub was visited last: the game starts there,
+            // beside the World 1 door on the ground floor.
+            GameWorld game = TestGame.Game;
+            NewSave("hub-");
+            try
+            {
+                for (LevelTitle title = LevelTitle.World1Level1; title <= LevelTitle.World1Level6; title++)
+                    LevelManager.RecordWinLevel(title);
+                LevelManager.RecordVisitLevel(LevelTitle.HubWorldConfigurationAfterWorld1);
+                TestGame.Hold();
+                GameWorld.screens.Clear();
+                GameWorld.screens.Play(new StartScreen());
+                Assert.True(TestGame.RunUntil(() => !Has<StartScreen>() && Has<HubWorld>() && GameWorld.player.CanMove(), 3000));
+                HubWorld hub = GameWorld.screens.OfType<HubWorld>().Single();
+                Func<Vector2> down = () => Vector2.Normalize(hub.physicsSimulator.Gravity[0]);
+                Func<Vector2> at = () => GameWorld.player.body.Position;
+
+                // Gravity turned round by the right wall takes him up it to the underside of the upper
+                // floor; along it, up through the opening by the left wall to the ceiling; turned back
+                // through the right wall, down onto the upper floor, and left to the World 2 door.
+                TestGame.Hold(Keys.D);
+                Assert.True(TestGame.RunUntil(() => at().X > 880, 100));
+                TestGame.Hold(Keys.Right);
+                Assert.True(TestGame.RunUntil(() => down().Y < -0.999f, 400));
+                TestGame.Hold(Keys.D);
+                Assert.True(TestGame.RunUntil(() => at().Y < 100, 400));
+                TestGame.Hold(Keys.Left);
+                Assert.True(TestGame.RunUntil(() => down().Y > 0.9995f, 400));
+                TestGame.Hold();
+                TestGame.RunUntil(() => false, 60);
+                Assert.InRange(at().Y, 270, 280);
+                TestGame.Hold(Keys.A);
+                Assert.True(TestGame.RunUntil(() => at().X < 850, 100));
+                TestGame.Hold();
+                TestGame.RunUntil(() => false, 10);
+                TestGame.Hold(Keys.W);
+                Assert.True(TestGame.RunUntil(() => Has<World2Hub>() && !Has<LoadingScreen>(), 3000));
+                TestGame.Hold();
+            }
+            finally
+            {
+                NewSave("blank-");
+            }
         }
 
         [Fact]
