@@ -92,6 +92,22 @@ namespace TheBridge.Tests
         }
 
         [Fact]
+        public void AVortexTakesABallByItsOwnShapeAndPullsItStraightToItsCentre()
+        {
+            Level level = Start();
+            // Beside the field, where the corners of its box but no part of the ball lie in it.
+            DeathBall beside = Ball(level, Far + new Vector2(155.6f, 155.6f), GravityPlane.Normal);
+            DeathBall inside = Ball(level, Far + new Vector2(0f, 100f), GravityPlane.Normal);
+            Add(level, new Vortex(level, Far, 150f, true));
+
+            TestGame.RunLevel(level, 40);
+            Assert.Equal(Far.X + 155.6f, beside.body.Position.X, 1);
+            Assert.True(beside.body.Position.Y > Far.Y + 175f);
+            Assert.Equal(Far.X, inside.body.Position.X, 1);
+            Assert.True(inside.body.Position.Y < Far.Y + 80f);
+        }
+
+        [Fact]
         public void RotatingGravityInAControlRegionTurnsOnlyTheControllersPlaneAndItsBodies()
         {
             Level level = Start();

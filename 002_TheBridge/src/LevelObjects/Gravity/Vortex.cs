@@ -1,5 +1,6 @@
+using System;
 using System.Collections.Generic;
-using FarseerPhysics.Collision;
+using FarseerPhysics.Collision.Shapes;
 using Microsoft.Xna.Framework;
 using TheBridge.Audio.Enums;
 using TheBridge.Clock;
@@ -70,8 +71,7 @@ namespace TheBridge.LevelObjects.Gravity
         }
 
         /// <summary>
-        /// The acceleration at a point: a pull to the centre, a quarter as strong a push around it,
-        /// and a drag against the given velocity so bodies settle into the swirl.
+        /// The acceleration at a point: a pull to the centre and a drag against the given velocity.
         /// </summary>
         public Vector2 GetForce(Vector2 point, Vector2 velocity)
         {
@@ -80,7 +80,7 @@ namespace TheBridge.LevelObjects.Gravity
             if (distance < 1f)
                 return -velocity;
             toCenter /= distance;
-            return toCenter * AppliedForce + new Vector2(-toCenter.Y, toCenter.X) * (AppliedForce * 0.25f) - velocity;
+            return toCenter * AppliedForce - velocity;
         }
 
         public override void Reset()
@@ -128,17 +128,21 @@ namespace TheBridge.LevelObjects.Gravity
                 db.intersectingRegions.Clear();
                 if (!IsOn || !db.body.Enabled || disabledBodies.Contains(db))
                     continue;
-                // The body is sampled at its origin and at the corners of each fixture's box.
-                AddPoint(db, db.body.Position);
+                // The body is sampled at its own points: each shape's corners, a circle's centre and rim.
                 for (int j = 0; j < db.body.FixtureList.Count; j++)
                 {
-                    AABB box;
-                    db.body.FixtureList[j].GetAABB(out box, 0);
-                    Vector2 c = box.Center, e = box.Extents;
-                    AddPoint(db, c + e);
-                    AddPoint(db, c - e);
-                    AddPoint(db, new Vector2(c.X + e.X, c.Y - e.Y));
-                    AddPoint(db, new Vector2(c.X - e.X, c.Y + e.Y));
+                    Shape shape = db.body.FixtureList[j].Shape;
+                    CircleShape circle = shape as CircleShape;
+                    if (circle == null)
+                    {
+                        foreach (Vector2 vertex in ((PolygonShape)shape).Vertices)
+                            AddPoint(db, db.body.Xf.Apply(vertex));
+                        continue;
+                    }
+                    Vector2 centre = db.body.Xf.Apply(circle.Position);
+                    AddPoint(db, centre);
+                    for (int k = 0; k < 8; k++)
+                        AddPoint(db, centre + circle.Radius * new Vector2((float)Math.Cos(k * MathHelper.PiOver4), (float)Math.Sin(k * MathHelper.PiOver4)));
                 }
             }
         }
