@@ -265,13 +265,36 @@ namespace TheBridge.LevelObjects.Mechanics
 
         /// <summary>
         /// Turns the body so that its feet point along its gravity (rotation 0 is gravity straight down).
+        /// Held between walls at both his sides, as in a slot, he turns along the slot instead, his feet
+        /// at the end nearer them, so that he slides through it rather than wedging.
         /// </summary>
         public void TryStand()
         {
             if (body == null)
                 return;
 
-            Vector2 down = Down();
+            Vector2 down = Down(), right = new Vector2((float)Math.Cos(body.Rotation), (float)Math.Sin(body.Rotation));
+            Vector2 leftWall = Vector2.Zero, rightWall = Vector2.Zero;
+            for (ContactEdge edge = body.ContactList; edge != null; edge = edge.Next)
+            {
+                if (!edge.Contact.IsTouching())
+                    continue;
+                Vector2 normal;
+                FixedArray2<Vector2> points;
+                edge.Contact.GetWorldManifold(out normal, out points);
+                if (Vector2.Dot(normal, points[0] - body.Position) < 0)
+                    normal = -normal; // out of the body, towards the wall
+                if (Vector2.Dot(normal, right) > 0.7f)
+                    rightWall = normal;
+                else if (Vector2.Dot(normal, right) < -0.7f)
+                    leftWall = normal;
+            }
+            if (leftWall != Vector2.Zero && rightWall != Vector2.Zero)
+            {
+                Vector2 feet = new Vector2(-right.Y, right.X);
+                down = new Vector2(leftWall.Y - rightWall.Y, rightWall.X - leftWall.X);
+                down *= Math.Sign(Vector2.Dot(down, feet));
+            }
             float target = (float)Math.Atan2(-down.X, down.Y);
             body.AngularVelocity = MathHelper.WrapAngle(target - body.Rotation) * 10f;
         }
