@@ -319,6 +319,17 @@ namespace TheBridge.LevelObjects.Mechanics
 
         void Move()
         {
+            // A retention region holds his down at the angle to its focal point that he entered with,
+            // turned by its triggers' turn; his body is pulled that way instead of by his plane's gravity.
+            PlayerRetentionRegion held = retainingRegion;
+            if (held != null)
+            {
+                Vector2 gravity = AverageVector;
+                float angle = MathHelper.Clamp(held.InitialOffsetAngle + held.RotatedOffsetAngle, -held.MaxAllowableAngle, held.MaxAllowableAngle);
+                AverageVector = Vector2.Transform(Vector2.Normalize(held.RadialFocalPoint - body.Position), Matrix.CreateRotationZ(angle)) * gravity.Length();
+                body.ApplyForce((AverageVector - gravity) * body.Mass);
+                held.HasSnapped = true;
+            }
             Vector2 down = Down();
             FindGround(down);
 
