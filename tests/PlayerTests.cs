@@ -19,7 +19,7 @@ using Xunit;
 namespace TheBridge.Tests
 {
     /// <summary>
-    /// The player in the first level of world 1, its hallway or the level a test names (standing on its floor), driven
+    /// The player in the first level of world 1 (on its floor or, held by a retention region, round its round block), its hallway or the level a test names, driven
     /// through the keyboard and the game's controller, frame by frame in GameWorld.Update's order,
     /// on a clock that moves one sixtieth of a second a frame.
     /// </summary>
@@ -121,6 +121,19 @@ namespace TheBridge.Tests
             TestGame.Hold(Keys.D);
             TestGame.RunLevel(level, 40);
             Assert.True(player.body.Position.X - block.body.Position.X > along + 60f);
+        }
+
+        [Fact]
+        public void HeldByWorld1Level2sRetentionRegionHeWalksRoundItsRoundBlockOntoItsTop()
+        {
+            Level level = Start(out Player player);
+            // Gravity up: he stands under the row of blocks, just left of the round block's region.
+            level.physicsSimulator.Gravity[0] = new Vector2(0f, -500f);
+            player.body.Position = new Vector2(680f, 650f);
+            TestGame.RunLevel(level, 30);
+            TestGame.Hold(Keys.A);
+            Assert.True(TestGame.RunUntil(() => player.body.Position.Y < 400f && player.body.Position.X < 770f, 300));
+            Assert.True(player.AverageVector.Y > 0f);
         }
 
         [Fact]
