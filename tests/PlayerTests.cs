@@ -19,9 +19,10 @@ using Xunit;
 namespace TheBridge.Tests
 {
     /// <summary>
-    /// The player in the first level of world 1 (on its floor or, held by a retention region, round its round block), its hallway or the level a test names, driven
-    /// through the keyboard and the game's controller, frame by frame in GameWorld.Update's order,
-    /// on a clock that moves one sixtieth of a second a frame.
+    /// The player in the first level of world 1 (on its floor, or held round its round block by its
+    /// retention region), its hallway or the level a test names, driven through the keyboard and the
+    /// game's controller, frame by frame in GameWorld.Update's order, on a clock that moves one
+    /// sixtieth of a second a frame.
     /// </summary>
     [Collection("GameWorld")]
     public class PlayerTests : System.IDisposable
