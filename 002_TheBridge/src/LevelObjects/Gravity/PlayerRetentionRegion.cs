@@ -195,10 +195,11 @@ namespace TheBridge.LevelObjects.Gravity
                                     Vector2 e = GameWorld.player.AverageVector;
                                     // Signed angle between the focal-point direction and the
                                     // player's AverageVector: acos of the normalised dot product
-                                    // for size, sign of the 2D cross product for direction. A zero
-                                    // length vector makes this NaN.
+                                    // (kept within -1..1, which rounding leaves when the two line
+                                    // up) for size, sign of the 2D cross product for direction. A
+                                    // zero length vector makes this NaN.
                                     this.InitialOffsetAngle = (float)
-                                        Math.Acos((r.X*e.X + r.Y*e.Y)/(r.Length()*e.Length()))*
+                                        Math.Acos(MathHelper.Clamp((r.X*e.X + r.Y*e.Y)/(r.Length()*e.Length()), -1f, 1f))*
                                         Math.Sign((r.X*e.Y) - (r.Y*e.X));
                                     this.RotatedOffsetAngle = 0;
                                     this.HasSnapped = false;
