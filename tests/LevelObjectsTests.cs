@@ -133,23 +133,6 @@ namespace TheBridge.Tests
 
 
         [Fact]
-        public void BodiesOnTheVeilsPlaneFallWithTheLevelsGravityWhileItsControllerIsOff()
-        {
-            Level level = Start();
-            DeathBall ball = Ball(level, Far, GravityPlane.PlaneA);
-            GravityPlaneController controller = Add(level, new GravityPlaneController(level, new Vector2(0f, -1f), GravityPlane.PlaneA, new DynamicBody[] { ball }));
-
-            controller.IsOn = false; // as a level's layout that has "no gravity plane" sets it
-            TestGame.RunLevel(level, 40);
-            Assert.True(ball.body.Position.Y > Far.Y + 20f);
-
-            controller.IsOn = true;
-            ball.body.Position = Far;
-            ball.body.LinearVelocity = Vector2.Zero;
-            TestGame.RunLevel(level, 40);
-            Assert.True(ball.body.Position.Y < Far.Y - 20f);
-        }
-        [Fact]
         public void AButtonPressedByABlockRunsTheActiveActionAndTheInactiveOneWhenTheBlockIsGone()
         {
             Level level = Start();

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using TheBridge.GameElements;
 using TheBridge.LevelObjects.Gravity;
 using TheBridge.LevelObjects.Mechanics.Enums;
+using TheBridge.LevelObjects.PhysicalObjects;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
 using TheBridge.Mathematics;
@@ -70,6 +71,22 @@ namespace TheBridge.Tests
             Vector2 margin = new Vector2(500);
             return Vector2.Clamp(position, min - margin, max + margin) == position &&
                 !level.LevelObjects.OfType<FallToInfinityRegion>().Any(region => region.IsInsideRegion(ref position));
+        }
+
+        [Fact]
+        public void TheMirroredWorld1Level2sVeilHoldsItsKeyUnderTheMiddleRowWhereTheLevelPlacesIt()
+        {
+            GameWorld.EnableDarkWorlds = true;
+            try
+            {
+                Level level = TestGame.EnterLevel(120);
+                Key key = level.DynamicBodies.OfType<Key>().Single();
+                Assert.InRange(key.body.Position.Y, 600f, 620f); // the row's underside is at 600, the floor at 890
+            }
+            finally
+            {
+                GameWorld.EnableDarkWorlds = false;
+            }
         }
 
         [Fact]

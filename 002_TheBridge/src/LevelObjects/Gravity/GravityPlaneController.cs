@@ -12,8 +12,7 @@ namespace TheBridge.LevelObjects.Gravity
     /// The veil: a second gravity plane with its own direction. Its gravity is kept in the
     /// OffsetVector plane, which the triggers turn while the player is in a control region and the
     /// player's rewind restores; each update copies it to this plane and to the planes of the
-    /// controller's bodies, or copies the level's own gravity while the controller is off. It owns
-    /// the veil's screen effect.
+    /// controller's bodies. It owns the veil's screen effect.
     /// </summary>
     class GravityPlaneController : LevelObject
     {
@@ -80,8 +79,7 @@ namespace TheBridge.LevelObjects.Gravity
         private void CopyGravity()
         {
             Vector2[] gravity = level.physicsSimulator.Gravity;
-            // Off, the veil is gone: its planes fall with the level's own gravity.
-            Vector2 g = gravity[(int)(IsOn ? GravityPlane.OffsetVector : GravityPlane.Normal)];
+            Vector2 g = gravity[(int)GravityPlane.OffsetVector];
             bool changed = SetPlane(gravity, CameraAlignmentPlane, g);
             for (int i = 0; i < bodies.Length; i++)
                 changed |= SetPlane(gravity, bodies[i].body.gravityPlane, g);
