@@ -131,7 +131,6 @@ namespace TheBridge.Tests
             Assert.True(System.Math.Abs(ball.body.Position.X - Far.X) > 5f);
         }
 
-
         [Fact]
         public void AButtonPressedByABlockRunsTheActiveActionAndTheInactiveOneWhenTheBlockIsGone()
         {

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -24,25 +23,6 @@ namespace TheBridge.Tests
             LevelTitle.World4Level2, LevelTitle.World4Level3, LevelTitle.World4Level5, LevelTitle.World4Level6
         };
         private static readonly LevelTitle[] Hallways = { LevelTitle.World1Hub, LevelTitle.World2Hub, LevelTitle.World3Hub, LevelTitle.World4Hub };
-        private static GameWorld game;
-
-        /// <summary>
-        /// The game as the program starts it, its saves in a folder of their own.
-        /// </summary>
-        private static void StartGame()
-        {
-            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "levels-" + Guid.NewGuid().ToString("N")));
-            if (game == null)
-            {
-                game = TestGame.Game;
-            }
-            GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
-            GameWorld.gameSaver.Update();
-            LevelTimesManager.Load();
-            AwardManager.Initiallize();
-            LevelManager.Reset();
-        }
-
         private static Vector2 Size(BoxType boxType)
         {
             var vertices = BoxStatic.Get(boxType);
@@ -71,7 +51,7 @@ namespace TheBridge.Tests
         [Fact]
         public void EveryHallwayDoorBuildsALevelAndAnAbsentOneGivesTheHallway()
         {
-            StartGame();
+            TestGame.NewSave("levels-");
             foreach (LevelTitle hallway in Hallways)
             {
                 var doors = (LevelManager.SwitchToLevelWithoutLoader(hallway) as Level).LevelObjects.OfType<Goal>().Skip(1).Select(g => g.nextLevel).ToList();
@@ -87,7 +67,7 @@ namespace TheBridge.Tests
         [Fact]
         public void AWinIsSavedReadBackAndOpensTheNextDoor()
         {
-            StartGame();
+            TestGame.NewSave("levels-");
             LevelManager.RecordWinLevel(LevelTitle.World4Level1);
             Assert.True(LevelTimesManager.HasBeatenLevel(LevelTitle.World4Level1, false));
 
@@ -107,7 +87,7 @@ namespace TheBridge.Tests
         public void World4Level2IsWonThroughItsDoorWithTheKeysAndOpensTheNextDoor()
         {
             // A save that has beaten World4Level1, which opens World4Level2's door.
-            StartGame();
+            TestGame.NewSave("levels-");
             LevelManager.RecordWinLevel(LevelTitle.World4Level1);
             Level level = TestGame.EnterThroughLoadingScreen(LevelTitle.World4Level2);
             Assert.True(TestGame.RunUntil(() => GameWorld.player.state == PlayerState.Idle, 3000));
@@ -129,7 +109,7 @@ namespace TheBridge.Tests
         [Fact]
         public void AnAwardWonOnceIsNotShownAgainAfterAReload()
         {
-            StartGame();
+            TestGame.NewSave("levels-");
             AwardManager.Earn(AwardType.ChapterI);
             AwardManager.Update();
             Assert.True(AwardManager.IsShowingNotification);

@@ -1,16 +1,13 @@
 using System;
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using TheBridge.Awards;
 using TheBridge.GameElements;
 using TheBridge.LevelObjects.Mechanics.Enums;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
 using TheBridge.Levels.Hub;
 using TheBridge.Screens;
-using TheBridge.Storage;
 using Xunit;
 
 namespace TheBridge.Tests
@@ -67,23 +64,13 @@ namespace TheBridge.Tests
             Assert.Contains(hub, GameWorld.screens);
         }
 
-        static void NewSave(string name)
-        {
-            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N")));
-            GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
-            GameWorld.gameSaver.Update();
-            LevelTimesManager.Load();
-            AwardManager.Initiallize();
-            LevelManager.Reset();
-        }
-
         [Fact]
         public void OnceWorld1IsBeatenTurningGravityTakesThePlayerUpstairsInTheHubAndThroughTheWorld2Door()
         {
             // A save in which World 1 is beaten and the hub was visited last: the game starts there,
             // beside the World 1 door on the ground floor.
             GameWorld game = TestGame.Game;
-            NewSave("hub-");
+            TestGame.NewSave("hub-");
             try
             {
                 for (LevelTitle title = LevelTitle.World1Level1; title <= LevelTitle.World1Level6; title++)
@@ -121,7 +108,7 @@ namespace TheBridge.Tests
             }
             finally
             {
-                NewSave("blank-");
+                TestGame.NewSave("blank-");
             }
         }
 

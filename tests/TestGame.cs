@@ -4,11 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
+using TheBridge.Awards;
 using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.Levels;
 using TheBridge.Levels.Enums;
 using TheBridge.Screens;
+using TheBridge.Storage;
 using Xunit;
 
 namespace TheBridge.Tests
@@ -32,6 +34,21 @@ namespace TheBridge.Tests
         public static GameWorld Game
         {
             get { return game.Value; }
+        }
+
+        /// <summary>
+        /// The game as the program starts it, its saves read anew from a blank folder of their own
+        /// named after the caller.
+        /// </summary>
+        public static void NewSave(string name)
+        {
+            GameWorld world = Game;
+            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N")));
+            GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
+            GameWorld.gameSaver.Update();
+            LevelTimesManager.Load();
+            AwardManager.Initiallize();
+            LevelManager.Reset();
         }
 
         /// <summary>Holds exactly these keys on the keyboard until the next call.</summary>
