@@ -138,6 +138,18 @@ namespace TheBridge.Tests
         }
 
         [Fact]
+        public void WalksLeftFromWorld1Level2sRoundBlockOntoTheSquareBlockBesideIt()
+        {
+            Level level = Start(out Player player);
+            player.body.Position = new Vector2(760f, 350f); // on the round block's top, at 400
+            TestGame.RunLevel(level, 60);
+            TestGame.Hold(Keys.A);
+            TestGame.RunLevel(level, 60);
+            Assert.InRange(player.body.Position.X, 440f, 600f); // on the square block, from 440 to 640
+            Assert.InRange(player.body.Position.Y, 340f, 360f);
+        }
+
+        [Fact]
         public void ADeathBallErasesThePlayerAndTheLevelOverScreenFollows()
         {
             Level level = Start(out Player player);

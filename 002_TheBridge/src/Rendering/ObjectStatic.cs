@@ -22,7 +22,7 @@ namespace TheBridge.Rendering
     /// </summary>
     internal static class ObjectStatic
     {
-        private enum Shape { Box, Corner, Side, Disc, HalfRing, Ground, Ring }
+        private enum Shape { Box, Corner, Side, RoundEnd, HalfRing, Ground, Ring }
 
         private static readonly object[][] Table =
         {
@@ -41,10 +41,13 @@ namespace TheBridge.Rendering
             // whose top the player's start stands on.
             new object[] { ImageType.Platform_178_178_HorzCollide_Cut, Shape.Side, 178f, 89f, 1, new[] { 89f } },
             new object[] { ImageType.Platform_178_178_VertCollide_Cut, Shape.Box, 89f, 178f, 0 },
-            // World1Level2's middle row, 200 apart from its left wall to the disc that ends it and
-            // the round of its loop, 400 to 600 high, the slot its block slides in left between.
+            // World1Level2's middle row, 200 apart from its left wall to the round block that ends it
+            // and the round of its loop, 400 to 600 high, the slot its block slides in left between.
+            // The round block is square on its left half, flush with the block beside it, and round
+            // on its right half about the focus of the retention region over that half, where the
+            // level places it (with the image origin it gives, 240 x 280).
             new object[] { ImageType.BlockCollide, Shape.Box, 200f, 200f, 0 },
-            new object[] { ImageType.BlockCircleCollide, Shape.Disc, 200f, 200f, 0 },
+            new object[] { ImageType.BlockCircleCollide, Shape.RoundEnd, 200f, 200f, 0, new[] { 240f, 280f } },
             // World1Level2's sliding door, resting at 645 on the floor and at 355 under the ceiling,
             // through the 20-wide slot of the middle row; thin enough for its lift to raise it.
             new object[] { ImageType.W1L2BlockCollide, Shape.Box, 16f, 490f, 0 },
@@ -147,6 +150,9 @@ namespace TheBridge.Rendering
                     // image's origin, a quarter of the image, and by the perspective offset; a cell
                     // piece is kept that far the other way from its cell's centre.
                     centre = new Vector2((float)row[2], (float)row[3]) / 4 + PerspectiveFinder.GetOffsetVector();
+                if ((Shape)row[1] == Shape.RoundEnd)
+                    // Kept as far from the round's centre as Platform moves it by half its image origin.
+                    centre = new Vector2(((float[])row[5])[0], ((float[])row[5])[1]) / 2 + PerspectiveFinder.GetOffsetVector();
                 if ((Shape)row[1] != Shape.Ground && (Shape)row[1] != Shape.Ring)
                     vertices.Translate(ref centre);
                 outlines[(ImageType)row[0]] = vertices;
@@ -173,9 +179,12 @@ namespace TheBridge.Rendering
                 case Shape.Box:
                     vertices = PolygonTools.CreateRectangle(w, h);
                     break;
-                case Shape.Disc:
-                    for (int i = 0; i < 4 * steps; i++)
-                        vertices.Add(Arc(Vector2.Zero, w, i * MathHelper.PiOver2 / steps));
+                case Shape.RoundEnd:
+                    // A box whose right half is a half disc about its centre.
+                    for (int i = 0; i <= 2 * steps; i++)
+                        vertices.Add(Arc(Vector2.Zero, w, -MathHelper.PiOver2 + i * MathHelper.PiOver2 / steps));
+                    vertices.Add(new Vector2(-w, h));
+                    vertices.Add(new Vector2(-w, -h));
                     break;
                 case Shape.Corner:
                     // A frame's corner at the cell's upper right, its inside faces through the
