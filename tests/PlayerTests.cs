@@ -150,6 +150,21 @@ namespace TheBridge.Tests
         }
 
         [Fact]
+        public void WithGravityAtASlantIntoWorld2Level6sSlotHeSlidesIntoIt()
+        {
+            Level level = TestGame.EnterLevel(60, LevelTitle.World2Level6);
+            Player player = GameWorld.player;
+            foreach (DynamicBody body in level.DynamicBodies)
+                if (body is DeathBall)
+                    body.body.Enabled = false;
+            // Gravity up, 30 degrees toward the left column: he lies on its face, under the beam's end.
+            level.physicsSimulator.Gravity[0] = new Vector2(-250f, -433f);
+            player.body.Position = new Vector2(130f, 365f);
+            TestGame.RunLevel(level, 240);
+            Assert.True(player.body.Position.Y < 320f); // into the slot, from 348 up to 308, between 89 and 135
+        }
+
+        [Fact]
         public void ADeathBallErasesThePlayerAndTheLevelOverScreenFollows()
         {
             Level level = Start(out Player player);

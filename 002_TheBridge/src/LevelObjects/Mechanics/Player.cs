@@ -265,9 +265,10 @@ namespace TheBridge.LevelObjects.Mechanics
 
         /// <summary>
         /// Turns the body so that its feet point along its gravity (rotation 0 is gravity straight down).
-        /// Held between walls at both his sides that face each other, as in a slot, he turns along the
-        /// slot instead, his feet at the end nearer them, so that he slides through it rather than
-        /// wedging; in a V or a corner he turns with his gravity.
+        /// Held between walls at both his sides that face each other, as a slot's do (within some 40
+        /// degrees, as when he comes into it at a slant), he turns along the slot instead, his feet at
+        /// the end nearer them, so that he slides through it rather than wedging; in a V or a corner
+        /// he turns with his gravity.
         /// </summary>
         public void TryStand()
         {
@@ -290,7 +291,7 @@ namespace TheBridge.LevelObjects.Mechanics
                 else if (Vector2.Dot(normal, right) < -0.7f)
                     leftWall = normal;
             }
-            if (Vector2.Dot(leftWall, rightWall) < -0.95f)
+            if (Vector2.Dot(leftWall, rightWall) < -0.75f)
             {
                 Vector2 feet = new Vector2(-right.Y, right.X);
                 down = new Vector2(leftWall.Y - rightWall.Y, rightWall.X - leftWall.X);
