@@ -51,7 +51,7 @@ namespace SensorInput
                 // Can throw, and the exception is not caught here, unlike in the constructor and
                 // Reset.
                 InclinometerReading reading = this.incline.GetCurrentReading();
-                float roll = reading.RollDegrees;
+                float roll = reading != null ? reading.RollDegrees : this.previousRoll;
 
                 if (roll != this.previousRoll)
                 {
