@@ -158,7 +158,7 @@ namespace TheBridge.Audio
 
         public void StopSong()
         {
-            if (currentSong != null) { try { if (MediaPlayer.State != MediaState.Stopped) { MediaPlayer.Stop(); isMusicPaused = false; isPlayingLoadedSong = false; } } catch { } }
+            if (currentSong != null) { try { if (MediaPlayer.State != MediaState.Stopped) { MediaPlayer.Stop(); } } catch { } isMusicPaused = false; isPlayingLoadedSong = false; }
         }
 
         public void FadeSong(float targetVolume, float seconds)
