@@ -84,11 +84,10 @@ namespace TheBridge.Clock
                 Trash = backgroundBacktrackState;
             }
 
-            // A remaining snapshot stamped exactly at BacktrackNow is not picked here. If future
-            // snapshots were dropped, the last dropped one is applied instead. With an empty list
-            // after dropping, that dropped node, now on Trash, still holds valid values and is
-            // applied.
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            // A remaining snapshot stamped at or before BacktrackNow is picked here, in place of
+            // any dropped one. With an empty list after dropping, that dropped node, now on Trash,
+            // still holds valid values and is applied.
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
                 flag = true;
                 backgroundBacktrackState = States;
