@@ -72,8 +72,8 @@ namespace TheBridge.Clock
                 Trash = backtrackState;
             }
 
-            // Only a strictly older snapshot replaces the last one dropped.
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            // Only a snapshot at or before the rewind time replaces the last one dropped.
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
                 flag = true;
                 backtrackState = States;
