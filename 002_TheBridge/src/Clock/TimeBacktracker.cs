@@ -198,11 +198,11 @@ namespace TheBridge.Clock
             else
                 soundVolume = MathHelper.Clamp((soundVolume - 0.05f) * 0.95f, 0, 1f);
 
-            soundVolume *= GameWorld.audioManager.OnBridgeDynamicSoundMuliplier();
+            float scaledVolume = soundVolume * GameWorld.audioManager.OnBridgeDynamicSoundMuliplier();
 
-            if (GameClock.DTNow >= nextMoveSoundPlayTime && soundVolume > 0)
+            if (GameClock.DTNow >= nextMoveSoundPlayTime && scaledVolume > 0)
             {
-                AudioManager.SoundInformation? tick = GameWorld.audioManager.PlaySound(true, SoundType.Backtracking, soundVolume * 0.35f, 0, 0);
+                AudioManager.SoundInformation? tick = GameWorld.audioManager.PlaySound(true, SoundType.Backtracking, scaledVolume * 0.35f, 0, 0);
 
                 if (tick != null)
                 {
@@ -216,7 +216,7 @@ namespace TheBridge.Clock
             }
 
             if (sound != null && !sound.IsDisposed)
-                sound.Volume = soundVolume * 0.35f;
+                sound.Volume = scaledVolume * 0.35f;
             #endregion
 
             if (GameWorld.screens.ContainsNonLevelOverMenu(false))
