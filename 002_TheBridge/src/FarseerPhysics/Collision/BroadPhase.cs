@@ -279,7 +279,6 @@ namespace FarseerPhysics.Collision
                     // Marked rather than removed, so other entries keep their places and the
                     // buffer is not compacted.
                     _moveBuffer[i] = NullProxy;
-                    return;
                 }
             }
         }
