@@ -759,7 +759,7 @@ namespace TheBridge.Input
 
             // The array is sized by the whole queue; slots for points outside the window stay zero
             // but still feed the spread sum.
-            float[] distances = new float[fuzzyTouchPoints.Count];
+            float[] distances;
             float averageDistance = 0.0f;
             float numerator = 0.0f;
             float minDistance = float.MaxValue;
@@ -767,6 +767,7 @@ namespace TheBridge.Input
             lock (fuzzyTouchPoints)
             {
                 int i = 0;
+                distances = new float[fuzzyTouchPoints.Count];
                 foreach (TouchTime fuzzyPoint in fuzzyTouchPoints)
                 {
                     if (fuzzyPoint.Time >= GameClock.DTNow - maxDT && fuzzyPoint.Time >= rotationalCrossProductChangeTime)
