@@ -203,7 +203,14 @@ namespace TheBridge.Tests
 
             RewindTo(level, earlier);
             for (int i = 0; i < pose.Length; i++)
+            {
                 Assert.True(Vector2.Distance(pose[i], chain.links[i].Body.Position) < 5f);
+                // The links are out of the simulation while the rewind replays them.
+                Assert.False(chain.links[i].Body.Enabled);
+            }
+            while (TimeBacktracker.IsActive())
+                TestGame.RunLevel(level, 1);
+            Assert.All(chain.links, link => Assert.True(link.Body.Enabled));
         }
     }
 }

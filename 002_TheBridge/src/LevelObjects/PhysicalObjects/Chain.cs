@@ -402,7 +402,7 @@ namespace TheBridge.LevelObjects.PhysicalObjects
 
 			MaintainPreviousStates();
 
-            if (this.level is HubWorld)
+            if (this.level is HubWorld && connectingBody != null)
 			{
 				// In the hub, links are enabled or disabled only when the connecting body crosses
 				// the camera range boundary, not on every update.
@@ -578,15 +578,11 @@ namespace TheBridge.LevelObjects.PhysicalObjects
 					for (int i = 0; i < this.links.Length; i++) {
 						links[i].PreviousStates.Push();
 					}
-
-					previouslyBacktracking = false;
 				}
 				else {
 					for (int i = 0; i < this.links.Length; i++) {
 						links[i].PreviousStates.PopAndSet();
 					}
-
-					previouslyBacktracking = true;
 				}
 			}
 		}
