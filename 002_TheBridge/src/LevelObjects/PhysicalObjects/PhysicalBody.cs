@@ -143,12 +143,16 @@ namespace TheBridge.LevelObjects.PhysicalObjects
                if (boundingBox.X > aabb.Center.X - aabb.Extents.X)
                {
                   // Truncation toward zero can move a negative corner right by under a unit.
-                  boundingBox.X = (int) (aabb.Center.X - aabb.Extents.X);
+                  int left = (int) (aabb.Center.X - aabb.Extents.X);
+                  if (i > 0) boundingBox.Width += boundingBox.X - left;
+                  boundingBox.X = left;
                }
 
                if (boundingBox.Y > aabb.Center.Y - aabb.Extents.Y)
                {
-                  boundingBox.Y = (int) (aabb.Center.Y - aabb.Extents.Y);
+                  int top = (int) (aabb.Center.Y - aabb.Extents.Y);
+                  if (i > 0) boundingBox.Height += boundingBox.Y - top;
+                  boundingBox.Y = top;
                }
 
                if (boundingBox.X + boundingBox.Width < aabb.Center.X + aabb.Extents.X)
