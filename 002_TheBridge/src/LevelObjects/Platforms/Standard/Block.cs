@@ -360,7 +360,7 @@ namespace TheBridge.LevelObjects.Platforms.Standard
             else
                 Drawer.Draw(TextureStatic.Get(overlayImage, OverlayFrame), body.Position, TextureStatic.GetClipRectangle(overlayImage, OverlayFrame),
                     Color.White * Transparency, body.Rotation, TextureStatic.GetOrigin(overlayImage, OverlayFrame), 0.5f,
-                    SpriteEffects.None, LayerDepth + 0.5f);
+                    SpriteEffects.None, LayerDepth + 0.000001f);
         }
     }
 }
