@@ -65,6 +65,32 @@ namespace TheBridge.Tests
         }
 
         [Fact]
+        public void AfterTheWinTheWorld3HallwayOffersTheMirroredWorldsOnlyOnceWorlds1And2AreBeatenMirrored()
+        {
+            TestGame.NewSave("levels-");
+            GameWorld.HasWonGame = true;
+            try
+            {
+                GameWorld.EnableDarkWorlds = true;
+                for (LevelTitle title = LevelTitle.World1Level1; title <= LevelTitle.World1Level6; title++)
+                    LevelManager.RecordWinLevel(title);
+                GameWorld.EnableDarkWorlds = false;
+                Assert.Empty((LevelManager.SwitchToLevelWithoutLoader(LevelTitle.World3Hub) as Level).LevelObjects.OfType<DarkLevelsUnlocker>());
+
+                GameWorld.EnableDarkWorlds = true;
+                for (LevelTitle title = LevelTitle.World2Level1; title <= LevelTitle.World2Level6; title++)
+                    LevelManager.RecordWinLevel(title);
+                GameWorld.EnableDarkWorlds = false;
+                Assert.Single((LevelManager.SwitchToLevelWithoutLoader(LevelTitle.World3Hub) as Level).LevelObjects.OfType<DarkLevelsUnlocker>());
+            }
+            finally
+            {
+                GameWorld.EnableDarkWorlds = false;
+                GameWorld.HasWonGame = false;
+            }
+        }
+
+        [Fact]
         public void AWinIsSavedReadBackAndOpensTheNextDoor()
         {
             TestGame.NewSave("levels-");

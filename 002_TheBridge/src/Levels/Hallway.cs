@@ -384,7 +384,7 @@ namespace TheBridge.Levels
             if (GameWorld.HasWonGame && !chapterOverHallway)
             {
                 shouldAdd = true;
-                if ((levelTitle == LevelTitle.World2Hub && !LevelTimesManager.HasCompletedWorld(1, true)) || (levelTitle == LevelTitle.World3Hub && !LevelTimesManager.HasCompletedWorld(1, true)))
+                if ((levelTitle == LevelTitle.World2Hub && !LevelTimesManager.HasCompletedWorld(1, true)) || (levelTitle == LevelTitle.World3Hub && (!LevelTimesManager.HasCompletedWorld(1, true) || !LevelTimesManager.HasCompletedWorld(2, true))))
                     shouldAdd = false;
                 if (levelTitle == LevelTitle.World4Hub && (!LevelTimesManager.HasCompletedWorld(1, true) || !LevelTimesManager.HasCompletedWorld(2, true) || !LevelTimesManager.HasCompletedWorld(3, true)))
                     shouldAdd = false;
