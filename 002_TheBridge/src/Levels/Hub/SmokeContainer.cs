@@ -51,7 +51,7 @@ namespace TheBridge.Levels.Hub
             // these placeholder values.
             for (int i = 0; i < 800; i++)
             {
-                deadSmoke.Push(new Smoke(Vector2.Zero, 0, 0, LayerDepth, 0, 0, 0));
+                deadSmoke.Push(new Smoke(Vector2.Zero, 0, 0, LayerDepth, gravityPlaneIndex, 0, 0));
             }
 
             downAngles = new AngleRange();
@@ -119,7 +119,7 @@ namespace TheBridge.Levels.Hub
                 {
                     if (GameWorld.screens[i] is StartScreen)
                     {
-                        isOnStartScreen = false;
+                        isOnStartScreen = true;
                         break;
                     }
                 }
