@@ -834,12 +834,11 @@ namespace TheBridge.Levels
             // an update in which a risk is still found.
             EnablePRRs();
 
-            // A risk blocks the turn only in the direction of travel. The shape of this condition
-            // decides when the key on the left side counts.
+            // A risk blocks the turn only in the direction of travel.
             if ( (movingRight && 
                   (IsWhiteBallAtRiskFromRight() || IsGreyBallAtRiskFromRight() || IsKeyAtRiskFromRight())
                 )
-                || (movingLeft && (IsGreyBallAtRiskFromLeft() || IsWhiteBallAtRiskFromLeft()) || IsKeyAtRiskFromLeft())
+                || (movingLeft && (IsGreyBallAtRiskFromLeft() || IsWhiteBallAtRiskFromLeft() || IsKeyAtRiskFromLeft()))
                 )
             {
                 // While a risk holds, the cap is raised to 0.011 only if the player is inside a
