@@ -25,9 +25,8 @@ namespace TheBridge.Mathematics
 
         public T Max()
         {
-            T ret = default(T);
-            // Checked on default(T), so for reference types this is always false and default is
-            // returned.
+            T ret = Count > 0 ? baseArray[0] : default(T);
+            // Starts from the first stored element; an empty queue returns default.
             if (ret is IComparable) 
                 for (int i = 0; i < Count; i++) 
                     if (((IComparable)ret).CompareTo(baseArray[i]) < 0) ret = baseArray[i];
