@@ -9,6 +9,7 @@ using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.Input;
 using TheBridge.Input.Enums;
+using TheBridge.Mathematics;
 using TheBridge.Menus;
 using TheBridge.Menus.MenuDelegates;
 using TheBridge.Particles;
@@ -198,6 +199,19 @@ namespace TheBridge.Tests
 
             Particle left = Assert.Single(container.Particles);
             Assert.Equal(new Vector2(6, 0), left.Position);
+        }
+
+        [Fact]
+        public void ALinearFadeEndsOnItsTargetOnceItsTimeIsUp()
+        {
+            // 1 + (0.2 - 1) misses 0.2 by a rounding step, so the end can't wait for the value.
+            tfloat fade = new tfloat(1f);
+            fade.GoTo(0.2f, 1f);
+            GameClock.Now += 20000000;
+            fade.Update();
+            fade.Update();
+            Assert.False(fade.IsTransitioning);
+            Assert.Equal(0.2f, fade.Value);
         }
     }
 }

@@ -103,10 +103,11 @@ namespace TheBridge.Mathematics
         {
             long now = useRealTime ? GameClock.DTNow : GameClock.Now;
 
-            // The transition ends only once the value has reached the target and the time is up;
-            // if either fails, the interpolation runs again.
-            if (Value == Target && now >= LaunchTime + duration)
+            // The transition ends once the time is up, with the value placed exactly on the
+            // target; until then the interpolation runs again.
+            if (now >= LaunchTime + duration)
             {
+                Value = Target;
                 Previous = Value;
                 IsTransitioning = false;
                 return;
