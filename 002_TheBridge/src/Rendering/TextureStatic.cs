@@ -1426,13 +1426,15 @@ namespace TheBridge.Rendering
             try
             {
                 int id = (int)name;
-                // The previous copy is disposed before the slot is replaced, so a stale texture is
-                // never kept alongside the new one.
-                if (SingleImages[id] != null && !SingleImages[id].IsDisposed)
+                // The previous copy is disposed before the slot is replaced, unless the content
+                // manager handed back that same cached texture, so a stale texture is never kept
+                // alongside the new one.
+                Texture2D loaded = contentManager.Load<Texture2D>(GetImageLocation(name));
+                if (SingleImages[id] != null && !SingleImages[id].IsDisposed && SingleImages[id] != loaded)
                 {
                     SingleImages[id].Dispose();
                 }
-                SingleImages[id] = contentManager.Load<Texture2D>(GetImageLocation(name));
+                SingleImages[id] = loaded;
                 AddOrigin(name);
             }
             catch
