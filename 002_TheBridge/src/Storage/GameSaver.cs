@@ -69,10 +69,10 @@ namespace TheBridge.Storage
                 {
                     return;
                 }
-                customData = data;
                 // Example: "My Game" gives "mygamesave", then "mygamesave.sav".
-                customFileName = (gameTitle + "save").ToLower().Replace(" ", string.Empty);
-                device.BeginOpenContainer(this.gameTitle + " Save", WriteCustomData, stateobj);
+                string fileName = (gameTitle + "save").ToLower().Replace(" ", string.Empty);
+                // The file name and text travel with the call so later reads or writes cannot change them.
+                device.BeginOpenContainer(this.gameTitle + " Save", WriteCustomData, new string[] { fileName, data });
             }
             catch {
             
@@ -139,9 +139,10 @@ namespace TheBridge.Storage
 
         private void ReadCustomData(IAsyncResult result)
         {
+            StorageContainer container = null;
             try
             {
-                StorageContainer container = device.EndOpenContainer(result);
+                container = device.EndOpenContainer(result);
 
                 // A missing main file is restored from the backup when one exists, or else created
                 // empty, so the read always finds a file.
@@ -178,14 +179,22 @@ namespace TheBridge.Storage
                 container.Dispose();
             }
             catch {
+                if (container != null)
+                {
+                    container.Dispose();
+                }
             }
         }
 
         private void WriteCustomData(IAsyncResult result)
         {
+            StorageContainer container = null;
             try
             {
-                StorageContainer container = device.EndOpenContainer(result);
+                string[] pending = (string[])result.AsyncState;
+                string customFileName = pending[0];
+                string customData = pending[1];
+                container = device.EndOpenContainer(result);
 
                 if (container == null)
                 {
@@ -257,6 +266,10 @@ namespace TheBridge.Storage
                 container.Dispose();
             }
             catch {
+                if (container != null)
+                {
+                    container.Dispose();
+                }
             }
         }
 
