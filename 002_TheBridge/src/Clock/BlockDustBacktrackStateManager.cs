@@ -60,7 +60,7 @@ namespace TheBridge.Clock
                 Trash = backtrackState;
             }
 
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
                 flag = true;
                 backtrackState = States;

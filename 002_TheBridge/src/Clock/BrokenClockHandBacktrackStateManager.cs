@@ -68,7 +68,7 @@ namespace TheBridge.Clock
 
         /// <summary>
         /// Same selection rule as the other managers: states newer than BacktrackNow are dropped,
-        /// and the newest older one (or the last dropped) is applied.
+        /// and the newest remaining one (or the last dropped) is applied.
         /// </summary>
         public void PopAndSet()
         {
@@ -80,7 +80,7 @@ namespace TheBridge.Clock
                 c.Next = CommonTrash;
                 CommonTrash = c;
             }
-            if (CommonStates != null && CommonStates.TimeStamp < GameClock.BacktrackNow)
+            if (CommonStates != null && CommonStates.TimeStamp <= GameClock.BacktrackNow)
                 c = CommonStates;
             BrokenClockHandUncommonState u = null;
             while (UncommonStates != null && UncommonStates.TimeStamp > GameClock.BacktrackNow)
@@ -90,7 +90,7 @@ namespace TheBridge.Clock
                 u.Next = UncommonTrash;
                 UncommonTrash = u;
             }
-            if (UncommonStates != null && UncommonStates.TimeStamp < GameClock.BacktrackNow)
+            if (UncommonStates != null && UncommonStates.TimeStamp <= GameClock.BacktrackNow)
                 u = UncommonStates;
             if (c != null)
             {

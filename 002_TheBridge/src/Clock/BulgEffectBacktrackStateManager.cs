@@ -76,7 +76,7 @@ namespace TheBridge.Clock
                 toSet.Next = Trash;
                 Trash = toSet;
             }
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
                 toSet = States;
             if (toSet != null)
             {

@@ -50,8 +50,8 @@ namespace TheBridge.Clock
         }
 
         /// <summary>
-        /// Drops the states newer than BacktrackNow and applies the newest older one, or the last
-        /// one dropped if none is older; then the link's bend angle restarts from the new pose.
+        /// Drops the states newer than BacktrackNow and applies the newest remaining one, or the
+        /// last one dropped if none remains; then the link's bend angle restarts from the new pose.
         /// </summary>
         public void PopAndSet()
         {
@@ -63,7 +63,7 @@ namespace TheBridge.Clock
                 toSet.Next = Trash;
                 Trash = toSet;
             }
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
                 toSet = States;
             if (toSet != null)
             {

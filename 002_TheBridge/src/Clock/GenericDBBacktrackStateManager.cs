@@ -255,8 +255,8 @@ namespace TheBridge.Clock
                 CommonTrash = dbStateToClone;
                 CommonStatesCount--;
             }
-            // Exactly equal stamps are neither popped nor chosen. Such a record stays as the head.
-            if (CommonStates != null && CommonStates.TimeStamp < GameClock.BacktrackNow)
+            // Exactly equal stamps are not popped but chosen. Such a record stays as the head.
+            if (CommonStates != null && CommonStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setDynamicBodyNodeFromStackState = true;
                 dbStateToClone = CommonStates;
@@ -270,7 +270,7 @@ namespace TheBridge.Clock
                 UncommonTrash = physicalStateToClone;
                 UncommonStatesCount--;
             }
-            if (UncommonStates != null && UncommonStates.TimeStamp < GameClock.BacktrackNow)
+            if (UncommonStates != null && UncommonStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setPhysicalBodyNodeFromStackState = true;
                 physicalStateToClone = UncommonStates;

@@ -62,8 +62,7 @@ namespace TheBridge.Clock
 
         /// <summary>
         /// Drops snapshots newer than BacktrackNow and restores IsOn and the factor from the newest
-        /// remaining one. If the history emptied, the last dropped one is used. The top entry is
-        /// not re-applied when its stamp equals BacktrackNow.
+        /// remaining one. If the history emptied, the last dropped one is used.
         /// </summary>
         public void PopAndSet()
         {
@@ -77,7 +76,7 @@ namespace TheBridge.Clock
                 trashElements.Next = Trash;
                 Trash = trashElements;
             }
-            if ((States != null) && (States.TimeStamp < GameClock.BacktrackNow))
+            if ((States != null) && (States.TimeStamp <= GameClock.BacktrackNow))
             {
                 changed = true;
                 trashElements = States;

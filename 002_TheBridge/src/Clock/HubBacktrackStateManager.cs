@@ -61,8 +61,7 @@ namespace TheBridge.Clock
 
         /// <summary>
         /// Pops snapshots newer than BacktrackNow onto the free list, then applies the newest
-        /// remaining one, or the last popped node if the stack emptied. No write happens when the
-        /// top stamp equals BacktrackNow exactly.
+        /// remaining one, or the last popped node if the stack emptied.
         /// </summary>
         public void PopAndSet()
         {
@@ -76,7 +75,7 @@ namespace TheBridge.Clock
                 trashElements.Next = this.Trash;
                 this.Trash = trashElements;
             }
-            if ((this.States != null) && (this.States.TimeStamp < GameClock.BacktrackNow))
+            if ((this.States != null) && (this.States.TimeStamp <= GameClock.BacktrackNow))
             {
                 changed = true;
                 trashElements = this.States;

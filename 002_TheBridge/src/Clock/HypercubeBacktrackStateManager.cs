@@ -74,8 +74,7 @@ namespace TheBridge.Clock
 
         /// <summary>
         /// Drops every snapshot newer than BacktrackNow and restores the newest one that is not
-        /// newer. If nothing was dropped and the top stamp equals BacktrackNow exactly, nothing is
-        /// restored.
+        /// newer.
         /// </summary>
         public void PopAndSet()
         {
@@ -89,10 +88,10 @@ namespace TheBridge.Clock
                 trashElements.Next = Trash;
                 Trash = trashElements;
             }
-            // If nothing was popped but the top snapshot is older than now, it stays on the stack
+            // If nothing was popped but the top snapshot is not newer than now, it stays on the stack
             // and is only re-applied. If everything was popped, trashElements is the oldest
             // dropped node, now on the free list, and its values are still applied.
-            if ((States != null) && (States.TimeStamp < GameClock.BacktrackNow))
+            if ((States != null) && (States.TimeStamp <= GameClock.BacktrackNow))
             {
                 changed = true;
                 trashElements = States;

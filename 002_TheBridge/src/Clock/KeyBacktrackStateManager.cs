@@ -193,9 +193,8 @@ namespace TheBridge.Clock
                 keyStateToClone.Next = KeyTrash;
                 KeyTrash = keyStateToClone;
             }
-            // A record stamped exactly at BacktrackNow is neither discarded nor chosen here. It is
-            // applied only if the loop above already set it.
-            if (KeyStates != null && KeyStates.TimeStamp < GameClock.BacktrackNow)
+            // A record stamped exactly at BacktrackNow is kept and chosen here.
+            if (KeyStates != null && KeyStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setKeyNodeFromStackState = true;
                 keyStateToClone = KeyStates;
@@ -208,7 +207,7 @@ namespace TheBridge.Clock
                 dbStateToClone.Next = CommonTrash;
                 CommonTrash = dbStateToClone;
             }
-            if (CommonStates != null && CommonStates.TimeStamp < GameClock.BacktrackNow)
+            if (CommonStates != null && CommonStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setDynamicBodyNodeFromStackState = true;
                 dbStateToClone = CommonStates;
@@ -221,7 +220,7 @@ namespace TheBridge.Clock
                 physicalStateToClone.Next = UncommonTrash;
                 UncommonTrash = physicalStateToClone;
             }
-            if (UncommonStates != null && UncommonStates.TimeStamp < GameClock.BacktrackNow)
+            if (UncommonStates != null && UncommonStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setPhysicalBodyNodeFromStackState = true;
                 physicalStateToClone = UncommonStates;

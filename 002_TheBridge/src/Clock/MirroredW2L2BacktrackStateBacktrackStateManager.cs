@@ -70,8 +70,8 @@ namespace TheBridge.Clock
                 Trash = backtrackState;
             }
 
-            // A strictly older remaining snapshot is preferred over the last one dropped.
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            // A remaining snapshot not newer than BacktrackNow is preferred over the last one dropped.
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
                 flag = true;
                 backtrackState = States;

@@ -71,9 +71,8 @@ namespace TheBridge.Clock
                 Trash = backtrackState;
             }
 
-            // A strictly older snapshot overrides the fallback. One stamped exactly now is not
-            // chosen here.
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            // A snapshot stamped at or before now overrides the fallback.
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
                 flag = true;
                 backtrackState = States;

@@ -286,8 +286,8 @@ namespace TheBridge.Clock
             PlayerUncommonState uncommonStateToClone = null;
             bool setMovementNodeFromPastState = false;
             PlayerActiveMovementState movementStateToClone = null;
-            // Each stack drops records newer than BacktrackNow and keeps the newest strictly
-            // earlier record as the one to apply.
+            // Each stack drops records newer than BacktrackNow and keeps the newest record not
+            // after it as the one to apply.
             while (CommonStates != null && CommonStates.TimeStamp > GameClock.BacktrackNow)
             {
                 setCommonNodeFromPastState = true;
@@ -297,7 +297,7 @@ namespace TheBridge.Clock
                 CommonTrash = commonStateToClone;
                 CommonStatesCount--;
             }
-            if (CommonStates != null && CommonStates.TimeStamp < GameClock.BacktrackNow)
+            if (CommonStates != null && CommonStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setCommonNodeFromPastState = true;
                 commonStateToClone = CommonStates;
@@ -310,7 +310,7 @@ namespace TheBridge.Clock
                 uncommonStateToClone.Next = UncommonTrash;
                 UncommonTrash = uncommonStateToClone;
             }
-            if (UncommonStates != null && UncommonStates.TimeStamp < GameClock.BacktrackNow)
+            if (UncommonStates != null && UncommonStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setUncommonNodeFromPastState = true;
                 uncommonStateToClone = UncommonStates;
@@ -324,7 +324,7 @@ namespace TheBridge.Clock
                 ActiveMovementTrash = movementStateToClone;
                 ActiveMovementStatesCount--;
             }
-            if (ActiveMovementStates != null && ActiveMovementStates.TimeStamp < GameClock.BacktrackNow)
+            if (ActiveMovementStates != null && ActiveMovementStates.TimeStamp <= GameClock.BacktrackNow)
             {
                 setMovementNodeFromPastState = true;
                 movementStateToClone = ActiveMovementStates;

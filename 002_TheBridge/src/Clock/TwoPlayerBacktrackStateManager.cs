@@ -75,8 +75,8 @@ namespace TheBridge.Clock
                 Trash = backtrackState;
             }
 
-            // A strictly older snapshot takes precedence over the last one dropped.
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            // A snapshot not newer than BacktrackNow takes precedence over the last one dropped.
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
                 flag = true;
                 backtrackState = States;

@@ -75,7 +75,7 @@ namespace TheBridge.Clock
                 trashElements.Next = this.Trash;
                 this.Trash = trashElements;
             }
-            if (((this.States != null) && (this.States.TimeStamp < GameClock.BacktrackNow)))
+            if (((this.States != null) && (this.States.TimeStamp <= GameClock.BacktrackNow)))
             {
                 changed = true;
                 trashElements = this.States;

@@ -64,7 +64,7 @@ namespace TheBridge.Clock
 
         /// <summary>
         /// Pops snapshots newer than BacktrackNow and writes every recorded field back to the orb.
-        /// The top entry is kept if it is older, and the last popped node is used if the stack
+        /// The top entry is kept if it is not newer, and the last popped node is used if the stack
         /// emptied.
         /// </summary>
         public void PopAndSet()
@@ -79,7 +79,7 @@ namespace TheBridge.Clock
                 trashElements.Next = this.Trash;
                 this.Trash = trashElements;
             }
-            if ((this.States != null) && (this.States.TimeStamp < GameClock.BacktrackNow))
+            if ((this.States != null) && (this.States.TimeStamp <= GameClock.BacktrackNow))
             {
                 changed = true;
                 trashElements = this.States;

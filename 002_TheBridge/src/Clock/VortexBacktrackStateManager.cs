@@ -126,8 +126,8 @@ namespace TheBridge.Clock
                 Trash = vortexStateToClone;
             }
             // Same selection rule as the other managers: records after BacktrackNow are dropped,
-            // and the newest strictly earlier record is applied.
-            if (States != null && States.TimeStamp < GameClock.BacktrackNow)
+            // and the newest record not after it is applied.
+            if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
                 setVortexFromStackState = true;
                 vortexStateToClone = States;
