@@ -23,7 +23,7 @@ namespace TheBridge.Audio
         public static float DefaultAudioVolume = 0.8f;
         private readonly ContentManager songContent;
         public float PauseMusicVolumeBackup = 0.8f;
-        private readonly Random rando = new Random();
+        private readonly Random random = new Random();
         private readonly SoundEffect[] sounds = new SoundEffect[82]; // hardcoded sound max amounts
 
         #endregion
@@ -426,7 +426,7 @@ namespace TheBridge.Audio
         {
             // One random draw is shared by every branch. Each set splits the range 0..1 into equal
             // parts, so for example a Shuffle draw of 0.6 picks Shuffle3.
-            var randam = (float) rando.NextDouble();
+            var roll = (float) random.NextDouble();
 
             switch (soundType)
             {
@@ -436,44 +436,44 @@ namespace TheBridge.Audio
                 case SoundType.Erase: return SpecialSoundType.Erase;
                 case SoundType.ClockTick: return SpecialSoundType.ClockTick;
                 case SoundType.Shuffle:
-                    if (randam < 0.25f) { return SpecialSoundType.Shuffle1; }
+                    if (roll < 0.25f) { return SpecialSoundType.Shuffle1; }
 
-                    if (randam < 0.5f) { return SpecialSoundType.Shuffle2; }
+                    if (roll < 0.5f) { return SpecialSoundType.Shuffle2; }
 
-                    if (randam < 0.75f) { return SpecialSoundType.Shuffle3; }
+                    if (roll < 0.75f) { return SpecialSoundType.Shuffle3; }
 
                     return SpecialSoundType.Shuffle4;
                 case SoundType.BallRoll: return SpecialSoundType.BallRoll;
                 case SoundType.BallRollGrass: return SpecialSoundType.BallRollGrass;
                 case SoundType.WallMoving: return SpecialSoundType.WallMoving;
                 case SoundType.WallStop:
-                    if (randam < 0.33333334f) { return SpecialSoundType.WallStop1; }
+                    if (roll < 0.33333334f) { return SpecialSoundType.WallStop1; }
 
-                    if (randam < 0.6666667f) { return SpecialSoundType.WallStop2; }
+                    if (roll < 0.6666667f) { return SpecialSoundType.WallStop2; }
 
                     return SpecialSoundType.WallStop3;
                 case SoundType.ClothRustle:
-                    if (randam < 0.2f) { return SpecialSoundType.ClothRustle1; }
+                    if (roll < 0.2f) { return SpecialSoundType.ClothRustle1; }
 
-                    if (randam < 0.4f) { return SpecialSoundType.ClothRustle2; }
+                    if (roll < 0.4f) { return SpecialSoundType.ClothRustle2; }
 
-                    if (randam < 0.6f) { return SpecialSoundType.ClothRustle3; }
+                    if (roll < 0.6f) { return SpecialSoundType.ClothRustle3; }
 
-                    if (randam < 0.8f) { return SpecialSoundType.ClothRustle4; }
+                    if (roll < 0.8f) { return SpecialSoundType.ClothRustle4; }
 
                     return SpecialSoundType.ClothRustle5;
                 case SoundType.TreeRustle:
-                    if (randam < 0.2f) { return SpecialSoundType.TreeRustle1; }
+                    if (roll < 0.2f) { return SpecialSoundType.TreeRustle1; }
 
-                    if (randam < 0.4f) { return SpecialSoundType.TreeRustle2; }
+                    if (roll < 0.4f) { return SpecialSoundType.TreeRustle2; }
 
-                    if (randam < 0.6f) { return SpecialSoundType.TreeRustle3; }
+                    if (roll < 0.6f) { return SpecialSoundType.TreeRustle3; }
 
-                    if (randam < 0.8f) { return SpecialSoundType.TreeRustle4; }
+                    if (roll < 0.8f) { return SpecialSoundType.TreeRustle4; }
 
                     return SpecialSoundType.TreeRustle5;
                 case SoundType.AppleFall:
-                    if (randam < 0.5f) { return SpecialSoundType.AppleFall1; }
+                    if (roll < 0.5f) { return SpecialSoundType.AppleFall1; }
                     return SpecialSoundType.AppleFall2;
                 case SoundType.AppleSnap: return SpecialSoundType.AppleSnap;
                 case SoundType.InversionLoop: return SpecialSoundType.InversionLoop;
@@ -490,26 +490,26 @@ namespace TheBridge.Audio
                 case SoundType.Snore: return SpecialSoundType.Snore;
                 case SoundType.WakeUp: return SpecialSoundType.WakeUp;
                 case SoundType.ShuffleGrass:
-                    if (randam < 0.25f) { return SpecialSoundType.ShuffleGrass1; }
-                    if (randam < 0.5f) { return SpecialSoundType.ShuffleGrass2; }
-                    if (randam < 0.75f) { return SpecialSoundType.ShuffleGrass3; }
+                    if (roll < 0.25f) { return SpecialSoundType.ShuffleGrass1; }
+                    if (roll < 0.5f) { return SpecialSoundType.ShuffleGrass2; }
+                    if (roll < 0.75f) { return SpecialSoundType.ShuffleGrass3; }
                     return SpecialSoundType.ShuffleGrass4;
 
                 case SoundType.FootstepGrass:
-                    if (randam < 1f / 7f) { return SpecialSoundType.FootstepGrass1; }
-                    if (randam < 2f / 7f) { return SpecialSoundType.FootstepGrass2; }
-                    if (randam < 3f / 7f) { return SpecialSoundType.FootstepGrass3; }
-                    if (randam < 4f / 7f) { return SpecialSoundType.FootstepGrass4; }
-                    if (randam < 0.7128571f) { return SpecialSoundType.FootstepGrass5; }
-                    if (randam < 6f / 7f) { return SpecialSoundType.FootstepGrass6; }
+                    if (roll < 1f / 7f) { return SpecialSoundType.FootstepGrass1; }
+                    if (roll < 2f / 7f) { return SpecialSoundType.FootstepGrass2; }
+                    if (roll < 3f / 7f) { return SpecialSoundType.FootstepGrass3; }
+                    if (roll < 4f / 7f) { return SpecialSoundType.FootstepGrass4; }
+                    if (roll < 0.7128571f) { return SpecialSoundType.FootstepGrass5; }
+                    if (roll < 6f / 7f) { return SpecialSoundType.FootstepGrass6; }
                     return SpecialSoundType.FootstepGrass7;
 
                 case SoundType.LandGrass:
-                    if (randam < 0.5f) { return SpecialSoundType.LandGrass1; }
+                    if (roll < 0.5f) { return SpecialSoundType.LandGrass1; }
                     return SpecialSoundType.LandGrass2;
 
                 case SoundType.Land:
-                    if (randam < 0.5f) { return SpecialSoundType.Land1; }
+                    if (roll < 0.5f) { return SpecialSoundType.Land1; }
                     return SpecialSoundType.Land2;
                 case SoundType.Explosion: return SpecialSoundType.Explosion;
                 case SoundType.Invert: return SpecialSoundType.Invert;
@@ -533,10 +533,10 @@ namespace TheBridge.Audio
                 case SoundType.WispPickUp: return SpecialSoundType.WispPickUp;
                 case SoundType.WingFlap: return SpecialSoundType.WingFlap;
                 case SoundType.Chain:
-                    if (randam < 0.2f) { return SpecialSoundType.Chain0; }
-                    if (randam < 0.4f) { return SpecialSoundType.Chain1; }
-                    if (randam < 0.6f) { return SpecialSoundType.Chain2; }
-                    if (randam < 0.8f) { return SpecialSoundType.Chain3; }
+                    if (roll < 0.2f) { return SpecialSoundType.Chain0; }
+                    if (roll < 0.4f) { return SpecialSoundType.Chain1; }
+                    if (roll < 0.6f) { return SpecialSoundType.Chain2; }
+                    if (roll < 0.8f) { return SpecialSoundType.Chain3; }
                     return SpecialSoundType.Chain4;
 
                 // Any type not listed here maps to FootstepGrass7.

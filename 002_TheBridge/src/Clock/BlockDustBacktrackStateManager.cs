@@ -48,12 +48,12 @@ namespace TheBridge.Clock
 
         public void PopAndSet()
         {
-            bool flag = false;
+            bool hasStateToRestore = false;
             BlockDustBacktrackState backtrackState = null;
 
             while (States != null && States.TimeStamp > GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
                 States = States.Next;
                 backtrackState.Next = Trash;
@@ -62,13 +62,13 @@ namespace TheBridge.Clock
 
             if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
             }
 
             // The original TimeStamp is passed along so the relaunched particles can match the
             // rewound moment.
-            if (flag) block.LaunchSmashDustParticles(backtrackState.Position, backtrackState.BodyPosition, backtrackState.Normal, backtrackState.SmashForce, backtrackState.TimeStamp);
+            if (hasStateToRestore) block.LaunchSmashDustParticles(backtrackState.Position, backtrackState.BodyPosition, backtrackState.Normal, backtrackState.SmashForce, backtrackState.TimeStamp);
         }
 
         /// <summary>

@@ -70,14 +70,14 @@ namespace TheBridge.Clock
         /// </summary>
         public void PopAndSet()
         {
-            bool flag = false;
+            bool hasStateToRestore = false;
             ClockBackgroundBacktrackState backgroundBacktrackState = null;
 
             // Snapshots from the undone future are returned to Trash. The last one dropped is kept
-            // in backtrackState, and flag says a restore is due.
+            // in backtrackState, and hasStateToRestore says a restore is due.
             while (States != null && States.TimeStamp > GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backgroundBacktrackState = States;
                 States = States.Next;
                 backgroundBacktrackState.Next = Trash;
@@ -89,11 +89,11 @@ namespace TheBridge.Clock
             // still holds valid values and is applied.
             if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backgroundBacktrackState = States;
             }
 
-            if (flag)
+            if (hasStateToRestore)
             {
                 clockBackground.clockTicksRemaining = backgroundBacktrackState.ClockTicksRemaining;
                 clockBackground.nextClockTick = backgroundBacktrackState.NextClockTick;

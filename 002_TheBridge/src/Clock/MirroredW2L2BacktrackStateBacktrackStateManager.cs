@@ -56,14 +56,14 @@ namespace TheBridge.Clock
 
         public void PopAndSet()
         {
-            bool flag = false;
+            bool hasStateToRestore = false;
             MirroredW2L2BacktrackState backtrackState = null;
 
             // Newer snapshots belong to the undone future and are recycled. The last one dropped
             // is kept as the value to restore.
             while (States != null && States.TimeStamp > GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
                 States = States.Next;
                 backtrackState.Next = Trash;
@@ -73,11 +73,11 @@ namespace TheBridge.Clock
             // A remaining snapshot not newer than BacktrackNow is preferred over the last one dropped.
             if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
             }
 
-            if (flag)
+            if (hasStateToRestore)
             {
                 // The configuration is restored first, before the per-object transparencies.
                 level.MirroredModeConfiguration = backtrackState.MirroredModeConfiguration;

@@ -57,14 +57,14 @@ namespace TheBridge.Clock
 
         public void PopAndSet()
         {
-            bool flag = false;
+            bool hasStateToRestore = false;
             MirroredW4L2BacktrackState backtrackState = null;
 
             // Snapshots newer than the rewound time go back to Trash. The last one dropped is the
             // fallback value to apply.
             while (States != null && States.TimeStamp > GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
                 States = States.Next;
                 backtrackState.Next = Trash;
@@ -74,11 +74,11 @@ namespace TheBridge.Clock
             // A snapshot stamped at or before now overrides the fallback.
             if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
             }
 
-            if (flag)
+            if (hasStateToRestore)
             {
                 level.MirroredModeConfiguration = backtrackState.MirroredModeConfiguration;
                 

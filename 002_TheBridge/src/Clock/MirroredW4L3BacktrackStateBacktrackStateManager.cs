@@ -58,14 +58,14 @@ namespace TheBridge.Clock
 
         public void PopAndSet()
         {
-            bool flag = false;
+            bool hasStateToRestore = false;
             MirroredW4L3BacktrackState backtrackState = null;
 
             // Undone future snapshots go back to Trash. The last one dropped stays selected in
             // case nothing older qualifies.
             while (States != null && States.TimeStamp > GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
                 States = States.Next;
                 backtrackState.Next = Trash;
@@ -75,11 +75,11 @@ namespace TheBridge.Clock
             // Only a snapshot at or before the rewind time replaces the last one dropped.
             if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
             }
 
-            if (flag)
+            if (hasStateToRestore)
             {
                 // Both the current transparency and its target are restored, so a fade resumes
                 // from where it stood instead of jumping.

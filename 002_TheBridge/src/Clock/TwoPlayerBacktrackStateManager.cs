@@ -61,14 +61,14 @@ namespace TheBridge.Clock
 
         public void PopAndSet()
         {
-            bool flag = false;
+            bool hasStateToRestore = false;
             TwoPlayerBacktrackState backtrackState = null;
 
             // Newer snapshots are recycled. The last one dropped is kept as the fallback to
             // restore.
             while (States != null && States.TimeStamp > GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
                 States = States.Next;
                 backtrackState.Next = Trash;
@@ -78,12 +78,12 @@ namespace TheBridge.Clock
             // A snapshot not newer than BacktrackNow takes precedence over the last one dropped.
             if (States != null && States.TimeStamp <= GameClock.BacktrackNow)
             {
-                flag = true;
+                hasStateToRestore = true;
                 backtrackState = States;
             }
 
             // Only the flip flag is restored. Any rotation animation is left to the camera.
-            if (flag) camera.FlipCameraRotation = backtrackState.CameraForcedFlipped;
+            if (hasStateToRestore) camera.FlipCameraRotation = backtrackState.CameraForcedFlipped;
         }
     }
 }

@@ -448,10 +448,10 @@ namespace TheBridge.Screens
             {
                 pressAParticles.Draw(totalTrasp * (1f - loadingTrasper) * keyboardTransparency, positionalDisplacement, 1f, 1f, true, SpriteEffects.None, Color.White);
                 pressEnterParticles.Draw(totalTrasp * (1f - loadingTrasper) * controllerTransparency, positionalDisplacement, 1f, 1f, true, SpriteEffects.None, Color.White);
-                float asdf = totalTrasp * (1f - loadingTrasper) * touchTransparency;
-                if (asdf > 0)
+                float tapHereTransparency = totalTrasp * (1f - loadingTrasper) * touchTransparency;
+                if (tapHereTransparency > 0)
                 {
-                    tapHereParticles.Draw(asdf, positionalDisplacement, 1f, 1f, true, SpriteEffects.None, Color.White);
+                    tapHereParticles.Draw(tapHereTransparency, positionalDisplacement, 1f, 1f, true, SpriteEffects.None, Color.White);
                 }
             }
             LoadingScreenDrawer.Draw(LevelTitle.World3Level3, totalTrasp);

@@ -920,9 +920,9 @@ namespace TheBridge.LevelObjects.Mechanics
 									Vector2 tempV1 = points[j].PreviousPosition - points[j - 1].PreviousPosition;
 									Vector2 tempV2 = points[j + 1].PreviousPosition - points[j].PreviousPosition;
 
-									double tempAdassd = MathUtils.VectorAngle(ref tempV1, ref tempV2);
+									double angle = MathUtils.VectorAngle(ref tempV1, ref tempV2);
 
-									double flipped = (Math.PI) - tempAdassd;
+									double flipped = (Math.PI) - angle;
 
 									// Stops the walk when the held positions bend by more than 45
 									// degrees in either direction, so frozen points do not form a

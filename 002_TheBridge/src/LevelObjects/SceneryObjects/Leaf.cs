@@ -131,9 +131,9 @@ namespace TheBridge.LevelObjects.SceneryObjects {
             ImageType type = HubWorld.IsPlayerOnTheBridge() ? ImageType.LeavesHubFalling : ImageType.LeavesTreeFalling;
             // Slower leaves get a larger pivot offset, so their swing arc is wider.
             Vector2 offsetVector = new Vector2(0, -0.03f / dropSpeed);
-            float shitOffset = proximityDrop ? 0.5f : 0.25f;
-            Drawer.Draw(TextureStatic.Get(type, frameIndex), Position + shitOffset * offsetVector, TextureStatic.GetClipRectangle(type, frameIndex),
-                Color.White * Transparency, Rotation + MathHelper.PiOver4, TextureStatic.GetOrigin(type, frameIndex) + offsetVector, shitOffset, SpriteEffects.None, LayerDepth);
+            float dropScale = proximityDrop ? 0.5f : 0.25f;
+            Drawer.Draw(TextureStatic.Get(type, frameIndex), Position + dropScale * offsetVector, TextureStatic.GetClipRectangle(type, frameIndex),
+                Color.White * Transparency, Rotation + MathHelper.PiOver4, TextureStatic.GetOrigin(type, frameIndex) + offsetVector, dropScale, SpriteEffects.None, LayerDepth);
         }
     }
 }

@@ -464,11 +464,11 @@ namespace TheBridge.Levels.Hub
                     new Vector2(389f, 840f), new Vector2(434f, 840f), 0.11725f, 0.1155f, new Vector2(435, 789f), 0.9f, new Vector2(435, 915f), 0.9f, 0.35f, true, false, true, -10000f, false));
             }
             // The trigger regions are given one shared empty body list.
-            List<PhysicalBody> idontcare = new List<PhysicalBody>();
-            afterWorld3objects.Add(new EscherianTriggerRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(537f, 1080f), idontcare, idontcare, 0.1155f, true));
-            afterWorld3objects.Add(new EscherianTriggerRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(471f, 1258f), idontcare, idontcare, 0.1155f, true));
-            afterWorld3objects.Add(new EscherianTriggerRegion(this, new Vertices(new Vector2[] { new Vector2(-23f, -89f), new Vector2(23f, -89f), new Vector2(23f, 89f), new Vector2(-23f, 89f) }), new Vector2(583f, 1258f), idontcare, idontcare, 0.1145f, true));
-            afterWorld3objects.Add(new EscherianTriggerRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(697f, 1258f), idontcare, idontcare, 0.1135f, true));
+            List<PhysicalBody> noBodies = new List<PhysicalBody>();
+            afterWorld3objects.Add(new EscherianTriggerRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(537f, 1080f), noBodies, noBodies, 0.1155f, true));
+            afterWorld3objects.Add(new EscherianTriggerRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(471f, 1258f), noBodies, noBodies, 0.1155f, true));
+            afterWorld3objects.Add(new EscherianTriggerRegion(this, new Vertices(new Vector2[] { new Vector2(-23f, -89f), new Vector2(23f, -89f), new Vector2(23f, 89f), new Vector2(-23f, 89f) }), new Vector2(583f, 1258f), noBodies, noBodies, 0.1145f, true));
+            afterWorld3objects.Add(new EscherianTriggerRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(697f, 1258f), noBodies, noBodies, 0.1135f, true));
             afterWorld3objects.Add(new ShadowIgnoreTriggerRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(907f, 701f), new ShadowIgnoreRegion(this, BoxStatic.Get(BoxType.box1by1), new Vector2(918f, 645f))));
             LevelObjects.Add(new ShadowIgnoreTriggerRegion(this, BoxStatic.Get(BoxType.box15by15), new Vector2(580f, -994f), new ShadowIgnoreRegion(this, BoxStatic.Get(BoxType.box1by2), new Vector2(1007f, 535f))));
             afterWorld3objects.Add(new ShadowIgnoreTriggerRegion(this, BoxStatic.Get(BoxType.box6by1), new Vector2(625f, 692f), new ShadowIgnoreRegion(this, BoxStatic.Get(BoxType.box6by1), new Vector2(625f, 634f))));
