@@ -79,7 +79,7 @@ namespace TheBridge.Tests
             try
             {
                 // As LoadingScreen's constructor and the explosion screen load it.
-                Texture2D texture = content.Load<Texture2D>(TextureStatic.NonSharedInfo[(int)TextureStatic.Sprites[179][0].SpriteSheet].FilePath);
+                Texture2D texture = content.Load<Texture2D>(TextureStatic.NonSharedInfo[(int)TextureStatic.Sprites[(int)ImageType.LoadingAnimation][0].SpriteSheet].FilePath);
                 Assert.True(TextureStatic.GetFrames(ImageType.LoadingAnimation) > 1);
                 for (int frame = 0; frame < 2 * TextureStatic.GetFrames(ImageType.LoadingAnimation); frame++)
                 {

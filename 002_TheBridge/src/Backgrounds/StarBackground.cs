@@ -141,7 +141,7 @@ namespace TheBridge.Backgrounds
 
             transparency *= 0.5f;
 
-            var imageType = (ImageType)(useFancy ? 342 : 341);
+            var imageType = useFancy ? ImageType.StarFancy : ImageType.Star;
 
             Drawer.Draw(TextureStatic.Get(imageType),
                 position + GameWorld.player.level.camera.Position,

@@ -601,8 +601,8 @@ namespace TheBridge.Levels
 
             LevelObjects.Add(new SingleImageScenery(this, .8009f, ImageType.KeyBlock,
                 new Vector2(1303.8f, 512.5f), -MathHelper.Pi/3f));
-            // The image cast depends on the variant. Both values are used as given.
-            LevelObjects.Add(new SingleImageScenery(this, .8009f, (ImageType)(GameWorld.EnableDarkWorlds ? 165 : 371),
+            // The image depends on the variant.
+            LevelObjects.Add(new SingleImageScenery(this, .8009f, GameWorld.EnableDarkWorlds ? ImageType.KeyBlock : ImageType.VortexBlock,
                 new Vector2(545, 895f), 0, .6f));
 
             LevelObjects.Add(new SingleImageScenery(this, .4f, ImageType.W4LCBackground1,

@@ -1,8 +1,8 @@
 namespace TheBridge.Rendering
 {
     /// <summary>
-    /// Every image the game draws. Some code names images by number: 165 KeyBlock, 179 LoadingAnimation,
-    /// 341/342 the finale star and its fancy variant, 371 VortexBlock. EnumLength and __DimArraySize stay last.
+    /// Every image the game draws. KeyBlock, LoadingAnimation, the finale star and its fancy variant
+    /// and VortexBlock keep the numbers 165, 179, 341, 342 and 371. EnumLength and __DimArraySize stay last.
     /// </summary>
     internal enum ImageType
     {

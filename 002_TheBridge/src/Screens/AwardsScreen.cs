@@ -75,8 +75,8 @@ namespace TheBridge.Screens
             // unless the count actually changed.
             this.previousTotalValue = wonValue;
             string text = StringManager.GetString(Phrase.Achievements) + ": " + wonValue.ToString() + " " + StringManager.GetString(Phrase.Of) + " " + totalValue.ToString();
-            this.particles = new TextFogParticleContainer(0.54545456f, 0.99995f, 0.99994f);
-            this.particles.AddText(text, new Vector2(960f, 150f), 0.36f);
+            this.particles = new TextFogParticleContainer(FogScale, 0.99995f, 0.99994f);
+            this.particles.AddText(text, new Vector2(960f, 150f), Scale);
             this.isExiting = false;
             this.addPauseScreen = false;
             this.transparency = new tfloat(0f);
@@ -85,7 +85,7 @@ namespace TheBridge.Screens
             this.yTarget = 0f;
             // Lowest scroll offset, which grows by one row (135) for each award past twelve. With
             // 20 awards it is -920 - 8 * 135 - 700 = -2700.
-            this.yClamp = -920f - (float)(AwardManager.Awards.Length - 12) * 135f - 700f;
+            this.yClamp = -920f - (float)(AwardManager.Awards.Length - 12) * Spacing - 700f;
             this.previousContainedPage = false;
             // The clip window spans the screen width minus one pixel on each side and starts below
             // the header, scaled to the screen ratio. The list drawn in Draw is cut off above that
@@ -137,7 +137,7 @@ namespace TheBridge.Screens
                     // Old text is cleared first; otherwise both strings would render on top of
                     // each other.
                     this.particles.ClearText();
-                    this.particles.AddText(text, new Vector2(960f, 150f), 0.36f);
+                    this.particles.AddText(text, new Vector2(960f, 150f), Scale);
                 }
             }
 
@@ -260,9 +260,9 @@ namespace TheBridge.Screens
                 AwardNotification notification = this.notifications[i];
                 bool hasWon = AwardManager.Awards[(int)notification.awardType - 1].hasWonAward;
                 notification.Draw(position, hasWon ? Color.White : (Color.White * 0.5f), this.transparency.Value, hasWon);
-                // This step must match Spacing and the 135 used in yClamp, or scrolling would stop
-                // short of the last row or run past it.
-                position.Y += 135f;
+                // This step must match the Spacing used in yClamp, or scrolling would stop short of
+                // the last row or run past it.
+                position.Y += Spacing;
             }
             position.Y += 670f;
 

@@ -139,7 +139,7 @@ namespace TheBridge.Screens
             this.loadingScreenCM = new ContentManager(TheBridge.GameElements.GameWorld.SharedContent.ServiceProvider, TheBridge.GameElements.GameWorld.SharedContent.RootDirectory);
             // The animation texture is loaded into this screen's own content manager, so unloading
             // it at the end of the fade frees only this screen's images.
-            this.loadingAnimationTexture = this.loadingScreenCM.Load<Texture2D>(TextureStatic.NonSharedInfo[(int)TextureStatic.Sprites[179][0].SpriteSheet].FilePath);
+            this.loadingAnimationTexture = this.loadingScreenCM.Load<Texture2D>(TextureStatic.NonSharedInfo[(int)TextureStatic.Sprites[(int)ImageType.LoadingAnimation][0].SpriteSheet].FilePath);
 
             if (this.loadingScreenImage != ImageType.Blank)
                 TextureStatic.AddImage(this.loadingScreenImage, this.loadingScreenCM);

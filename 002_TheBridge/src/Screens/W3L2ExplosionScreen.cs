@@ -132,7 +132,7 @@ namespace TheBridge.Screens
             // A private ContentManager lets this screen's image and animation be unloaded on their
             // own in Update without touching shared content.
             loadingScreenCM = new ContentManager(GameWorld.SharedContent.ServiceProvider, GameWorld.SharedContent.RootDirectory);
-            loadingAnimationTexture = loadingScreenCM.Load<Texture2D>(TextureStatic.NonSharedInfo[(int)TextureStatic.Sprites[179][0].SpriteSheet].FilePath);
+            loadingAnimationTexture = loadingScreenCM.Load<Texture2D>(TextureStatic.NonSharedInfo[(int)TextureStatic.Sprites[(int)ImageType.LoadingAnimation][0].SpriteSheet].FilePath);
             TextureStatic.AddImage(loadingScreenImage, loadingScreenCM);
 
             hasStartedLoading = false;

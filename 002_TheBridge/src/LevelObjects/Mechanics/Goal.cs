@@ -307,7 +307,7 @@ namespace TheBridge.LevelObjects.Mechanics
 
                 // Frames change more often when the backtrack speed is higher; at speed 2 that is
                 // every 500000 ticks.
-                nextSketchAnimationFrameChange = GameClock.Now + (long)(1000000.0f / TimeBacktracker.GetBacktrackSpeed());
+                nextSketchAnimationFrameChange = GameClock.Now + (long)(TimeBetweenLockFrames / TimeBacktracker.GetBacktrackSpeed());
             }
 
 

@@ -62,11 +62,11 @@ namespace TheBridge.LevelObjects.Mechanics
             if (RemovedTime == -1 && GameClock.BacktrackNow > CreationTime + MaxFallTime)
             {
                 // A drop still falling after MaxFallTime is hidden, then recycled 5s later.
-                RemovedTime = GameClock.BacktrackNow + 50000000L; //5s
+                RemovedTime = GameClock.BacktrackNow + AfterDeathWaitTime;
             }
             // While rewinding, a removal time that is more than 5s ahead is cleared, so the drop
             // falls again as the clock goes back.
-            if (RemovedTime != -1 && TimeBacktracker.IsActive() && RemovedTime > GameClock.BacktrackNow + 50000000L)
+            if (RemovedTime != -1 && TimeBacktracker.IsActive() && RemovedTime > GameClock.BacktrackNow + AfterDeathWaitTime)
             {
                 RemovedTime = -1;
             }

@@ -198,8 +198,8 @@ namespace TheBridge.Levels.Hub
                 do
                 {
                     item = new Vector2(
-                        ExplosionParticlesLeftEdge + (float) (hubWorld.random.NextDouble()*1600.0),
-                        ExplosionParticlesTopEdge + (float) (hubWorld.random.NextDouble()*552.0));
+                        ExplosionParticlesLeftEdge + (float) (hubWorld.random.NextDouble()*ExplosionParticlesWidth),
+                        ExplosionParticlesTopEdge + (float) (hubWorld.random.NextDouble()*ExplosionParticlesHeight));
                     if (dust.Particles.Count > 0)
                     {
                         var nearestDistanceSq = float.MaxValue;
@@ -253,14 +253,14 @@ namespace TheBridge.Levels.Hub
             // offset tests one of the eight neighbouring copies and the smallest result wins.
             // Particles close to opposite edges therefore count as near each other. For example,
             // x=10 and x=1590 are 20 apart, not 1580.
-            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(-1600f, -552f)).LengthSquared());
-            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(0f, -552f)).LengthSquared());
-            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(1600f, -552f)).LengthSquared());
-            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(-1600f, 0f)).LengthSquared());
-            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(1600f, 0f)).LengthSquared());
-            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(-1600f, 552f)).LengthSquared());
-            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(0f, 552f)).LengthSquared());
-            return Math.Min(distanceSq, (a - b + new Vector2(1600f, 552f)).LengthSquared());
+            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(-ExplosionParticlesWidth, -ExplosionParticlesHeight)).LengthSquared());
+            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(0f, -ExplosionParticlesHeight)).LengthSquared());
+            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(ExplosionParticlesWidth, -ExplosionParticlesHeight)).LengthSquared());
+            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(-ExplosionParticlesWidth, 0f)).LengthSquared());
+            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(ExplosionParticlesWidth, 0f)).LengthSquared());
+            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(-ExplosionParticlesWidth, ExplosionParticlesHeight)).LengthSquared());
+            distanceSq = Math.Min(distanceSq, (a - b + new Vector2(0f, ExplosionParticlesHeight)).LengthSquared());
+            return Math.Min(distanceSq, (a - b + new Vector2(ExplosionParticlesWidth, ExplosionParticlesHeight)).LengthSquared());
         }
 
         public void AddStaticPlatforms()
