@@ -26,7 +26,7 @@ namespace TheBridge.Tests
         [Fact]
         public void EachPresentLevelRunsAfterEnteringItThroughTheLoadingScreen()
         {
-            GameWorld game = TestGame.Game;
+            _ = TestGame.Game;
             Keys[][] inputs = { new[] { Keys.A }, new[] { Keys.Left }, new[] { Keys.D, Keys.Right }, new[] { Keys.Space } };
             foreach (LevelTitle title in new[] { LevelTitle.World1Level2, LevelTitle.World2Level2, LevelTitle.World2Level6, LevelTitle.World3Level5,
                 LevelTitle.World4Level1, LevelTitle.World4Level2, LevelTitle.World4Level3, LevelTitle.World4Level5, LevelTitle.World4Level6 })
@@ -92,7 +92,7 @@ namespace TheBridge.Tests
         [Fact]
         public void HallwayGravityTurnsBothWaysOnlyWithinItsBand()
         {
-            GameWorld game = TestGame.Game;
+            _ = TestGame.Game;
             TestGame.Hold();
             LevelManager.SwitchToLevel(LevelTitle.World1Hub);
             Assert.True(TestGame.RunUntil(() => GameWorld.screens.OfType<World1Hub>().Any() && !GameWorld.screens.OfType<LoadingScreen>().Any(), 3000));
@@ -110,7 +110,7 @@ namespace TheBridge.Tests
         [Fact]
         public void World3Level5sMiddleBarHoldsThePlayerWalkingAlongItPastItsPairedTriggerRegions()
         {
-            GameWorld game = TestGame.Game;
+            _ = TestGame.Game;
             TestGame.EnterThroughLoadingScreen(LevelTitle.World3Level5);
             Assert.True(TestGame.RunUntil(() => GameWorld.player.CanMove(), 3000));
             float y = GameWorld.player.body.Position.Y;

@@ -24,7 +24,7 @@ namespace TheBridge.Tests
         [Fact]
         public void StartScreenLeadsIntoTheHubWithThePlayerAndPauseResumes()
         {
-            GameWorld game = TestGame.Game;
+            _ = TestGame.Game;
             TestGame.Hold();
             GameWorld.screens.Clear();
             GameWorld.screens.Play(new StartScreen());
@@ -69,7 +69,7 @@ namespace TheBridge.Tests
         {
             // A save in which World 1 is beaten and the hub was visited last: the game starts there,
             // beside the World 1 door on the ground floor.
-            GameWorld game = TestGame.Game;
+            _ = TestGame.Game;
             TestGame.NewSave("hub-");
             try
             {
@@ -115,7 +115,7 @@ namespace TheBridge.Tests
         [Fact]
         public void SwitchingToALevelLoadsItThroughTheLoadingScreen()
         {
-            GameWorld game = TestGame.Game;
+            _ = TestGame.Game;
             TestGame.Hold();
             LevelManager.SwitchToLevel(LevelTitle.World4Level1);
             Assert.True(TestGame.RunUntil(() => Has<LoadingScreen>(), 60));

@@ -42,7 +42,7 @@ namespace TheBridge.Tests
         /// </summary>
         public static void NewSave(string name)
         {
-            GameWorld world = Game;
+            _ = Game;
             Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N")));
             GameWorld.gameSaver = new GameSaver(GameWorld.GameTitle);
             GameWorld.gameSaver.Update();
@@ -95,7 +95,7 @@ namespace TheBridge.Tests
         /// </summary>
         public static Level EnterLevel(int settleFrames, LevelTitle title = LevelTitle.World1Level2)
         {
-            GameWorld world = Game;
+            _ = Game;
             // The level's reset reads the controller: it must see the keys of an earlier test
             // released first, or it takes a rewind as still held and refuses the next one.
             Hold();

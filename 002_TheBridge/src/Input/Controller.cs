@@ -189,9 +189,9 @@ namespace TheBridge.Input
         public static string KeyToString(Keys key)
         {
             if (key >= Keys.D0 && key <= Keys.D9)
-                return ((int)(key - Keys.D0)).ToString();
+                return (key - Keys.D0).ToString();
             if (key >= Keys.NumPad0 && key <= Keys.NumPad9)
-                return "N" + (int)(key - Keys.NumPad0);
+                return "N" + (key - Keys.NumPad0);
             switch (key)
             {
                 case Keys.OemPlus: return "+";
@@ -250,8 +250,8 @@ namespace TheBridge.Input
         /// </summary>
         void UpdateKonami()
         {
-            bool right = Pressed(konamiKeys[konamiIndex]) || Pressed(konamiButtons[konamiIndex]);
-            if (right)
+            bool matchesNext = Pressed(konamiKeys[konamiIndex]) || Pressed(konamiButtons[konamiIndex]);
+            if (matchesNext)
             {
                 if (++konamiIndex == konamiKeys.Length)
                 {
