@@ -73,9 +73,8 @@ namespace TheBridge.Tests
             Assert.True(edge.Contact.IsTouching());
             Assert.Null(edge.Next);
             Assert.Null(distant.ContactList);
-            Vector2 normal;
             FixedArray2<Vector2> points;
-            edge.Contact.GetWorldManifold(out normal, out points);
+            edge.Contact.GetWorldManifold(out _, out points);
             Assert.Equal(0f, points[0].Y, 0);
             Assert.Equal(0f, points[1].Y, 0);
         }

@@ -109,8 +109,7 @@ namespace FarseerPhysics.Dynamics.Joints
 
         internal override void PrepareVelocity(float dt)
         {
-            Vector2 error;
-            ComputeArms(out error);
+            ComputeArms(out _);
             Apply(new Vector2(_impulse.X, _impulse.Y));
         }
 
