@@ -29,7 +29,7 @@ namespace TheBridge.Screens
     {
         /// <summary>
         /// Length of the shake in DateTime ticks (100 ns each): 40,000,000 ticks is 4 seconds,
-        /// matching the 4e7f divisor used for the shake falloff.
+        /// also the divisor used for the shake falloff.
         /// </summary>
         private const long Duration = 40000000L;
         private readonly TextFogParticleContainer levelTitleParticles;
@@ -287,7 +287,7 @@ namespace TheBridge.Screens
                         // Rumble strength goes from 1 at StartTime to 0 at FadeOutTime via
                         // SmoothStep; for example, 2 s remaining gives 0.5 before smoothing.
                         float gamepadVibration = MathHelper.SmoothStep(0, 1,
-                                                    MathHelper.Clamp((FadeOutTime - currentTicks) / 4e7f,
+                                                    MathHelper.Clamp((FadeOutTime - currentTicks) / (float)Duration,
                                                     0f, 1f));
                         GameWorld.controller.Rumble(gamepadVibration, gamepadVibration, 1000000L);
                     }
@@ -405,7 +405,7 @@ namespace TheBridge.Screens
             {
                 return Math.Max(0, value *
                                     MathHelper.SmoothStep(0, 1,
-                                                          MathHelper.Clamp((Duration - currentTicks + StartTime) / 4e7f,
+                                                          MathHelper.Clamp((Duration - currentTicks + StartTime) / (float)Duration,
                                                           0f, 1f)));
             }
             return 0f;

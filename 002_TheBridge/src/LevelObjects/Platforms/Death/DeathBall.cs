@@ -238,7 +238,7 @@ namespace TheBridge.LevelObjects.Platforms.Death
                     // Idle eye frames switch every 1,000,000 ticks, that is 0.1 s, divided by the
                     // backtrack speed. At speed 2 this is 500,000 ticks. Adding to the old time
                     // instead of to Now keeps the rhythm steady.
-                    nextIdleFrameSwitchTime += (long) (1e6f/TimeBacktracker.GetBacktrackSpeed());
+                    nextIdleFrameSwitchTime += (long) (AnimationSpeed/TimeBacktracker.GetBacktrackSpeed());
 
                     int tempTopIdle = topIdleFrame;
 
@@ -378,7 +378,7 @@ namespace TheBridge.LevelObjects.Platforms.Death
                 shadow.Draw(shadowDrawOffset);
 
             // draw normal intact:
-            int deathBallShadowIndex = ((int) (GameClock.BacktrackNow/1e6f))%6;
+            int deathBallShadowIndex = ((int) (GameClock.BacktrackNow/(float)AnimationSpeed))%6;
 
             Drawer.Draw(
                 TextureStatic.Get(ImageType.DeathBallSketchyAnimation, deathBallShadowIndex),
