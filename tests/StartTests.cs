@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using TheBridge.Clock;
 using TheBridge.GameElements;
 using TheBridge.LevelObjects.Mechanics.Enums;
 using TheBridge.Levels;
@@ -35,12 +36,13 @@ namespace TheBridge.Tests
             Level hub = GameWorld.screens.OfType<HubWorld>().Single();
             Assert.Same(hub, GameWorld.player.level);
             // A new save starts asleep under the apple tree; rocking the tree with the gravity keys
-            // drops the apple that wakes him, and then he walks.
+            // drops the apple that wakes him, and then he walks. The keys change every two thirds of a
+            // second (some 40 updates), whatever the number of updates a slow machine runs a step.
             Assert.Equal(PlayerState.Sleeping, GameWorld.player.state);
             for (int i = 0; GameWorld.player.state == PlayerState.Sleeping; i++)
             {
                 Assert.True(i < 3000, "the player never woke");
-                TestGame.Hold(i / 40 % 2 == 0 ? Keys.Left : Keys.Right);
+                TestGame.Hold(GameClock.DTNow / 6666667 % 2 == 0 ? Keys.Left : Keys.Right);
                 TestGame.Step();
             }
             TestGame.Hold();
