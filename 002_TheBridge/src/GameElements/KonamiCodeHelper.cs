@@ -39,8 +39,8 @@ namespace TheBridge.GameElements
                     GameWorld.audioManager.PlaySound(false, SoundType.WispPickUp);
                     if (wisp == null)
                     {
-                        // The wisp appears 200 units behind the player's average motion. A zero
-                        // vector here makes Normalize give NaN.
+                        // The wisp appears 200 units above the player, against his average
+                        // gravity. A zero vector here makes Normalize give NaN.
                         Vector2 normalizedVector = GameWorld.player.AverageVector;
                         normalizedVector.Normalize();
                         wisp = new Wisp(GameWorld.player.level, .97f, GameWorld.player.body.Position - normalizedVector * 200, WispType.Konami);
