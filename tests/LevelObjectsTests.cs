@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
@@ -182,6 +183,28 @@ namespace TheBridge.Tests
             Assert.Equal(.3f, ball.LayerDepth);
             Assert.True(Ignores(ball, second));
             Assert.False(Ignores(ball, first));
+        }
+
+        [Fact]
+        public void AKeyRewoundToBeforeItsPickupIsUntakenAgain()
+        {
+            Level level = Start();
+            Key key = level.DynamicBodies.OfType<Key>().Single();
+            long earlier = GameClock.BacktrackNow;
+            key.ForceCloseDistance = true;
+            for (int i = 0; i < 300 && !key.HasBeenPickedUp; i++)
+                TestGame.RunLevel(level, 1);
+            Assert.True(key.HasBeenPickedUp);
+            key.ForceCloseDistance = false;
+
+            // A long frame, a hitch while rewinding, takes the rewind past the whole glide at once.
+            TestGame.Hold(Keys.Space);
+            TimeBacktracker.Begin();
+            GameClock.BacktrackNow = earlier;
+            TestGame.RunLevel(level, 1);
+            TestGame.Hold();
+            Assert.True(key.body.Enabled);
+            Assert.False(key.HasBeenPickedUp);
         }
 
         [Fact]

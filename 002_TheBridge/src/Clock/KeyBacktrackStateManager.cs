@@ -231,13 +231,13 @@ namespace TheBridge.Clock
             {
                 key.transparency = keyStateToClone.Transparency;
                 key.transitionPosition.IsTransitioning = keyStateToClone.IsPositionTransitioning;
-                // Fields for a finished transition are not restored. Only transparency and the
-                // IsTransitioning flag are written in that case.
+                key.HasBeenPickedUp = keyStateToClone.HasBeenPickedUp;
+                key.layerDepthBeforePickedUp = keyStateToClone.LayerDepthBeforeGettingPickedUp;
+                // The transition's own fields are restored only while it runs. Otherwise only the
+                // key's transparency, its two flags and its depth from before pickup are written.
                 if(keyStateToClone.IsPositionTransitioning){
                     key.transitionPosition.Target = keyStateToClone.TransitionTarget;
                     key.transitionPosition.Previous = keyStateToClone.TransitionPrevious;
-                    key.HasBeenPickedUp = keyStateToClone.HasBeenPickedUp;
-                    key.layerDepthBeforePickedUp = keyStateToClone.LayerDepthBeforeGettingPickedUp;
                     // Rewinds the animation to the stored fraction by moving its start back. This
                     // assumes a transition length of 1e7 ticks, one second: 0.25 done gives a
                     // LaunchTime of Now - 2,500,000.
